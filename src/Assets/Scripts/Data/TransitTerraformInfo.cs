@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "TransitTerraformInfo", menuName = "Data/TransitTerraformInfo")]
+
+public class TransitTerraformInfo : ScriptableObject
+{
+    [SerializeField] List<Round> rounds;
+    public List<Round> Rounds => rounds;
+
+    [Serializable]
+    public struct Generator
+    {
+        [SerializeField, Min(0), Space] float probability;
+        public TransitTerraformGeneratorInfo info;
+
+        public float Probability => info ? probability : 0;
+    }
+
+    [Serializable]
+    public struct Round
+    {
+        public int turn;       
+        public Generator[] generators;
+    }
+}

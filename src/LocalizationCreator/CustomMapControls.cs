@@ -1,0 +1,56 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using TMPro;
+
+public class CustomMapControls : MonoBehaviour
+{
+    private const int NUMBER_OF_DAILY_CHALLENGE_DAYS = 3;
+
+    [SerializeField] private ObjectiveUI objectiveUI;
+    [SerializeField] private SettingController dateController;
+    [SerializeField] private MapAttributesController mapAttributesController;
+    [SerializeField] private SettingController generatorTypeSetting;
+    [SerializeField] private SettingController mapSizeSetting;
+    [SerializeField] private SettingController populationGoalSetting;
+    [SerializeField] private SettingController timeLimitSetting;
+    [SerializeField] private SettingController mineralsSetting;
+    [SerializeField] private SettingController waterSetting;
+    [SerializeField] private SettingController mountainSetting;
+    [SerializeField] private SettingController sandSetting;
+    [SerializeField] private SettingController canyonSetting;
+    [SerializeField] private SettingController wastelandSetting;
+    [SerializeField] private TMP_InputField seedInputField;
+    [SerializeField] private ScenarioInfo referenceScenarioInfo;
+
+    private DateTime nowDate = DateTime.Now;
+    private int dailyChallengeDelta = 0;
+
+    private ScenarioData scenarioData;
+
+    private int populationGoalIndex;
+    private int timeLimitIndex;
+
+    public string ScenarioID { get => referenceScenarioInfo.id; }
+    public ScenarioData ScenarioData
+    {
+        get
+        {
+            scenarioData.mapAttributes = mapAttributesController.Attributes;
+            return scenarioData;
+        }
+    }
+    public bool IsRandomSeed => string.IsNullOrEmpty(seedInputField.text);
+    public string RngSeed => IsRandomSeed ? HelperTools.RandomString(16) : seedInputField.text;
+
+    private void OnGeneratorTypeChange(LevelGeneratorData.EGeneratorType value)
+    {
+        scenarioData.levelGeneratorData.generatorType = value;
+    }
+
+    private void OnMapSizeChange(LevelGeneratorData.EMapSize value)
+    {
+        scenarioData.levelGeneratorData.mapSize = value;
+    }
+}

@@ -1,0 +1,448 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using I2.Loc;
+using UnityEngine;
+
+public class TooltipArea : MonoBehaviour
+{
+	private const string TOOLTIP_FORMAT = "{0} <color=yellow>'{1}'</color>";
+
+	public const int MAX_NONCOMBINED_ITEMS = 10;
+
+	[SerializeField]
+	private string tooltipId = "";
+
+	[SerializeField]
+	private Vector2 tooltipPivot = new Vector2(0.5f, 0.5f);
+
+	[SerializeField]
+	private Transform tooltipHolder;
+
+	[SerializeField]
+	public ETooltipType tooltipType = ETooltipType.Delegate;
+
+	[SerializeField]
+	private EBuildingCategoryType categoryType;
+
+	[SerializeField]
+	public string localizationKey;
+
+	private string tooltipMessage;
+
+	[SerializeField]
+	private KeyCode hotkeyKeyCode;
+
+	[SerializeField]
+	private bool resetScale;
+
+	private Transform specialHolder;
+
+	private Building building;
+
+	private string displayText;
+
+	private Func<string> onGetMessage;
+
+	public enum ETooltipType
+	{
+		Delegate = -1,
+		None = 0,
+		Metal = 1,
+		Food = 2,
+		Energy = 3,
+		Water = 4,
+		Workers = 5,
+		Houses = 6,
+		Happiness = 7,
+		Turns = 8,
+		Population = 9,
+		ProductionBonus = 10,
+		HappinessBonus = 11,
+		LocalHappiness = 12,
+		UniqueTerrainBonus = 13,
+		Science = 14,
+		Research = 15,
+		TerraTech = 16,
+		UpgradeProgress = 17,
+		Money = 18,
+		Spices = 19,
+		UpgradeBonus = 20,
+		Glass = 21,
+		Electronics = 22,
+		Migration = 23,
+		BuildingCategory = 24,
+		Quarks = 25
+	}
+
+	public void ShowTooltip()
+	{
+		UpdateText(tooltipType, GameManager.Instance?.PlayData);
+		UIManager.Instance.Tooltip.Show(tooltipId, tooltipHolder, tooltipPivot, displayText, displayBackground: true, specialHolder, resetScale, UIManager.Instance.UiScale);
+	}
+
+	public void UpdateText(ETooltipType tooltipType, PlayData playData)
+	{
+		string FormatWithColor(string spriteName, float value, string suffix, bool condition, bool commaSpace)
+		{
+			return string.Format("<size=120%><sprite name={0}></size><color={1}>{2}{3}</color>{4}", spriteName, condition ? "white" : "red", value, suffix, commaSpace ? ", " : "");
+		}
+		if (tooltipType == ETooltipType.None)
+		{
+			if (hotkeyKeyCode != KeyCode.None)
+			{
+				displayText = string.Format(TOOLTIP_FORMAT, string.IsNullOrEmpty(localizationKey) ? LocalizationManager.GetTranslation("HOTKEY") : HelperTools.Localize(localizationKey), new KeyCodeUtility().GetStringFromKeyCode(hotkeyKeyCode).ToUpper());
+			}
+			else if (!string.IsNullOrEmpty(tooltipMessage))
+			{
+				displayText = tooltipMessage;
+			}
+			else if (!string.IsNullOrEmpty(localizationKey))
+			{
+				displayText = LocalizationManager.GetTranslation(localizationKey);
+			}
+			return;
+		}
+		if (tooltipType == ETooltipType.Delegate)
+		{
+			if (hotkeyKeyCode != KeyCode.None)
+			{
+				displayText = string.Format("{0} <color=yellow>'{1}'</color>\n", string.IsNullOrEmpty(localizationKey) ? LocalizationManager.GetTranslation("HOTKEY") : HelperTools.Localize(localizationKey), hotkeyKeyCode.ToString().ToUpper());
+				displayText += onGetMessage?.Invoke();
+			}
+			else
+			{
+				displayText = onGetMessage?.Invoke();
+			}
+			return;
+		}
+		string title = "";
+		string GetResourceInfo(EResourceType resourceType)
+		{
+			string description = ((!HelperTools.ToEResourceType(tooltipType, out resourceType)) ? HelperTools.Localize("DESCRIPTION_" + tooltipType.ToString().ToUpper(), ELocalizationCategory.Tooltips) : HelperTools.Localize("DESCRIPTION_" + resourceType.ToString().ToUpper(), ELocalizationCategory.Resources));
+			string info = $"<line-height=140%><size=110%><align=center><b>{title}</b></align></size>\n";
+			if (!string.IsNullOrEmpty(description))
+			{
+				info = info + "<line-height=100%><i><size=90%>" + description + "</size></i>\n\n";
+			}
+			info += "<line-height=115%>";
+			if (tooltipType == ETooltipType.TerraTech || tooltipType == ETooltipType.Quarks)
+			{
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_HAS"), tooltipType.ToString().ToLower(), LocalizationManager.GetTranslation(tooltipType.ToString().ToUpper()), playData.GetResourceValue(resourceType));
+				int num = playData.Transit_GetResourceIncome(resourceType);
+				if (num > 0)
+				{
+					info += "\n---\n";
+					int num2 = playData.GetIncome(resourceType);
+					info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((num2 >= 0) ? "+" : "") + num2.ToString(), (num2 > 0) ? "green" : ((num2 < 0) ? "red" : "white"));
+					info += "\n";
+					info += GetIncomeRow(num, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
+				}
+				return info;
+			}
+			if (resourceType == EResourceType.Money || resourceType == EResourceType.Spices || resourceType == EResourceType.Electronics)
+			{
+				info += string.Format(HelperTools.Localize("COLONY_HAS"), resourceType.ToString().ToLower(), title.ToLower(), playData.GetResourceValue(resourceType));
+				info += "\n---\n";
+				int income = playData.GetIncome(resourceType);
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((income >= 0) ? "+" : "") + income.ToString(), (income > 0) ? "green" : ((income < 0) ? "red" : "white"));
+			}
+			else if (resourceType != EResourceType.House && resourceType != EResourceType.Workers && resourceType != EResourceType.Research)
+			{
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_HAS_AND_STORAGE"), resourceType.ToString().ToLower(), title.ToLower(), playData.GetResourceValue(resourceType), playData.GetResourceStorage(resourceType));
+				info += "\n---\n";
+				int income2 = playData.GetIncome(resourceType);
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((income2 >= 0) ? "+" : "") + income2.ToString(), (income2 > 0) ? "green" : ((income2 < 0) ? "red" : "white"));
+			}
+			else
+			{
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_HAS"), resourceType.ToString().ToLower(), title.ToLower(), playData.GetResourceValue(resourceType));
+				info += "\n---";
+			}
+			info += "\n";
+			if (resourceType == EResourceType.Workers)
+			{
+				info += GetIncomeRow(playData.RealPopulation, resourceType.ToString().ToLower(), HelperTools.Localize("FROM_POPULATION"));
+			}
+			List<Building> list = playData.SortedBuildings(HelperTools.ToETooltipType(resourceType));
+			if (list.Count > MAX_NONCOMBINED_ITEMS)
+			{
+				Dictionary<Building, int> dictionary = new Dictionary<Building, int>();
+				foreach (Building building in list)
+				{
+					bool flag = false;
+					foreach (Building key in dictionary.Keys)
+					{
+						if (key.BuildingInfo.type != building.BuildingInfo.type || key.Level != building.Level)
+						{
+							continue;
+						}
+						if (key.IsProducing(resourceType))
+						{
+							if (key.GetProduction(resourceType) != building.GetProduction(resourceType))
+							{
+								continue;
+							}
+							flag = true;
+						}
+						else if (key.GetConsumption(resourceType) == building.GetConsumption(resourceType))
+						{
+							flag = true;
+						}
+						if (flag)
+						{
+							dictionary[key]++;
+							break;
+						}
+					}
+					if (!flag)
+					{
+						dictionary.Add(building, 1);
+					}
+				}
+				foreach (KeyValuePair<Building, int> item in dictionary)
+				{
+					info = info + GetIncomeRow(item.Key.IsProducing(resourceType) ? (item.Key.GetProduction(resourceType) * item.Value) : (-item.Key.GetConsumption(resourceType) * item.Value), resourceType.ToString().ToLower(), $"{item.Key.BuildingInfo.Title} {item.Key.Level}<space=0.5em>(x{item.Value})");
+				}
+			}
+			else
+			{
+				foreach (Building current in list)
+				{
+					info += GetIncomeRow(current.IsProducing(resourceType) ? current.GetProduction(resourceType) : (-current.GetConsumption(resourceType)), resourceType.ToString().ToLower(), $"{current.BuildingInfo.Title} {current.Level}");
+				}
+			}
+			int num3 = playData.Transit_GetResourceIncome(resourceType);
+			if (num3 > 0)
+			{
+				info += GetIncomeRow(num3, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
+			}
+			if (resourceType == EResourceType.Water || resourceType == EResourceType.Food)
+			{
+				info += GetIncomeRow(-playData.RealPopulation, resourceType.ToString().ToLower(), HelperTools.Localize("FROM_POPULATION"));
+			}
+			if (resourceType == EResourceType.Money)
+			{
+				if (playData.IsColonySpecialistActive(ESpecialist.Banker))
+				{
+					info += GetIncomeRow(playData.GetBankerMoneyIncome(), resourceType.ToString().ToLower(), playData.GetSpecialistInfo(ESpecialist.Banker).Specialty);
+				}
+				if (playData.IsColonySpecialistActive(ESpecialist.Entrepreneur))
+				{
+					info += GetIncomeRow(playData.GetEntrepreneurMoneyIncome(), resourceType.ToString().ToLower(), playData.GetSpecialistInfo(ESpecialist.Entrepreneur).Specialty);
+				}
+				if (playData.IsColonyMechanicsActive(EColonyMechanics.Subsidy))
+				{
+					info += GetIncomeRow(playData.GetPopulationMoneyIncome(0), resourceType.ToString().ToLower(), string.Format(HelperTools.Localize("FROM_SUBSIDY"), playData.RealPopulation));
+				}
+				if (playData.IsColonyMechanicsActive(EColonyMechanics.WorkersPayment) && playData.GetWorkersMoneyIncome() != 0)
+				{
+					info += GetIncomeRow(playData.GetWorkersMoneyIncome(), resourceType.ToString().ToLower(), string.Format(HelperTools.Localize("FROM_WORKERS"), playData.HiredWorkers));
+				}
+				int num4 = -1;
+				foreach (PlayData.Loan loan in playData.Loans)
+				{
+					num4++;
+					if (loan.Active)
+					{
+						string loanTitle = $"{HelperTools.Localize($"LOAN_TITLE_{num4}", ELocalizationCategory.Loans)} (<sprite name=time>{loan.GetTurnsLeft(playData.header.turnNumber)})";
+						info = info + GetIncomeRow(-loan.GetAmountPerTurn(), resourceType.ToString().ToLower(), loanTitle);
+					}
+				}
+			}
+			return info;
+		}
+		string text = "";
+		EResourceType resourceType2;
+		if (HelperTools.ToEResourceType(tooltipType, out resourceType2))
+		{
+			title = HelperTools.Localize("TITLE_" + resourceType2.ToString().ToUpper(), ELocalizationCategory.Resources);
+			text = HelperTools.Localize("DESCRIPTION_" + resourceType2.ToString().ToUpper(), ELocalizationCategory.Resources);
+		}
+		else if (tooltipType != ETooltipType.BuildingCategory)
+		{
+			title = HelperTools.Localize("GUI_TITLE_" + tooltipType.ToString().ToUpper(), ELocalizationCategory.Tooltips);
+			if (tooltipType != ETooltipType.Turns && tooltipType != ETooltipType.Happiness)
+			{
+				text = HelperTools.Localize("DESCRIPTION_" + tooltipType.ToString().ToUpper(), ELocalizationCategory.Tooltips);
+			}
+		}
+		string text4 = $"<line-height=140%><size=110%><align=center><b>{title}</b></align></size>\n";
+		if (!string.IsNullOrEmpty(text))
+		{
+			text4 = text4 + "<line-height=100%><i><size=90%>" + text + "</size></i>\n\n";
+		}
+		text4 += "<line-height=115%>";
+		if (tooltipType == ETooltipType.Happiness)
+		{
+			text4 += string.Format(CultureInfo.InvariantCulture, HelperTools.Localize("FUTURE_MOOD"), HelperTools.HappinessValueToName(playData.FutureHappiness, createSpriteToken: false), string.Format(CultureInfo.InvariantCulture, "<color={0}>{1}</color>", (playData.FutureHappiness >= 2f) ? "green" : ((playData.FutureHappiness < 0f) ? "red" : "yellow"), playData.FutureHappiness), playData.GetHousesNum(considerUnpowered: true, considerDisabled: true, considerUnconnected: true, considerUnderAttack: true, considerUpgrading: true));
+			text4 = text4 + "\n\n<align=center><b>" + HelperTools.Localize("TITLE_GLOBAL_MODIFIERS") + ":</b></align>";
+			float currentHappiness = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
+			text4 = text4 + "\n" + GetIncomeRow(currentHappiness, (currentHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
+			if (playData.IsColonySpecialistActive(ESpecialist.Comedian) && playData.GetActiveBuildingsNum(EBuildingType.Restaurant) > 0)
+			{
+				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
+			}
+			if (playData.IsColonySpecialistActive(ESpecialist.Musician) && playData.GetActiveBuildingsNum(EBuildingType.Park) > 0)
+			{
+				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
+			}
+			if (playData.IsColonyMechanicsActive(EColonyMechanics.Subsidy))
+			{
+				text4 += $"\n<align=center><b>{HelperTools.Localize("MONEY_PER_MOOD")}:</b></align>";
+				for (int i = 1; i < Config.HAPPINESS_VALUES_EXTRA.Length; i++)
+				{
+					bool flag2 = HelperTools.HappinessValueToIndex(playData.happiness) != i;
+					if (flag2)
+					{
+						text4 += "<color=grey>";
+					}
+					text4 += $"\n{string.Format(HelperTools.Localize("SUBSIDY_PER_COLONIST"), Config.MONEY_PER_COLONIST[i], Config.HAPPINESS_VALUES_EXTRA[i], HelperTools.HappinessIndexToName(i), flag2 ? "grey" : "green")}";
+					if (flag2)
+					{
+						text4 += "</color>";
+					}
+				}
+			}
+		}
+		else if (tooltipType == ETooltipType.Turns)
+		{
+			for (int j = playData.header.turnNumber + 1; j < playData.header.turnNumber + 11; j++)
+			{
+				string text5 = $"<size=125%><sprite name=time></size><space=0.2em>{j:00}:<space=0.4em>";
+				bool flag3 = false;
+				Level.DustStormTurn(playData, j, out var dustStormEvent);
+				if (dustStormEvent != null)
+				{
+					text5 += $"{"<size=125%><sprite name=dust-storm></size><space=0.2em>"}{LocalizationManager.GetTranslation("DUSTSTORMS")}";
+					flag3 = true;
+				}
+				Level.WinterTurn(playData, j, out var isWinter, out var _);
+				if (isWinter)
+				{
+					text5 += $"{"<size=125%><sprite name=snowflake></size><space=0.2em>"}{LocalizationManager.GetTranslation("WINTER")}";
+					flag3 = true;
+				}
+				if (Transit.TransitHasRefreshRound(j, playData.RealPopulation) && playData.IsColonyMechanicsActive(EColonyMechanics.TradeBuy))
+				{
+					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=trade></size><space=0.2em>"}{HelperTools.Localize("TRADE_REFRESH")}";
+					flag3 = true;
+				}
+				if (playData.scenarioData.migrationScenario.HasMigration(j, playData.RealPopulation))
+				{
+					Set2<int, int> nextMigration = playData.scenarioData.migrationScenario.GetNextMigration(j - 1, playData.RealPopulation);
+					int num = (playData.IsColonySpecialistActive(ESpecialist.HRManager) ? MigrationPopup.GetMorePeople(playData, nextMigration.value2) : nextMigration.value2);
+					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=population></size><space=0.2em>"}+{num}";
+					flag3 = true;
+				}
+				if (playData.scenarioData.terraformingScenario.HasTerraform(j))
+				{
+					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=terraforming></size><space=0.2em>"}{LocalizationManager.GetTranslation("TERRAFORM")}";
+				}
+				text5 += "\n";
+				text4 += text5;
+			}
+		}
+		else if (tooltipType == ETooltipType.Migration)
+		{
+			Set2<int, int> nextMigration2 = playData.scenarioData.migrationScenario.GetNextMigration(playData.header.turnNumber, playData.RealPopulation);
+			int num2 = (nextMigration2.value2 - 1) / 10 + 1;
+			int num3 = (nextMigration2.value2 / 2 - 1) / 10 + 1;
+			if (playData.IsColonySpecialistActive(ESpecialist.HRManager))
+			{
+				int morePeople = MigrationPopup.GetMorePeople(playData, nextMigration2.value2);
+				int num4 = (morePeople - 1) / 10 + 1;
+				text4 += $"<size=120%><sprite name=population></size>{morePeople} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", morePeople, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= morePeople, commaSpace: true)}{FormatWithColor("platform", num4, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num4, commaSpace: false)})\n";
+			}
+			text4 += $"<size=120%><sprite name=population></size>{nextMigration2.value2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", nextMigration2.value2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration2.value2, commaSpace: true)}{FormatWithColor("platform", num2, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num2, commaSpace: false)})";
+			text4 += $"\n<size=120%><sprite name=population></size>{nextMigration2.value2 / 2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(1, createSpriteToken: false), Config.HAPPINESS_VALUES[1], "+", playData.happiness >= Config.HAPPINESS_VALUES[1] || playData.IsColonySpecialistActive(ESpecialist.HRManager), commaSpace: true))}{FormatWithColor("house", nextMigration2.value2 / 2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration2.value2 / 2, commaSpace: true)}{FormatWithColor("platform", num3, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num3, commaSpace: false)})";
+		}
+		else if (tooltipType == ETooltipType.LocalHappiness)
+		{
+			text4 = "";
+			if (building.SelfBonusHappiness != 0f)
+			{
+				text4 += GetIncomeRow(building.SelfBonusHappiness, (building.SelfBonusHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("SELF_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
+			}
+			List<Building> relevantAreaEffectsBuildings = playData.GetRelevantAreaEffectsBuildings(building.Location);
+			if (relevantAreaEffectsBuildings.Count > 0)
+			{
+				text4 += GetIncomeRow(building.AreaHappiness, (building.AreaHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("AREA_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
+				relevantAreaEffectsBuildings.Sort((Building a, Building b) => b.BuildingInfo.areaBonusHappiness.CompareTo(a.BuildingInfo.areaBonusHappiness));
+				foreach (Building item in relevantAreaEffectsBuildings)
+				{
+					text4 += $"      ... {HelperTools.FormatValue(item.BuildingInfo.areaBonusHappiness, 0, 0, showPlusSign: true)} {item.Title}\n";
+				}
+			}
+			float currentHappiness2 = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
+			text4 += GetIncomeRow(currentHappiness2, (currentHappiness2 >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
+			if (playData.IsColonySpecialistActive(ESpecialist.Comedian) && playData.GetActiveBuildingsNum(EBuildingType.Restaurant) > 0)
+			{
+				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
+			}
+			if (playData.IsColonySpecialistActive(ESpecialist.Musician) && playData.GetActiveBuildingsNum(EBuildingType.Park) > 0)
+			{
+				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
+			}
+			if (building.Location.z > 0 && Config.undergroundHappiness != 0f)
+			{
+				text4 += GetIncomeRow(Config.undergroundHappiness, "unhappy", HelperTools.Localize("UNDERGROUND_HAPPINESS", ELocalizationCategory.Tooltips));
+			}
+		}
+		else if (tooltipType == ETooltipType.UpgradeProgress)
+		{
+			text4 = string.Empty;
+			if (GameInputHandler.Instance.TryGetSelectedTile(out var location))
+			{
+			}
+		}
+		else if (tooltipType == ETooltipType.Population)
+		{
+			int num5 = playData.GetIncome(EResourceType.Population);
+			if (num5 > 0)
+			{
+				text4 += $"---\n<sprite name=population> <color=green>+{num5}</color> {HelperTools.Localize("MIGRATIONINCOME", ELocalizationCategory.Tooltips)}";
+			}
+		}
+		else
+		{
+			text4 = ((tooltipType != ETooltipType.BuildingCategory) ? GetResourceInfo(resourceType2) : string.Format(TOOLTIP_FORMAT, HelperTools.Localize("CATEGORY_" + categoryType.ToString().ToUpper(), ELocalizationCategory.Buildings), new KeyCodeUtility().GetStringFromKeyCode(hotkeyKeyCode).ToUpper()));
+		}
+		displayText = (string.IsNullOrEmpty(text4) ? HelperTools.Localize("NO_INCOME", ELocalizationCategory.Tooltips) : text4);
+	}
+
+	public static string GetIncomeRow(float value, string iconName, string title)
+	{
+		return string.Format("{0} {1}\n", HelperTools.FormatValue(value, 0f, 0f, showPlusSign: true, "", $"<size=125%><sprite name={iconName}></size><space=0.2em>"), title);
+	}
+
+	public void Init(string tooltipKey)
+	{
+		localizationKey = tooltipKey;
+	}
+
+	public void Init(Building building)
+	{
+		this.building = building;
+	}
+
+	public void Init(Func<string> onGetMessage)
+	{
+		this.onGetMessage = onGetMessage;
+	}
+
+	public void SetMessage(string message)
+	{
+		tooltipMessage = message;
+	}
+
+	public void AddSpecialHolder(Transform specialHolder)
+	{
+		this.specialHolder = specialHolder;
+	}
+
+	public void HideTooltip()
+	{
+		UIManager.Instance.Tooltip.Hide(tooltipId);
+	}
+}

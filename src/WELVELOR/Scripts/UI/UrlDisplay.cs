@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UrlDisplay : MonoBehaviour
+{
+     [SerializeField] private Text textField;
+}
