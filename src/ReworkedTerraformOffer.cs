@@ -76,7 +76,7 @@ public class ReworkedTerraformOffer : MonoBehaviour
 
         if (lastOfferId != Offer.Id)
         {
-            terraformingPattern.Init(((TransitOfferTerraform)Offer).TerraformPattern, null);
+            terraformingPattern.Init(((TransitOfferTerraform)Offer).TerraformPattern, null, null);
             lastOfferId = Offer.Id;
         }
     }

@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Kilosoft;
 
 namespace Campaign {
     public class CampaignUI : MonoBehaviour {
@@ -356,12 +355,12 @@ namespace Campaign {
             if (fileType == CampaignInfo.File.FileType.VideoBlog || fileType == CampaignInfo.File.FileType.Scene) {
                 SoundPlayer.Instance.musicSource.Stop();
                 SoundPlayer.Instance.ambientSource.Stop();
-                SoundManager.PlayBackgroundMusic(music[0], transition: true);
+                SoundManager.PlayBackgroundMusic(music[0], forcePlay: true);
             }
         }
 
         public void PlayBackgroundMusic() {
-            SoundManager.PlayBackgroundMusic(music[0], transition: true);
+            SoundManager.PlayBackgroundMusic(music[0], forcePlay: true);
         }
 
         private void OpenFile(CampaignInfo.File file, int fileIndex) {

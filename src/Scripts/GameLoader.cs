@@ -76,7 +76,7 @@ public class GameLoader : MonoBehaviour
 
     private int tipIndex;
 
-    public void LoadMainMenu(bool proceedToChapterSelection)
+    public void LoadMainMenu(bool proceedToChapterSelection = false)
     {
         SoundManager.Stop(ESoundType.SFX);
         SoundManager.Stop(ESoundType.WorldSFX);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using HelpersPackage;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
@@ -46,7 +45,7 @@ public class GameScreen : UIScreen {
 			partyShortcutButton.gameObject.SetActive(playData.IsColonyMechanicsActive(EColonyMechanics.Parties));
 
 			resourcePanelUI.UpdateData(playData);
-			buildingsPanel.Refresh(update: false);
+			buildingsPanel.Refresh(setAllTogglesOff: false);
 			tutorialDisplay.UpdateTutorial(false);
 			colonyLevelText.text = playData.ColonyLevel.ToString();
 			var colonyInfo = playData.scenarioData.colonyInfo;

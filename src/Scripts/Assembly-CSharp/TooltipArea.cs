@@ -246,7 +246,7 @@ public class TooltipArea : MonoBehaviour
 					if (loan.Active)
 					{
 						string loanTitle = $"{HelperTools.Localize($"LOAN_TITLE_{num4}", ELocalizationCategory.Loans)} (<sprite name=time>{loan.GetTurnsLeft(playData.header.turnNumber)})";
-						info = info + GetIncomeRow(-loan.GetAmountPerTurn(), resourceType.ToString().ToLower(), loanTitle);
+						info = info + GetIncomeRow(-loan.GetAmountPerTurn(0), resourceType.ToString().ToLower(), loanTitle);
 					}
 				}
 			}
@@ -275,7 +275,7 @@ public class TooltipArea : MonoBehaviour
 		text4 += "<line-height=115%>";
 		if (tooltipType == ETooltipType.Happiness)
 		{
-			text4 += string.Format(CultureInfo.InvariantCulture, HelperTools.Localize("FUTURE_MOOD"), HelperTools.HappinessValueToName(playData.FutureHappiness, createSpriteToken: false), string.Format(CultureInfo.InvariantCulture, "<color={0}>{1}</color>", (playData.FutureHappiness >= 2f) ? "green" : ((playData.FutureHappiness < 0f) ? "red" : "yellow"), playData.FutureHappiness), playData.GetHousesNum(considerUnpowered: true, considerDisabled: true, considerUnconnected: true, considerUnderAttack: true, considerUpgrading: true));
+			text4 += string.Format(CultureInfo.InvariantCulture, HelperTools.Localize("FUTURE_MOOD"), HelperTools.HappinessValueToName(playData.FutureHappiness, createSpriteToken: false), string.Format(CultureInfo.InvariantCulture, "<color={0}>{1}</color>", (playData.FutureHappiness >= 2f) ? "green" : ((playData.FutureHappiness < 0f) ? "red" : "yellow"), playData.FutureHappiness), playData.GetHousesNum(hasWires: false, hasPipes: false, hasTunnels: false));
 			text4 = text4 + "\n\n<align=center><b>" + HelperTools.Localize("TITLE_GLOBAL_MODIFIERS") + ":</b></align>";
 			float currentHappiness = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
 			text4 = text4 + "\n" + GetIncomeRow(currentHappiness, (currentHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));

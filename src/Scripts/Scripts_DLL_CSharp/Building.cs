@@ -272,7 +272,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
         }
         if (BuildingInfo.IsWireRequired)
         {
-            resourceCost -= DataManager.Instance.GetBuildingInfo(BuildingInfo.requiresStrongPowerLine ? EBuildingType.PowerlineStrong : EBuildingType.Powerline).GetResourceCost(resourceType);
+            resourceCost -= DataManager.Instance.GetBuildingInfo(BuildingInfo.requiresStrongPowerLine ? EBuildingType.PowerLineStrong : EBuildingType.PowerLine).GetResourceCost(resourceType);
         }
         if (canTunnelStay && !BuildingInfo.type.IsElevator())
         {
@@ -287,7 +287,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
             }
             if (BuildingInfo.IsWireRequired)
             {
-                resourceCost -= DataManager.Instance.GetBuildingInfo(BuildingInfo.requiresStrongPowerLine ? EBuildingType.PowerlineStrong : EBuildingType.Powerline).GetResourceCost(resourceType);
+                resourceCost -= DataManager.Instance.GetBuildingInfo(BuildingInfo.requiresStrongPowerLine ? EBuildingType.PowerLineStrong : EBuildingType.PowerLine).GetResourceCost(resourceType);
             }
         }
 
@@ -296,7 +296,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
         if (!upgrading && (TurnConstructed != currentTurnNumber && IsConstructed && !buildingInfo.isTerraforming || BuildingInfo.IsDemolishCostReducedOnBuilt))
         {
             float refundCoef = Config.percentOfResourcesRefunded;
-            if ((resourceType == EResourceType.Minerals || resourceType == EResourceType.Glass) &&
+            if ((resourceType == EResourceType.Metal || resourceType == EResourceType.Glass) &&
                 GameManager.Instance.PlayData.IsColonySpecialistActive(ESpecialist.Builder) && !IsWorkComplete)
             {
                 refundCoef += GameManager.Instance.PlayData.GetSpecialistInfo(ESpecialist.Builder).value1;
@@ -523,7 +523,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
                 bonus += BuildingInfo.progressBonusFromTerrain;
             }
 
-            if (BuildingInfo.uniqueBonusFrom != EBuildingType.None && !neighbors[i].HasBuilding(ELayerType.Surface))
+            if (BuildingInfo.uniqueBonusFrom != EUniqueBonusType.None && !neighbors[i].HasBuilding(ELayerType.Surface))
             {
                 bonus += BuildingInfo.progressBonusFromTerrain;
                 continue;
@@ -595,7 +595,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
                 bonusList.Add(new Tuple<float, string>(BuildingInfo.progressBonusFromTerrain, HelperTools.Localize("TITLE_" + str, ELocalizationCategory.Terrains)));
             }
 
-            if (BuildingInfo.uniqueBonusFrom != EBuildingType.None && !neighbors[i].HasBuilding(ELayerType.Surface))
+            if (BuildingInfo.uniqueBonusFrom != EUniqueBonusType.None && !neighbors[i].HasBuilding(ELayerType.Surface))
             {
                 bonus += BuildingInfo.progressBonusFromTerrain;
                 bonusList.Add(new Tuple<float, string>(BuildingInfo.progressBonusFromTerrain, HelperTools.Localize(BuildingInfo.uniqueBonusFrom.ToString(), null)));
@@ -1083,7 +1083,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
         }
     }
 
-    public void AddPenalty(EPenalty penalty, bool callOnBuildingChange)
+    public void AddPenalty(EPenalty penalty, bool callOnBuildingChange = false)
     {
         if (!IsPenaltyRelevant(penalty)) { return; }
 
@@ -1099,7 +1099,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
         }
     }
 
-    public void RemovePenalty(EPenalty penalty, bool callOnBuildingChange)
+    public void RemovePenalty(EPenalty penalty, bool callOnBuildingChange = false)
     {
         if (!IsPenaltyRelevant(penalty)) { return; }
 

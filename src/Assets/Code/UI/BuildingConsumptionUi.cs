@@ -43,7 +43,7 @@ public class BuildingConsumptionUI : MonoBehaviour
         int i = 0;
         foreach (Building.EPenalty p in penalties)
         {
-            statuses[i].Init(p);
+            statuses[i].Init(p, true);
             i++;
         }
     }

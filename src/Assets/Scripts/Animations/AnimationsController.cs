@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using EasyFeedback.APIs;
 
 public class AnimationsController : MonoBehaviour {
   public const float ANIMATION_DURATION_PER_RESOURCE = 1.0f;

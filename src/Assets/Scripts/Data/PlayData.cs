@@ -246,7 +246,7 @@ public class PlayData : IData
     
     public bool IsEnoughResources(BuildingInfo buildingData, List<EResourceType> includeResources)
     {
-        return IsEnoughResources(buildingData.BuildingCost(header.turnNumber), buildingData, includeResources);
+        return IsEnoughResources(buildingData.BuildingCost(header.turnNumber, false, 0, 0), buildingData, includeResources);
     }
 
     private bool IsEnoughResources(Dictionary<EResourceType, int> costs, BuildingInfo buildingInfo, List<EResourceType> includeResources)
@@ -1387,7 +1387,7 @@ public class PlayData : IData
         UpdateData();
     }
     
-    public void UpdateColony(Building changedBuilding)
+    public void UpdateColony(Building changedBuilding = null)
     {
         var oldTop = GetBuildings(EBuildingType.ElevatorTop, 0).Select(b => b.Location).ToList();
         var oldBottom = GetBuildings(EBuildingType.ElevatorBottom, 0).Select(b => b.Location).ToList();
@@ -2302,7 +2302,7 @@ public class PlayData : IData
         return result;
     }
 
-    public int Transit_DepotsTotal(bool withShuttle)
+    public int Transit_DepotsTotal(bool withShuttle = false)
     {
         if (withShuttle)
         {
@@ -2313,7 +2313,7 @@ public class PlayData : IData
             true, true, true, true);
     }
 
-    public int Transit_DepotsInUse(bool withShuttle)
+    public int Transit_DepotsInUse(bool withShuttle = false)
     {
         int result = 0;
         foreach (var transitOffer in Transit.TransitOpenOffers)

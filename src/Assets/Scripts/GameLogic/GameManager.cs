@@ -18,6 +18,7 @@ using Unity.Services.Analytics;
 
 public class GameManager : MonoBehaviour
 {
+    public static class CampaignType { public const ECampaign Type1 = ECampaign.Casual; }
     private PlayData playData;
 
     [SerializeField] private bool isLevelPreview;

@@ -169,7 +169,7 @@ public class BuildingModuleInfo : ScriptableObject
                     cost += tileCurrent.GetBuildingDisplay(ELayerType.Water).Building.DemolishCost(resourceType, false, false, turnNow, false, false);
                 }
 
-                var tileNeighbor = levelNow.GetTile(building.Location.GetNeighbor(building.BuildingInfo.type == EBuildingType.ElevatorTop ? EDirection.Down : EDirection.Up));
+                var tileNeighbor = levelNow.GetTile(building.Location.GetNeighbor(building.BuildingInfo.type == EBuildingType.ElevatorTop ? EDirection.Under : EDirection.Above));
 
                 if (tileNeighbor.HasBuilding(ELayerType.Water))
                 {

@@ -187,7 +187,7 @@ public class TestingPopup : MonoBehaviour
 			if (!technologiesInfo.isConvertingToMoney && GameManager.Instance.PlayData.scenarioData.IsTechnologyAvailable(technologiesInfo) && !GameManager.Instance.PlayData.researchedTech.Contains(technologiesInfo.id))
 			{
 				GameManager.Instance.PlayData.researchedTech.Add(technologiesInfo.id);
-				GameManager.Instance.OnResearchComplete(technologiesInfo, increaseLevel: true);
+				GameManager.Instance.OnResearchComplete(technologiesInfo, forceLearn: true);
 			}
 		}
 		buildController.Refresh(false);

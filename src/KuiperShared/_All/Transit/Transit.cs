@@ -19,7 +19,7 @@ public static partial class Transit
 
     public static void Init(string mapSeed, GameEvents.TradingScenarioData transitScenarioData, List<TradingInfo> tradingInfos, TransitTerraformInfo terraformInfo, List<int> executedOffersIds, List<Set2<EResourceType, int>> transit_Demands)
     {
-        _mapSeedHash = mapSeed.GetHashCode();
+        _mapSeedHash = mapSeed.GetStableHashCode();
         _executedOfferIds = executedOffersIds;
         _transitScenarioData = transitScenarioData;
 

@@ -907,7 +907,7 @@ public class BuildingDisplay : MonoBehaviour, ILevelPoolItem
         }
     }
 
-    public void ToggleBuildTooltip(bool active, Dictionary<EResourceType, int> buildPrices, BuildingInfo buildingInfo = null, string productionName = null, int productionValue = 0)
+    public void ToggleBuildTooltip(bool active, Dictionary<EResourceType, int> buildPrices = null, BuildingInfo buildingInfo = null, string productionName = null, int productionValue = 0)
     {
         if (active)
         {

@@ -723,7 +723,7 @@ public class SelectionPanelUI : MonoBehaviour
             {
                 errorList[i].Init(new ViewPoolItemUI.Detail(
                     string.Empty,
-                    GameManager.Instance.GetPenaltyIcon(penalties[i]),
+                    GameManager.Instance.GetPenaltyIcon(penalties[i], true),
                     System.Array.Empty<string>()), null, true);
                 string tooltipKey = HelperTools.LocalizeUpper(penalties[i].ToString(), ELocalizationCategory.Tooltips);
                 errorList[i].InitTooltip(() => tooltipKey);
@@ -1027,7 +1027,7 @@ public class SelectionPanelUI : MonoBehaviour
                 {
                     if (buildingDisplay.Building.HasModule(modules[i].type))
                     {
-                        modulesList[i].SetToggle();
+                        modulesList[i].SetToggle(true);
                         installed = true;
                         break;
                     }
@@ -1204,7 +1204,7 @@ public class SelectionPanelUI : MonoBehaviour
                 {
                     bonuses.Add(($"Terrains/TITLE_{info.neighborBonusFromTerrain.ToString().ToUpper()}", info.progressBonusFromTerrain));
                 }
-                if (info.uniqueBonusFrom != EUniqueBonusFromNeighbor.None)
+                if (info.uniqueBonusFrom != EUniqueBonusType.None)
                 {
                     bonuses.Add(($"{info.uniqueBonusFrom.ToString().ToUpper()}", info.progressBonusFromTerrain));
                 }

@@ -52,7 +52,7 @@ public class DoubleImageUI : MonoBehaviour
             return;
         }
         
-        Display(buildingInfo.GetSkin(GameManager.Instance?.CurrentLevel?.SelectedDepth ?? 0)?.GetUISprite(level), null, true);
+        Display(buildingInfo.GetSkin(GameManager.Instance?.CurrentLevel?.SelectedDepth ?? 0)?.GetUISprite(level, true), null, true);
     }
 
     // This exists because this will be the only way to handle advanced scenarios that need access to the component

@@ -10,6 +10,6 @@ public class TurnTitleDisplay:MonoBehaviour
    public void DisplayTurn(int turnNumber)
    {
       titleText.text = $"{LocalizationManager.GetTranslation("TURN")} <sprite name=\"time\">{turnNumber}";
-      dropdownAnimation.StartAnimation(()=>dropdownAnimation.RevertAnimation(),0,displayTime);
+      dropdownAnimation.StartAnimation(()=>dropdownAnimation.RevertAnimation(null),0,displayTime);
    }
 }

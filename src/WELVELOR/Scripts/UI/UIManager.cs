@@ -57,7 +57,7 @@ public class UIManager : MonoBehaviour
     
     public void OnTurnFinished(PlayData playData)
     {
-        currentScreen.OnTurnFinished(playData.header.turnNumber,playData.scenarioData,playData,playData.FreeHousePlaces);
+        currentScreen.OnTurnFinished(playData.header.turnNumber,playData.scenarioData,playData,playData.FreeHousePlaces, null);
     }
 
     public void UpdateData(bool immediateUpdate=false)

@@ -110,7 +110,7 @@ public class MainMenuScreen : UIScreen
 
         foreach (SoundInfo sound in musicData)
         {
-            SoundManager.Play(sound, playOnStart: false);
+            SoundManager.Play(sound, forcePlay: false);
         }
 
         //Localize "Locked" texts

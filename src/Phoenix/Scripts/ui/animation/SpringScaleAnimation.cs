@@ -23,7 +23,7 @@ public class SpringScaleAnimation : IAnimation
     {
     }
 
-    public override void StartAnimation(UnityAction onFinishCallback, float preDelay = 0, float postDelay = 0)
+    public override void StartAnimation(UnityAction onFinishCallback = null, float preDelay = 0, float postDelay = 0)
     {
         if (gameObject.activeInHierarchy)
         {

@@ -89,7 +89,7 @@ public class TransitUIPageTerraform : TransitUIPage
     public override void Refresh()
     {
         base.Refresh();
-        ReworkedTerraformOffer.FreeDepots = playData.Transit_DepotsFree(showShuttles: false);
+        ReworkedTerraformOffer.FreeDepots = playData.Transit_DepotsFree(withShuttle: false);
 
         List<TransitOfferTerraform> curOffers = Transit.TerraformOpenOffers
             .Select((o) => new TransitOfferTerraform(o, playData)).ToList();
@@ -115,7 +115,7 @@ public class TransitUIPageTerraform : TransitUIPage
 
     protected override void RefreshStates()
     {
-        ReworkedTerraformOffer.FreeDepots = playData.Transit_DepotsFree(showShuttles: false);
+        ReworkedTerraformOffer.FreeDepots = playData.Transit_DepotsFree(withShuttle: false);
 
         foreach (TransitOfferTerraform offerData in offersAll)
         {

@@ -242,7 +242,7 @@ public class TransitUIView : MonoBehaviour
     {
         bool[] factors = new bool[Enum.GetValues(typeof(ETradingFactor)).Length];
 
-        factors[(int)ETradingFactor.Dust] = GameManager.Instance.CurrentLevel.IsDustStormFactor;
+        factors[(int)ETradingFactor.DustStorm] = GameManager.Instance.CurrentLevel.IsDustStormFactor;
         factors[(int)ETradingFactor.Winter] = GameManager.Instance.CurrentLevel.WinterIsActive;
 
         return factors;

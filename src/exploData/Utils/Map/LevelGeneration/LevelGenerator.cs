@@ -9,7 +9,7 @@ namespace LevelGeneration
         public static ETerrainType[][,] GenerateMap(ScenarioData properties, string seed, Location[] holes, out bool[][,] mapFloorSolid, out Location baseLocation, out List<Room> rooms, out Dictionary<Vector3Int, int> resourcesDensity, out AnomalyData[] anomalies)
         {
             baseLocation = new Location(int.MaxValue, int.MaxValue, 0);
-            UnityEngine.Random.InitState(seed.GetHashCode());
+            UnityEngine.Random.InitState(seed.GetStableHashCode());
             rooms = new List<Room>();
             resourcesDensity = new Dictionary<Vector3Int, int>();
             if (properties.levelGeneratorData.generatorType == LevelGeneratorData.EGeneratorType.Random)
@@ -2012,7 +2012,7 @@ namespace LevelGeneration
         public static Location[] GenerateHoles(LevelGeneratorData levelGeneratorData, string seed)
         {
             UnityEngine.Random.State origState = UnityEngine.Random.state;
-            UnityEngine.Random.InitState((seed.GetHashCode() + "Holes".GetHashCode()));
+            UnityEngine.Random.InitState((seed.GetStableHashCode() + "Holes".GetStableHashCode()));
             List<Location> generatedLocations = new List<Location>();
             List<Vector2Int>[] availableTiles = new List<Vector2Int>[levelGeneratorData.MaxDepth - 1];
             for (int i = 0; i < levelGeneratorData.MaxDepth - 1; i++)

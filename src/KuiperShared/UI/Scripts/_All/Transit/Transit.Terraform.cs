@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class Transit
 {
     // state
-    private static readonly int TerraformSeed = "Terraform".GetHashCode();
+    private static readonly int TerraformSeed = "Terraform".GetStableHashCode();
     private const int TERRAFORM_ROUNDSTOLOOP = 3;
     public static int TerraformRound { get; private set; }
     public static int TerraformLoops { get; private set; }

@@ -6,12 +6,12 @@ using UnityEngine;
 public static partial class Transit
 {
     // state
-    private static readonly int TransitSeed = "Transit".GetHashCode();
+    private static readonly int TransitSeed = "Transit".GetStableHashCode();
     private const int TRANSIT_ROUNDSTOLOOP = 2;
     public static int TransitRound { get; private set; }
     public static int TransitLoops { get; private set; }
     private static int? _transitLastGeneratorHash;
-    private static readonly int TradingSeed = "Trading".GetHashCode();
+    private static readonly int TradingSeed = "Trading".GetStableHashCode();
     private static List<TradingInfo> _tradingInfos;
     private static bool[] _tradingFactors;
     private static Dictionary<EResourceType, TransitCalculatedInfo> _transitCalculatedInfos = new Dictionary<EResourceType, TransitCalculatedInfo>();

@@ -1333,7 +1333,7 @@ public class Tile : MonoBehaviour, ISerializable
         return errorType == EBuildError.None;
     }
     
-    public void Build(BuildingInfo buildingInfo, bool consumeResources, bool allowRecursion = true)
+    public void Build(BuildingInfo buildingInfo, bool consumeResources = true, bool allowRecursion = true)
     {
         BuildingDisplay mainBuildingDisplay = GetBuildingDisplay(buildingInfo.layerType, true);
         mainBuildingDisplay.ToggleBuildTooltip(false);
@@ -2018,7 +2018,7 @@ public class Tile : MonoBehaviour, ISerializable
             }
         }
 
-        if (buildingInfo.uniqueBonusFrom != EBuildingType.Base && !HasBuilding(ELayerType.Surface))
+        if (buildingInfo.uniqueBonusFrom != EUniqueBonusType.None && !HasBuilding(ELayerType.Surface))
         {
             neighborBonus += buildingInfo.progressBonusFromTerrain;
         }

@@ -1,0 +1,8 @@
+public enum EAnomalyState
+{
+    Hidden = 0,
+    Open,
+    InResearch,
+    Closed,
+    None = Hidden
+}

@@ -1,0 +1,6 @@
+public enum EAnomalyType
+{
+    QuarkDeposit,
+    AbandonedBase,
+    UnderMountain
+}

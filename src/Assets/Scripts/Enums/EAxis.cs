@@ -1,0 +1,6 @@
+public enum EAxis
+{
+    X,
+    Y,
+    Z
+}

@@ -1,0 +1,6 @@
+public enum EBonusType
+{
+    None = 0,
+    Production,
+    Happiness
+}

@@ -1,0 +1,8 @@
+// 0 is the normal emotion.
+public enum ECharacterEmotion
+{
+    Agree = 1,
+    Smile,
+    Serious,
+    Talk
+}

@@ -1,0 +1,4 @@
+public enum EComplexity
+{
+    Any = 0
+}

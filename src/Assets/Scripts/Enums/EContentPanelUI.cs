@@ -1,0 +1,11 @@
+public enum EContentPanelUI
+{
+    ResTopLeft,
+    ResTopRight,
+    ResBottom,
+    Colony,
+    Book,
+    NextTurn,
+    Buildings,
+    Terraform
+}

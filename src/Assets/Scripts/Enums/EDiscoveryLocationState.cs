@@ -1,0 +1,4 @@
+public static class EDiscoveryLocationState
+{
+    public const EDiscovery Scouted = EDiscovery.Scanned;
+}

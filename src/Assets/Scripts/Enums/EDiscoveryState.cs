@@ -1,0 +1,4 @@
+public static class EDiscoveryState
+{
+    public const EDiscovery Ghost = EDiscovery.Hidden;
+}

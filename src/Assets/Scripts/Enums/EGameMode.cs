@@ -1,0 +1,7 @@
+public enum EGameMode
+{
+    Scenario,
+    Sandbox,
+    Campaign,
+    FreePlay
+}

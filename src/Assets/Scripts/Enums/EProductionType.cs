@@ -1,0 +1,10 @@
+public enum EProductionType
+{
+    Production = 0,
+    Consumption,
+    Presence,
+    None,
+    Consume = Consumption,
+    Stockpile = Presence,
+    Base = None
+}

@@ -1,0 +1,8 @@
+public enum ESoundType
+{
+    SFX,
+    UI,
+    Music,
+    Ambient,
+    WorldSFX
+}

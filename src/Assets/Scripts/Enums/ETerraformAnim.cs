@@ -1,0 +1,4 @@
+public enum ETerraformAnim
+{
+    None = 0
+}

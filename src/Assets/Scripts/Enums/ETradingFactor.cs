@@ -1,0 +1,5 @@
+public enum ETradingFactor
+{
+    DustStorm,
+    Winter
+}

@@ -1,0 +1,6 @@
+public enum ETradingType
+{
+    All = 0,
+    Buy = 1,
+    Sell = 2
+}

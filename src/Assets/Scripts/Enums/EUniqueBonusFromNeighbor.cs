@@ -1,0 +1,4 @@
+public static class EUniqueBonusFromNeighbor
+{
+    public const EUniqueBonusType None = EUniqueBonusType.None;
+}

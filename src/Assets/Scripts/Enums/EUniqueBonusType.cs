@@ -1,0 +1,5 @@
+public enum EUniqueBonusType
+{
+    None = 0,
+    UniqueTerrain
+}

@@ -1,0 +1,4 @@
+public enum EValue
+{
+    Any = 0
+}

@@ -1,0 +1,7 @@
+// Values index the world SFX sound list of SoundPlayer.
+public enum EWorldSfxType
+{
+    Explosive,
+    FrozenWater,
+    MeltIce
+}

@@ -1,0 +1,6 @@
+public enum ScreenType
+{
+    MainMenu,
+    Game,
+    DailyChallenge
+}

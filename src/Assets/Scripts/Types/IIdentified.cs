@@ -1,0 +1,4 @@
+public interface IIdentified
+{
+    int GetId();
+}

@@ -1,0 +1,4 @@
+public interface ILevelPoolItem
+{
+    void OnDeactivateLPC();
+}

@@ -1,0 +1,5 @@
+public interface ISerializable
+{
+    IData GetState();
+    void SetState(IData data);
+}

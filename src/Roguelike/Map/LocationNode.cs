@@ -1,0 +1,9 @@
+public class LocationNode
+{
+    public Location Location { get; private set; }
+
+    public LocationNode(Location location)
+    {
+        Location = location;
+    }
+}
