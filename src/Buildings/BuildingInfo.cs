@@ -491,7 +491,7 @@ public class BuildingInfo : ScriptableObject, IIdentified
         return IsBuildPossible(tile, terrainType, ref errorType, ref warningType, includeWarnings);
     }
 
-    public bool IsBuildPossible(Tile tile, ETerrainType terrainType, ref Tile.EBuildError errorType, ref Tile.EBuildWarning warningType, bool includeWarnings)
+    public bool IsBuildPossible(Tile tile, ETerrainType terrainType, ref Tile.EBuildError errorType, ref Tile.EBuildWarning warningType, bool includeWarnings = false)
     {
         if ((int)terrainType <= -100)
             terrainType = (ETerrainType)((int)terrainType * -1 - 100);

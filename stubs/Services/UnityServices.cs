@@ -33,7 +33,13 @@ namespace Unity.Services.Core.Environments
 
 namespace Unity.Services.Analytics
 {
-    internal static class NamespaceMarker
+    public class AnalyticsService
     {
+        public static AnalyticsService Instance { get; } = new AnalyticsService();
+
+        public void CustomData(string eventName, System.Collections.Generic.IDictionary<string, object> data)
+        {
+            Debug.Log("Analytics: " + eventName + " (offline stand-in, nothing sent)");
+        }
     }
 }

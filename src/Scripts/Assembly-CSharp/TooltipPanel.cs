@@ -18,7 +18,7 @@ public class TooltipPanel : MonoBehaviour
 
     private string id;
 
-    public void Show(string id, Transform tooltipHolder, Vector2 tooltipPivot, string text, bool displayBackground, Transform specialTooltipHolder = null, bool resetScale = false, float uiScale = 1f)
+    public void Show(string id, Transform tooltipHolder, Vector2 tooltipPivot, string text, bool displayBackground = false, Transform specialTooltipHolder = null, bool resetScale = false, float uiScale = 1f)
     {
         this.id = id;
         if (string.IsNullOrEmpty(text))

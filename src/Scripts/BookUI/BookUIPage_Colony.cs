@@ -70,7 +70,7 @@ public class BookUIPage_Colony:BookUIPage
         }
         //PAGES
         foreach (var tab in tabs)
-            tab.Init(playData, toggleGroup);
+            tab.Init(playData, toggleGroup, null);
         Refresh();
         tabs[0].Select();
     }

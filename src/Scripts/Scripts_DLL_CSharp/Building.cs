@@ -238,7 +238,7 @@ public class Building : IEquatable<Building>, IComparable<Building>, ISerializab
                 }
                 break;
             case EModuleType.WaterSystem:
-                GameManager.Instance.CurrentLevel.GetTile(Location).TryDemolish(ELayerType.Water, GameManager.Instance.CurrentLevel, ignoreIrreplacable: false);
+                GameManager.Instance.CurrentLevel.GetTile(Location).TryDemolish(ELayerType.Water, GameManager.Instance.CurrentLevel);
                 break;
         }
     }

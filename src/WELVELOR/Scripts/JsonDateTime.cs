@@ -4,7 +4,7 @@ using System;
 /// JsonTime struct, can serialize in a json file and be converted to/from a datetime object
 /// </summary>
 [Serializable]
-public struct JsonDateTime
+public struct JsonDateTime : IFormattable
 {
     public long value;
     public static implicit operator DateTime(JsonDateTime jdt)
@@ -15,4 +15,6 @@ public struct JsonDateTime
     {
         return new JsonDateTime { value = dt.ToFileTimeUtc() };
     }
+    public string ToString(string format) => ToString(format, null);
+    public string ToString(string format, IFormatProvider provider) => ((DateTime)this).ToLocalTime().ToString(format, provider);
 }

@@ -94,6 +94,50 @@ namespace UnityEngine
         // No JPEG encoder stands in: the image is given in PNG form.
         public byte[] EncodeToJPG() => EncodeToPNG();
 
+        // Reads an 8-bit PNG (grey, grey+alpha, RGB or RGBA); other data is refused as Unity refuses what it cannot decode.
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 33 || data[0] != 137 || data[1] != 80) return false;
+            int w = ReadBigEndian(data, 16), h = ReadBigEndian(data, 20), colorType = data[25];
+            int channels = colorType == 0 ? 1 : colorType == 2 ? 3 : colorType == 4 ? 2 : colorType == 6 ? 4 : 0;
+            if (data[24] != 8 || channels == 0 || data[28] != 0) return false;
+            MemoryStream idat = new MemoryStream();
+            for (int i = 8; i + 8 <= data.Length; i += 12 + ReadBigEndian(data, i))
+                if (data[i + 4] == 'I' && data[i + 5] == 'D' && data[i + 6] == 'A' && data[i + 7] == 'T') idat.Write(data, i + 8, ReadBigEndian(data, i));
+            idat.Position = 0;
+            MemoryStream raw = new MemoryStream();
+            using (ZLibStream z = new ZLibStream(idat, CompressionMode.Decompress)) z.CopyTo(raw);
+            byte[] bytes = raw.ToArray();
+            int stride = w * channels;
+            if (bytes.Length < h * (stride + 1)) return false;
+            byte[] prev = new byte[stride], row = new byte[stride];
+            width = w;
+            height = h;
+            pixels = new Color[w * h];
+            for (int y = 0; y < h; y++)
+            {
+                int filter = bytes[y * (stride + 1)];
+                for (int i = 0; i < stride; i++)
+                {
+                    int a = i >= channels ? row[i - channels] : 0, b = prev[i], c = i >= channels ? prev[i - channels] : 0;
+                    int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+                    int predictor = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0;
+                    row[i] = (byte)(bytes[y * (stride + 1) + 1 + i] + predictor);
+                }
+                for (int x = 0; x < w; x++)
+                {
+                    int o = x * channels;
+                    byte r = row[o], g = channels >= 3 ? row[o + 1] : r, bl = channels >= 3 ? row[o + 2] : r;
+                    byte al = channels == 4 ? row[o + 3] : channels == 2 ? row[o + 1] : (byte)255;
+                    pixels[(h - 1 - y) * w + x] = new Color32(r, g, bl, al);
+                }
+                (prev, row) = (row, prev);
+            }
+            return true;
+        }
+
+        private static int ReadBigEndian(byte[] b, int offset) => b[offset] << 24 | b[offset + 1] << 16 | b[offset + 2] << 8 | b[offset + 3];
+
         private static void Chunk(Stream s, string type, byte[] data)
         {
             byte[] buffer = new byte[12 + data.Length];

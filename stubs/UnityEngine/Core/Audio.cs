@@ -29,6 +29,10 @@ namespace UnityEngine
             time = 0f;
         }
 
+        public void Pause() => isPlaying = false;
+
+        public void UnPause() => isPlaying = clip != null;
+
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale) { }

@@ -14,6 +14,8 @@ namespace UnityEngine
         internal bool placed;
         internal SceneData sceneRef;
 
+        public int layer { get; set; }
+
         public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, new Type[0]) { }

@@ -24,6 +24,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => downKeys.Contains(key);
 
+        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode key) && GetKeyDown(key);
+
         public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode key) && GetKey(key);
 
         public static bool GetMouseButtonDown(int button) => downButtons.Contains(button);

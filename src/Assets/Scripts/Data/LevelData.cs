@@ -38,7 +38,7 @@ public class LevelData : IData
         return anomalies.Where(a => a.state == EAnomalyState.Open || a.state == EAnomalyState.InResearch).ToList();
     }
 
-    public List<AnomalyData> GetAnomalies(EAnomalyType type, bool isOpen)
+    public List<AnomalyData> GetAnomalies(EAnomalyType type, bool isOpen = true)
     {
         return anomalies.Where(a => a.type == type && (a.state == EAnomalyState.Open || a.state == EAnomalyState.InResearch || !isOpen)).ToList();
     }

@@ -505,7 +505,7 @@ public class PlayData : IData
         return result;
     }
 
-    public List<Building> GetBuildings(EBuildingType buildingType, int minLevel)
+    public List<Building> GetBuildings(EBuildingType buildingType, int minLevel = 0)
     {
         var result = new List<Building>();
         foreach (var building in buildings)

@@ -343,6 +343,13 @@ public class ScenarioData : IData
 
     public bool HasGameplay => levelGeneratorData != null;
 
+    public ScenarioData Copy()
+    {
+        ScenarioData copy = JsonUtility.FromJson<ScenarioData>(JsonUtility.ToJson(this));
+        copy.colonyInfo = colonyInfo;
+        return copy;
+    }
+
     [Serializable]
     public class DesignatedTerraformingArea
     {
@@ -657,7 +664,7 @@ public class ScenarioData : IData
             }
             else if (VictoryType == EVictoryType.Modules && modulesNumGoal > 0)
             {
-                if (playData.GetModulesNum(modulesTypeGoal, onlyBuilt: true) >= modulesNumGoal)
+                if (playData.GetModulesNum(modulesTypeGoal, fullyEnabled: true) >= modulesNumGoal)
                 {
                     return true;
                 }

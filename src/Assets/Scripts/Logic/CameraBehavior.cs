@@ -339,7 +339,7 @@ public class CameraBehavior : MonoBehaviour
         cameraComponent.cullingMask = 63 | layerMask;
     }
 
-    public void MoveToLocAnim(Location location, float speed, Action callback = null, float postDelay = 0f)
+    public void MoveToLocAnim(Location location, float speed = 128f, Action callback = null, float postDelay = 0f, float customDuration = 0f)
     {
         var locPos = new Vector3(location.x*32f, (location.y-location.z*2)*32f, transform.position.z);
 
@@ -359,7 +359,7 @@ public class CameraBehavior : MonoBehaviour
             SetZoomIndex(10000, true);
             Lock();
         }
-        var moveSpeed = (Vector3.Distance(transform.position, locPos) / speed);
+        var moveSpeed = customDuration > 0f ? customDuration : (Vector3.Distance(transform.position, locPos) / speed);
 
         LeanTween.move(gameObject, locPos, moveSpeed).setDelay(delay).setEase(LeanTweenType.easeInOutSine);
         LeanTween.delayedCall(moveSpeed+delay+postDelay, () =>

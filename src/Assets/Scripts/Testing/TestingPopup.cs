@@ -96,7 +96,7 @@ public class TestingPopup : MonoBehaviour
 		EResourceType resourceType2 = (EResourceType)resourceType;
 		if (resourceType2 == EResourceType.Workers)
 		{
-			GameManager.Instance.PlayData.AddPopulation(int.Parse(inputFields[resourceType].text));
+			GameManager.Instance.PlayData.AddPopulation(int.Parse(inputFields[resourceType].text), null);
 		}
 		else if (resourceType2 == EResourceType.Science)
 		{

@@ -121,6 +121,15 @@ namespace GameEvents
                 return true;
             }
 
+            public bool IsFitting(TerraformPatternInfo info)
+            {
+                return info.mainType == terraformType
+                    && info.size >= patternSize.x && info.size <= patternSize.y
+                    && info.mainTypeNum >= mainTypeNum.x && info.mainTypeNum <= mainTypeNum.y
+                    && (info.secondaryType == ETerraformType.None || (secondaryTypesChance > 0 && System.Array.IndexOf(secondaryTypes, info.secondaryType) >= 0))
+                    && (info.uniqueConditionsNum == 0 || (conditionsChance > 0 && info.uniqueConditionsNum >= uniqueConditions.x && info.uniqueConditionsNum <= uniqueConditions.y));
+            }
+
             public bool IsRelevant(int population)
             {
                 throw new System.NotSupportedException();

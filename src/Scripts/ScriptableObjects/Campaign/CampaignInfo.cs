@@ -103,7 +103,7 @@ namespace Campaign
 
             public enum FileType
             {
-                Mission, Email, Chat, VideoBlog, Call, Article, Photo, Postcard, Scene
+                Mission, Email, Chat, VideoBlog, Call, Article, Photo, Postcard, Scene, None = Mission
             }
 
             public bool isOptional; //if true, extra visuals will appear to signify this won't affect campaign progress

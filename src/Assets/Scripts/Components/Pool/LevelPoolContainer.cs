@@ -64,7 +64,7 @@ public class LevelPoolContainer<T> where T : Component
     /// <param name="offset">Local position of the item.</param>
     /// <param name="onGet">An action invoked when item is gotten <see cref="Activate(bool)"/>.</param>
     /// <param name="onSet">An action that is invoked when item is put back to <see cref="Pool"/> via <see cref="Activate(bool)"/>.</param>
-    public void Init(Transform parent, Vector3 offset, Action<T> onGet, Action<T> onSet = null)
+    public void Init(Transform parent, Vector3 offset, Action<T> onGet = null, Action<T> onSet = null)
     {
         this.parent = parent;
         this.offset = offset;

@@ -107,7 +107,7 @@ public static class SoundManager
         soundCoroutines.Clear();
     }
 
-    public static void StopWithFade(this AudioSource soundSource, float fadeTime)
+    public static void StopWithFade(this AudioSource soundSource, float fadeTime = 1f)
     {
         SoundPlayer.Instance.FadeOut(soundSource, fadeTime);
     }

@@ -339,7 +339,7 @@ public class GameInputHandler : MonoBehaviour
             }
             else if (Input.GetKeyDown(KeyCode.F) || Input.GetKeyDown(KeyCode.KeypadPeriod))
             {
-                terraformControllerUi.FlipTerraform(location);
+                terraformControllerUi.FlipTerraform(location, true);
             }
         }
 
@@ -764,7 +764,7 @@ public class GameInputHandler : MonoBehaviour
     {
         if (enter)
         {
-            previewPanel.Show(buildingData, posRect);
+            previewPanel.Show(buildingData, posRect, true);
             ShowUpgradableBuildings(buildingData);
         }
         else

@@ -113,7 +113,7 @@ public class LevelGeneratorData
 
     public float GetMinHolesRadius(int area)
     {
-        return Mathf.Sqrt(area) * minHolesRadiusToMapSide;
+        return (float)Math.Sqrt(area) * minHolesRadiusToMapSide;
     }
 
     public int GetRoomsNumber(int depth, int width, int height)

@@ -442,7 +442,7 @@ public class Tile : MonoBehaviour, ISerializable
         buildingDisplays.Add(layerType, lpc);
     }
     
-    public BuildingDisplay GetBuildingDisplay(ELayerType layerType, bool spawnDisplayIfNeeded)
+    public BuildingDisplay GetBuildingDisplay(ELayerType layerType, bool spawnDisplayIfNeeded = false)
     {
         if (!buildingDisplays.ContainsKey(layerType))
             InitBuildingLPC(layerType);
@@ -1885,7 +1885,7 @@ public class Tile : MonoBehaviour, ISerializable
         if (buildingInfo.type == EBuildingType.Scanner)
         {
             int steps = GetBuilding(buildingInfo.type) == null ? 0 : GameManager.Instance.PlayData.GetScanSteps(Location);
-            scannedLocations = currentLevel.GetScannedLocations(Location, Mathf.Min(steps, 4));
+            scannedLocations = currentLevel.GetScannedLocations(Location, Mathf.Min(steps, 4), 10, 49);
             if (steps < 4)
             {
                 HashSet<Location> rangeLocationsSet = new HashSet<Location>();
@@ -2477,7 +2477,7 @@ public class Tile : MonoBehaviour, ISerializable
         return false;
     }
 
-    public void SetTerrain(ETerrainType newTerrainType, bool forceTerrain, bool affectNeighbors, bool playEffectAnimation, ETerraformAnim terraformAnim = ETerraformAnim.None, Building[] buildingsToSkip = null)
+    public void SetTerrain(ETerrainType newTerrainType, bool forceTerrain, bool affectNeighbors, bool playEffectAnimation = true, ETerraformAnim terraformAnim = ETerraformAnim.None, Building[] buildingsToSkip = null)
     {
         if (newTerrainType == ETerrainType.FloorUndefined)
             newTerrainType = GameManager.Instance.CurrentLevel.HasFloorSolid(Location) ? ETerrainType.FloorSolid : ETerrainType.Floor;
@@ -2675,9 +2675,9 @@ public class Tile : MonoBehaviour, ISerializable
             terrainType = ETerrainType.Floor;
         
         if (terrainType == ETerrainType.Wall || terrainType == ETerrainType.WallSolid)
-            mask = GameManager.Instance.CurrentLevel.GetFullMask(Location, ETerrainType.Wall, ETerrainType.WallSolid, false, false);
+            mask = GameManager.Instance.CurrentLevel.GetFullMask(Location, new[] { ETerrainType.Wall, ETerrainType.WallSolid }, false, false);
         else
-            mask = GameManager.Instance.CurrentLevel.GetFullMask(Location, terrainType, false, false);
+            mask = GameManager.Instance.CurrentLevel.GetFullMask(Location, new[] { terrainType }, false, false);
 
         TerrainInfo terrainInfo = DataManager.Instance.GetTerrainData(terrainType);
         if (Location.z > 0 && terrainInfo.hasSkinCaveInfo)
