@@ -7,6 +7,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static class Program
 {
@@ -164,8 +165,8 @@ public static class Program
 
     private static void PointAtTile(int x, int y)
     {
-        Tile tile = Object.FindObjectsOfType<Tile>().FirstOrDefault(t => t.Location.x == x && t.Location.y == y && t.Location.z == GameManager.Instance.CurrentDepth)
-            ?? throw new ArgumentException($"no tile {x} {y}");
+        Level level = GameManager.Instance.CurrentLevel;
+        Tile tile = level.GetTile(new Location(x, y, level.SelectedDepth)) ?? throw new ArgumentException($"no tile {x} {y}");
         Input.mousePosition = Camera.main.WorldToScreenPoint(tile.transform.position);
     }
 }

@@ -17,6 +17,9 @@ namespace UnityEngine
 
         public static event Action BeforeUpdate;
 
+        // The data assets by name: JsonUtility reads a reference to a UnityEngine.Object written as a name string through it.
+        public static Func<Type, string, Object> FindAsset;
+
         private enum Msg { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy }
 
         private static readonly string[] msgNames = Enum.GetNames(typeof(Msg));
@@ -859,7 +862,7 @@ namespace UnityEngine
         private static Object ObjectPlaceholder(Type type, string fieldName, Component owner, List<Object> chain, int depth)
         {
             bool engineType = type.Namespace != null && (type.Namespace.StartsWith("UnityEngine") || type.Namespace.StartsWith("TMPro"));
-            if (!engineType)
+            if (!engineType && !IsWidget(type))
             {
                 Object placed = typeof(Component).IsAssignableFrom(type) ? FindPlaced(type, owner) : null;
                 if (placed != null) return placed;
@@ -900,6 +903,16 @@ namespace UnityEngine
             }
             asset.name = fieldName;
             return asset;
+        }
+
+        // A game type built on an engine component (ExtendedButton : Button) is a placeholder like the engine's: always new.
+        private static bool IsWidget(Type type)
+        {
+            for (Type t = type.BaseType; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
+            {
+                if (IsStub(t)) return true;
+            }
+            return false;
         }
 
         private static Component AddQuiet(GameObject go, Type type)

@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.Debug: messages to the console (Log to stdout, warnings and errors to stderr).
+// Stand-in for UnityEngine.Debug: messages to the console's error stream, the player's log (standard output holds what the commands print).
 using System;
 
 namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) => Console.Out.WriteLine(message);
+        public static void Log(object message) => Console.Error.WriteLine(message);
 
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 
