@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.JsonUtility: Unity's serialization rules (public or [SerializeField] fields of [Serializable] types, by declared type) on Newtonsoft.Json.
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -160,16 +161,17 @@ namespace UnityEngine
 
         private static object ReadValue(JToken token, Type type, object existing, int depth)
         {
+            if (IsUnityObject(type) && token.Type == JTokenType.String) return Engine.FindAsset?.Invoke(type, (string)token) ?? existing;
             if (IsUnityObject(type) || token.Type == JTokenType.Null) return existing;
             if (IsLeaf(type)) return token.ToObject(type);
             if (IsCollection(type))
             {
                 Type et = ElementType(type);
-                if (!(token is JArray arr) || IsUnityObject(et)) return existing;
+                if (!(token is JArray arr) || (IsUnityObject(et) && arr.Any(t => t.Type != JTokenType.String))) return existing;
                 IList list = type.IsArray ? Array.CreateInstance(et, arr.Count) : (IList)Activator.CreateInstance(type);
                 for (int i = 0; i < arr.Count; i++)
                 {
-                    object item = ReadValue(arr[i], et, IsLeaf(et) ? null : Create(et), depth);
+                    object item = ReadValue(arr[i], et, IsLeaf(et) || IsUnityObject(et) ? null : Create(et), depth);
                     if (type.IsArray) list[i] = item;
                     else list.Add(item);
                 }
