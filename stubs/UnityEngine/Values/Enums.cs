@@ -24,14 +24,12 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum SpriteMeshType
     {
-        FullRect,
-        Tight
+        FullRect
     }
 
     public enum SystemLanguage

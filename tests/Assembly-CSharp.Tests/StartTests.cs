@@ -1,0 +1,56 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public static class Play
+{
+    // Starts the player on a fresh save folder, as `dotnet run --project player` does.
+    public static string Boot()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "mars-tests", Path.GetRandomFileName());
+        Program.Boot(path);
+        return path;
+    }
+
+    public static void Run(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Program.Run(command);
+        }
+    }
+}
+
+public class StartTests
+{
+    [Fact]
+    public void PlayerStartsFromLoaderToTheMainMenu()
+    {
+        Play.Boot();
+
+        string[] texts = Program.Texts();
+        Assert.Contains("versionText: " + Application.version, texts);
+        foreach (string caption in new[] { "Campaign", "Scenario", "Settings", "Credits", "Quit" })
+        {
+            Assert.Contains("Caption: " + caption, texts);
+        }
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.sceneCount);
+        Assert.False(GameLoader.Instance.IsLoading);
+    }
+
+    [Fact]
+    public void DelayToolsCallsBackAtTheEndOfTheFrame()
+    {
+        Play.Boot();
+        int calls = 0;
+
+        DelayTools.Instance.DelayByFrame(() => calls++);
+        Assert.Equal(0, calls);
+        Engine.Frame();
+
+        Assert.Equal(1, calls);
+        Engine.Frames(3);
+        Assert.Equal(1, calls);
+    }
+}
