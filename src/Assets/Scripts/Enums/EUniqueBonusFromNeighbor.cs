@@ -1,4 +1,0 @@
-public static class EUniqueBonusFromNeighbor
-{
-    public const EUniqueBonusType None = EUniqueBonusType.None;
-}
