@@ -17,6 +17,10 @@ public static partial class Scenes
             Set(menu, field, toggle);
         }
 
-        Add<GameManager>("PreviewGameManager", null, true, gm => Set(gm, "isLevelPreview", true));
+        Add<GameManager>("PreviewGameManager", null, true, gm =>
+        {
+            Set(gm, "isLevelPreview", true);
+            gm.shaderController = Add<ShaderController>("ShaderController", gm.transform, true, shader => Set(shader, "fogTextures", new Texture[] { new Texture2D(1, 1) }));
+        });
     }
 }
