@@ -101,7 +101,7 @@ public class TradingView : MonoBehaviour
     public void OnEnable()
     {
         var state = UnityEngine.Random.state;
-        UnityEngine.Random.InitState(playData.header.seed.GetHashCode() + playData.header.turnNumber);
+        UnityEngine.Random.InitState(playData.header.seed.GetStableHashCode() + playData.header.turnNumber);
         RecalculateFactors();
         RecalculateDepots();
         RecalculateOrders();

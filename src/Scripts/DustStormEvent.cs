@@ -26,7 +26,7 @@ public class DustStormEvent : GameEvent
 	{
 		var previousState = UnityEngine.Random.state;
 		maxLocation = playData.scenarioData.levelGeneratorData.MaxLocation;
-		UnityEngine.Random.InitState(playData.header.seed.GetHashCode() / Mathf.Max(1, index + 1));
+		UnityEngine.Random.InitState(playData.header.seed.GetStableHashCode() / Mathf.Max(1, index + 1));
 		this.turnNumber = turnNumber;
 		direction = new Vector2(playData.scenarioData.levelGeneratorData.Width / (float)playData.scenarioData.levelGeneratorData.Height * UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)).normalized;
 		var startPosition = new Location(playData.scenarioData.levelGeneratorData.Width / 2, UnityEngine.Random.Range(1, playData.scenarioData.levelGeneratorData.Height));

@@ -1411,7 +1411,7 @@ public class Level : ISerializable
         if (!playData.scenarioData.HasAttribute(EMapAttribute.DustStorms) || dustStormInfo.storm_expected_duration < 2) return;
 
         UnityEngine.Random.State randomState = UnityEngine.Random.state;
-        UnityEngine.Random.InitState(playData.header.seed.GetHashCode());
+        UnityEngine.Random.InitState(playData.header.seed.GetStableHashCode());
         int stormCount = 0;
         int stormTurn = 0;
         while (stormTurn < turn)
@@ -1440,7 +1440,7 @@ public class Level : ISerializable
 
         if (winterInfo.activeOnStart)
         {
-            UnityEngine.Random.InitState(playData.header.seed.GetHashCode() - 1);
+            UnityEngine.Random.InitState(playData.header.seed.GetStableHashCode() - 1);
             int offset = UnityEngine.Random.Range(-winterInfo.winterStartMaxOffset, winterInfo.winterStartMaxOffset + 1);
             if (turn == winterInfo.winterDuration - winterInfo.winterStartMaxOffset + offset)
             {
@@ -1455,7 +1455,7 @@ public class Level : ISerializable
 
         int cycleNumber = Mathf.Max(1, Mathf.RoundToInt(cycleTurn / (float)winterInfo.fullCycleDuration));
 
-        UnityEngine.Random.InitState(playData.header.seed.GetHashCode() + cycleNumber);
+        UnityEngine.Random.InitState(playData.header.seed.GetStableHashCode() + cycleNumber);
 
         int newOffset = UnityEngine.Random.Range(-winterInfo.winterStartMaxOffset, winterInfo.winterStartMaxOffset + 1);
 
@@ -2137,7 +2137,7 @@ public class Level : ISerializable
         }
 
         UnityEngine.Random.State randomState = UnityEngine.Random.state;
-        UnityEngine.Random.InitState(GameManager.Instance.PlayData.header.seed.GetHashCode() + "DiscoverWaterSources".GetHashCode());
+        UnityEngine.Random.InitState(GameManager.Instance.PlayData.header.seed.GetStableHashCode() + "DiscoverWaterSources".GetStableHashCode());
 
         for (int z = 1; z < Dimension.z; z++)
         {

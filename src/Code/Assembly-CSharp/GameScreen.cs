@@ -68,7 +68,7 @@ public class GameScreen : UIScreen {
 		if (!isMusicPlaying) {
 			isMusicPlaying = true;
 			SoundManager.Play(musicData, SoundPlayer.Instance.musicSource, new List<Coroutine>(),
-				playData.header.seed.GetHashCode());
+				playData.header.seed.GetStableHashCode());
 		}
 
 		if (Config.displayNewTurnTitle) turnTitleDisplay.DisplayTurn(playData.header.turnNumber);

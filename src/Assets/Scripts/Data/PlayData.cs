@@ -660,7 +660,7 @@ public class PlayData : IData
         header.gameMode = gameMode;
 
         var tempRandomSeed = Random.state;
-        Random.InitState(seed.GetHashCode());
+        Random.InitState(seed.GetStableHashCode());
         terraformingData.terraformationState = Random.state;
         Random.state = tempRandomSeed;
         
@@ -2564,7 +2564,7 @@ public class PlayData : IData
             return result.ToArray();
 
         var preStateRandom = Random.state;
-        Random.InitState(header.seed.GetHashCode() + this.colonyLevel * 111111);
+        Random.InitState(header.seed.GetStableHashCode() + this.colonyLevel * 111111);
 
         var uniqSpecs = scenarioData.colonyInfo.GetSpecialists(this.colonyLevel).Where(s => !colonySpecislists.Contains(s.specialty)); // Без специалистов
         var availableSpecs = uniqSpecs.Where(s => !colonySkippedSpecialists.Contains(s.specialty) && (toSkip == null || !HelperTools.Contains(toSkip, s))).ToList(); // Без выпавших специалистов

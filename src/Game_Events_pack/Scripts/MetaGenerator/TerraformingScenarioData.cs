@@ -188,7 +188,7 @@ namespace GameEvents
         {
             //Save old random state
             Random.State oldState = Random.state;
-            Random.InitState(seed.GetHashCode());
+            Random.InitState(seed.GetStableHashCode());
 
             terraformingTurns = new List<int>();
 
