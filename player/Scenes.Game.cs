@@ -1,10 +1,208 @@
-// The "Game" scene, as the player lays it out (see Scenes.cs).
+// The "Game" scene, as the player lays it out (see Scenes.cs): the GameManager with the prefabs it instantiates,
+// the camera rig, the game screen and what hangs on it, and the pools the code asks Pool for, each prefab with the
+// components the code takes from it.
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
 {
     private static void Game()
     {
-        Add<GameManager>("GameManager");
+        // The camera rig: CameraBehavior moves it, the shaker shakes the camera inside it.
+        CameraBehavior cameraBehavior = Add<CameraBehavior>("Main Camera");
+        Camera camera = Add<Camera>("Camera", cameraBehavior.transform);
+        camera.gameObject.AddComponent<EZCameraShake.CameraShaker>();
+        Set(cameraBehavior, "cameraComponent", camera);
+
+        GameManager manager = Add<GameManager>("GameManager");
+        Set(manager, "cameraComponent", camera);
+        Set(manager, "tilePrefab", Prefab<Tile>(tile => Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>())));
+        Set(manager, "linePrefab", Prefab<WorldLine>());
+        Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());
+        Set(manager, "borderTilePrefab", Prefab<SpriteRenderer>());
+        Set(manager, "stormTilePrefab", Prefab<SpriteRenderer>());
+        Set(manager, "hurricanePrefab", Prefab<SpriteRenderer>());
+        manager.landingAnimation = Prefab<LandingAnimation>();
+        manager.shaderController = Add<ShaderController>("ShaderController", manager.transform, true, Shaders);
+        Set(manager, "screenRecorder", Add<ScreenRecorder>("ScreenRecorder", manager.transform, true, recorder =>
+        {
+            recorder.captureWidth = 320;
+            recorder.captureHeight = 180;
+            recorder.format = ScreenRecorder.Format.JPG;
+        }));
+
+        ScreenLoader loader = Add<ScreenLoader>("ScreenLoader");
+        GameScreen screen = Add<GameScreen>("GameScreen", loader.transform);
+        Set(loader, "screens", new UIScreen[] { screen });
+        Set(manager, "gameScreen", screen);
+
+        GameInputHandler input = Add<GameInputHandler>("GameInputHandler", screen.transform);
+        screen.gameInputHandler = input;
+        Set(input, "cameraBehavior", cameraBehavior);
+        MissionDialogue(manager, input);
+        input.terraformControllerUi = Terraforming(screen.transform);
+        input.layerController = Layers(screen.transform);
+        input.depthController = Depth(screen.transform);
+        Set(input, "infoPanel", Add<SelectionPanelUI>("SelectionPanel", screen.transform, true, panel =>
+        {
+            Set(panel, "frameWhiteColors", new[] { Color.white, Color.yellow });
+            Set(panel, "controlModuleColors", new[] { Color.red, Color.yellow, Color.green });
+            Set(panel, "ubArrowIcons", new Sprite[1]);
+            Set(panel, "ubBackColors", new[] { Color.gray, Color.white });
+            Set(panel, "infographicIcons", new Sprite[6]);
+        }));
+        screen.bookView = Book(screen.transform);
+        GameScreenMenus(screen, input);
+        Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
+        screen.eventAnnouncer = Add<Announcer>("Announcer", screen.transform, true, announcer => Set(announcer, "prefab", Prefab<AnnounceUI>(announce =>
+        {
+            Set(announce, "eventIcons", new Sprite[5]);
+            Set(announce, "fillColors", new Color[5]);
+        }).GetComponent<AnnounceUI>()));
+
+        PoolRegister pools = Add<PoolRegister>("PoolRegister");
+        Set(pools, "pools", new[]
+        {
+            Pool("TileTop", FrameAnimationPrefab()),
+            Pool("TileBottom", FrameAnimationPrefab()),
+            Pool("TileBack", Prefab<SpriteRenderer>()),
+            Pool("TileIcon", Prefab<SpriteRenderer>()),
+            Pool("TileIcon2", Prefab<SpriteRenderer>()),
+            Pool("TileOutline", Prefab<SpriteRenderer>()),
+            Pool("TileBigShadow", Prefab<SpriteRenderer>()),
+            Pool("TileCanvas", Prefab<Canvas>()),
+            Pool("TileText", Prefab<TMPro.TextMeshPro>()),
+            Pool("TileTextJumping", Prefab<TMPro.TextMeshPro>()),
+            Pool("TileInfographics", Prefab<TileInfographics>(infographics =>
+            {
+                Set(infographics, "colors", new[] { Color.yellow, Color.green, Color.red, Color.white });
+                Set(infographics, "connectedSprites", new Sprite[5]);
+                Set(infographics, "disconnectedSprites", new Sprite[5]);
+            })),
+            Pool("BuildDisplay", Prefab<BuildingDisplay>()),
+            Pool("Anomaly", Prefab<AnomalyAnimPI>()),
+            Pool("TerraformAnim", Prefab<TerraformAnimPI>()),
+            Pool("TileFX", Prefab<TileFXAnimPI>()),
+            Pool("MigrationShuttle", Prefab<TransitAnimPI_Migration>()),
+            Pool("FallingCargo", Prefab<TransitAnimPI_FallingCargo>()),
+            Pool("FallingTerraform", Prefab<TransitAnimPI_Terraform>()),
+            Pool("TradeShuttle", Prefab<TransitAnimPI_TradeShuttle>()),
+            Pool("BookTrade_Offer", Prefab<BookTradeUI_Offer>()),
+            Pool("TransitFilter", Prefab<ViewPoolToggleUI>(filter =>
+            {
+                ExtendedToggle toggle = Add<ExtendedToggle>("toggle", filter.transform);
+                toggle.onValueChanged.AddPersistentListener(filter.OnToggle);
+                Set(filter, "toggle", toggle);
+                Set(filter, "images", new[] { Add<UnityEngine.UI.Image>("Icon", filter.transform) });
+            })),
+        });
     }
+
+    // The terraforming panel: the receiving slot and the two storage slots, each with its tab and content.
+    private static TerraformingControllerUI Terraforming(Transform parent)
+    {
+        TerraformingControllerUI controller = Add<TerraformingControllerUI>("TerraformingController", parent);
+        TabsManager tabs = Add<TabsManager>("Tabs", controller.transform);
+        TerraformingSlotUI[] slots = Enumerable.Range(0, 3).Select(i => Add<TerraformingSlotUI>($"TerraformingSlot{i}", controller.transform, true, slot =>
+        {
+            Set(slot, "isMainSlot", i == 0);
+            Set(slot, "patternDisplayPrefab", Prefab<PatternDisplayUI>());
+            Set(slot, "stashSprites", new Sprite[2]);
+        })).ToArray();
+        ExtendedToggle[] tabToggles = Children<ExtendedToggle>(tabs.transform, 3);
+        for (int i = 0; i < tabToggles.Length; i++)
+        {
+            int index = i;
+            tabToggles[i].onValueChanged.AddPersistentListener(on => tabs.OnTabChange(index));
+        }
+
+        Set(tabs, "tabToggles", tabToggles);
+        Set(tabs, "appearanceAnimations", tabToggles.Select(tab => tab.gameObject.AddComponent<AppearanceAnimation>()).ToArray());
+        Set(tabs, "content", slots.Select(slot => slot.gameObject).ToArray());
+        Set(controller, "terraformingSlots", slots);
+        Set(controller, "fillColors", new[] { Color.white, Color.white });
+        Set(controller, "terraformIconSprites", new Sprite[1]);
+        Set(controller, "chestSprites", new Sprite[2]);
+        return controller;
+    }
+
+    // The layer toggles, one per ELayerType from Surface to Utility, in one group; each calls OnLayerChange as the scene wired it.
+    private static LayersController Layers(Transform parent)
+    {
+        LayersController layers = Add<LayersController>("Layers", parent);
+        UnityEngine.UI.ToggleGroup group = layers.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+        ExtendedToggle[] toggles = Children<ExtendedToggle>(layers.transform, 5);
+        foreach (ExtendedToggle toggle in toggles)
+        {
+            toggle.isOn = toggle == toggles[0];
+            toggle.group = group;
+            toggle.onValueChanged.AddPersistentListener(on => layers.OnLayerChange(toggle));
+        }
+
+        Set(layers, "layerToggles", toggles);
+        Set(layers, "layerAmbient", new SoundInfo[5]);
+        return layers;
+    }
+
+    private static DepthController Depth(Transform parent)
+    {
+        DepthController depth = Add<DepthController>("Depth", parent);
+        foreach ((string field, bool down) in new[] { ("upButton", false), ("downButton", true) })
+        {
+            ExtendedButton button = Add<ExtendedButton>(field, depth.transform);
+            button.targetRect = (RectTransform)button.transform;
+            button.onClick.AddPersistentListener(() => depth.OnClick(down));
+            Set(depth, field, button);
+        }
+
+        return depth;
+    }
+
+    // The resource bar: one display per resource the colony counts, the turn, and the three trade offer counters.
+    private static ColonyInfoControllerUI ResourcePanel(Transform parent)
+    {
+        ColonyInfoControllerUI panel = Add<ColonyInfoControllerUI>("Resources", parent);
+        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Research };
+        Set(panel, "resourcesDisplay", shown.Select(type => Add<ResourceDisplayUI>(type + "Display", panel.transform, true, display =>
+        {
+            Set(display, "resourceType", type);
+            Set(display, "resourceText", Add<TMPro.TextMeshProUGUI>(type.ToString(), display.transform));
+        })).ToArray());
+        Set(panel, "happinessText", Add<TMPro.TextMeshProUGUI>("happinessText", Add<RectTransform>("Happiness", panel.transform)));
+        Set(panel, "tradeOffersText", Enumerable.Range(0, 3).Select(i => Add<TMPro.TextMeshProUGUI>("TradeOffers", Add<RectTransform>($"TradeOffers{i}", panel.transform))).ToArray());
+        return panel;
+    }
+
+    // The book: the tech tree and trade pages, each behind a tab that the colony's mechanics unlock.
+    private static BookUIView Book(Transform parent)
+    {
+        BookUIView book = Add<BookUIView>("Book", parent, false);
+        BookUITab Tab<T>(EColonyMechanics mechanics) where T : BookUIPage => Add<BookUITab>(typeof(T).Name + "Tab", book.transform, true, tab =>
+        {
+            Set(tab, "page", Add<T>(typeof(T).Name, book.transform));
+            Set(tab, "colonyMechanics", mechanics);
+        });
+        Set(book, "tabs", new[] { Tab<TechTreePopup>(EColonyMechanics.TechTree), Tab<BookUIPageTrade>(EColonyMechanics.TradeBuy), Handbook(Tab<TerraformingHelpUI>(EColonyMechanics.Default)) });
+        return book;
+    }
+
+    // The construction materials step the shader's effect from 1 to 0; the fog cycles through its textures.
+    private static void Shaders(ShaderController shader)
+    {
+        Material[] Steps() => new[] { 1f, 0.5f, 0f }.Select(value =>
+        {
+            Material material = new Material();
+            material.SetFloat("EffectValue", value);
+            return material;
+        }).ToArray();
+        Set(shader, "shrinkMaterials", Steps());
+        Set(shader, "offsetMaterials", Steps());
+        Set(shader, "freeShrinkMaterials", Steps());
+        Set(shader, "freeOffsetMaterials", Steps());
+        Set(shader, "fogTextures", new Texture[] { new Texture2D(1, 1) });
+    }
+
+    private static PoolRegister.PoolInfo Pool(string id, GameObject prefab) => new PoolRegister.PoolInfo { id = id, prefab = prefab };
+
+    private static GameObject FrameAnimationPrefab() => Prefab<FrameAnimation>(animation => Set(animation, "spriteRenderer", animation.gameObject.AddComponent<SpriteRenderer>()));
 }

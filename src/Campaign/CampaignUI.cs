@@ -96,7 +96,7 @@ namespace Campaign {
             chapterDisplayScreen.gameObject.SetActive(false);
             missionSelectionScreen.Init(campaignData, campaignInfo, OnChapterSelected);
             this.campaignData = campaignData;
-            filesView = new List<ViewPoolButtonUI>[campaignInfo.chapters.Length];
+            filesView = new List<ViewPoolButtonUI>[filesHolders.Length];
             profileUI.Init(campaignInfo);
             HelperTools.Set(ESteamAchievement.Complete7CampaignMissions, campaignData.currentMissionIndex);
         }

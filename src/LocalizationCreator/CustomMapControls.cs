@@ -37,6 +37,8 @@ public class CustomMapControls : MonoBehaviour
     {
         get
         {
+            scenarioData ??= referenceScenarioInfo.dataForCloning.Copy();
+            scenarioData.isSandbox = true;
             scenarioData.mapAttributes = mapAttributesController.Attributes;
             return scenarioData;
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Dialogue System's database: actors and conversations read from src/Data/Dialogue.json, and the line (Subtitle) shown from it.
+// Stand-in for the Dialogue System's database: actors and conversations (lines with their sequences) read from src/Data/Dialogue.json, and the line (Subtitle) shown from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,8 @@ namespace PixelCrushers.DialogueSystem
         [JsonProperty] public int ActorID { get; internal set; }
 
         [JsonProperty] internal string text;
+
+        [JsonProperty] internal string sequence;
     }
 
     public class Subtitle

@@ -1,7 +1,8 @@
-// Stand-in for the Dialogue System's DialogueManager and DialogueSystemController: runs a conversation of the database line by line in the dialogue UI.
+// Stand-in for the Dialogue System's DialogueManager and DialogueSystemController: runs a conversation of the database line by line in the dialogue UI, with the lines' SendMessage sequences.
 using System;
 using System.Collections;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem
@@ -73,6 +74,8 @@ namespace PixelCrushers.DialogueSystem
             ui.gameObject.SetActive(true);
             foreach (DialogueEntry entry in conversation.entries)
             {
+                RunSequence(entry.sequence);
+                if (string.IsNullOrEmpty(entry.text)) continue;
                 Subtitle subtitle = new Subtitle(entry);
                 StandardUISubtitlePanel panel = ui.conversationUIElements.PanelFor(DatabaseManager.DefaultDatabase.GetActor(entry.ActorID));
                 panel.ShowSubtitle(subtitle);
@@ -83,6 +86,27 @@ namespace PixelCrushers.DialogueSystem
             }
             running = null;
             ui.gameObject.SetActive(false);
+        }
+
+        // The sequencer's SendMessage(methodName, arg, subject) commands, separated by ';': the method of the object named subject, with arg when it takes one.
+        private static void RunSequence(string sequence)
+        {
+            foreach (string command in (sequence ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                Match m = Regex.Match(command, @"^SendMessage\(\s*(\w+)\s*(?:,\s*([^,)]*?)\s*(?:,\s*([^,)]*?)\s*)?)?\)$");
+                if (!m.Success)
+                {
+                    Debug.LogWarning("Dialogue System: unsupported sequencer command " + command);
+                    continue;
+                }
+                foreach (MonoBehaviour mb in FindObjectsOfType<MonoBehaviour>())
+                {
+                    MethodInfo method = mb.gameObject.name == m.Groups[3].Value ? mb.GetType().GetMethod(m.Groups[1].Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                    if (method == null) continue;
+                    ParameterInfo[] parameters = method.GetParameters();
+                    method.Invoke(mb, parameters.Length == 0 ? null : new[] { Convert.ChangeType(m.Groups[2].Value, parameters[0].ParameterType) });
+                }
+            }
         }
 
         // As the Dialogue System's messages: every active component with a handler of that name gets the line.

@@ -833,7 +833,14 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(Declared))
                 {
-                    if (!IsSerialized(f) || f.GetValue(target) != null) continue;
+                    if (!IsSerialized(f)) continue;
+                    object current = f.GetValue(target);
+                    if (current != null)
+                    {
+                        // A [Serializable] object made by an earlier, reference-less fill still gets its references.
+                        if (references && depth < 8 && IsSerializableClass(current.GetType()) && !IsStub(current.GetType())) FillFields(current, current.GetType(), owner, chain, depth + 1, references);
+                        continue;
+                    }
                     object value = Placeholder(f.FieldType, f.Name, owner, chain, depth, references && chain != null);
                     if (value != null) f.SetValue(target, value);
                 }

@@ -11,6 +11,8 @@ namespace UnityEngine
         private static readonly HashSet<int> queuedClicks = new HashSet<int>();
         private static readonly HashSet<int> downButtons = new HashSet<int>();
         private static readonly HashSet<int> upButtons = new HashSet<int>();
+        private static readonly HashSet<int> heldButtons = new HashSet<int>();
+        private static readonly HashSet<int> queuedReleases = new HashSet<int>();
 
         public static Vector3 mousePosition { get; set; }
 
@@ -19,6 +21,18 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => queuedKeys.Add(key);
 
         public static void ClickMouse(int button) => queuedClicks.Add(button);
+
+        // Host helpers for a drag: the button goes down next frame and stays held until released (up the frame after).
+        public static void HoldMouse(int button)
+        {
+            queuedClicks.Add(button);
+            heldButtons.Add(button);
+        }
+
+        public static void ReleaseMouse(int button)
+        {
+            if (heldButtons.Remove(button)) queuedReleases.Add(button);
+        }
 
         public static bool GetKeyDown(KeyCode key) => downKeys.Contains(key);
 
@@ -53,12 +67,17 @@ namespace UnityEngine
                 downKeys.Add(KeyCode.Mouse0 + button);
             }
             queuedClicks.Clear();
+            upButtons.UnionWith(queuedReleases);
+            queuedReleases.Clear();
         }
 
         internal static void EndFrame()
         {
             upButtons.Clear();
-            foreach (int button in downButtons) upButtons.Add(button);
+            foreach (int button in downButtons)
+            {
+                if (!heldButtons.Contains(button)) upButtons.Add(button);
+            }
             downButtons.Clear();
             downKeys.Clear();
             mouseScrollDelta = default;
@@ -71,6 +90,8 @@ namespace UnityEngine
             queuedClicks.Clear();
             downButtons.Clear();
             upButtons.Clear();
+            heldButtons.Clear();
+            queuedReleases.Clear();
             mousePosition = default;
             mouseScrollDelta = default;
         }

@@ -83,6 +83,10 @@ public class MainMenuScreen : UIScreen
     private ScenarioPanelUI pScenario;
     [SerializeField]
     private SettingsUI pSettings;
+    [SerializeField]
+    private SandboxPanelUI pSandbox;
+    [SerializeField]
+    private CreditsScreenUI pCredits;
 
     private PanelUI activePanel;
 
@@ -189,6 +193,8 @@ public class MainMenuScreen : UIScreen
         bCampaign.interactable = true;
         bScenario.onValueChanged.AddListener((bool b) => SelectPanel(b, true, pScenario));
         bSettings.onValueChanged.AddListener((bool b) => SelectPanel(b, false, pSettings));
+        bSandbox.onValueChanged.AddListener((bool b) => SelectPanel(b, true, pSandbox));
+        bCredits.onValueChanged.AddListener((bool b) => { if (b) pCredits.ShowWithFade(); });
         bQuit.onValueChanged.AddListener((bool b) => QuitGame());
     }
 
@@ -198,9 +204,11 @@ public class MainMenuScreen : UIScreen
         pCampaign.Init();
         pScenario.Init();
         pSettings.Init();
+        pSandbox.Init();
 
         SetConnectedPanels(pCampaign);
         SetConnectedPanels(pScenario);
+        SetConnectedPanels(pSandbox);
 
         pSlots.OnDeleteSlot += (id) => RefreshContinue();
     }

@@ -1,0 +1,123 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The campaign as a new user plays it: a casual campaign in slot 1, the chapter's files, the mission and its story, the prologue.
+public static class CampaignPlay
+{
+    public static string NewCasualCampaign()
+    {
+        string path = Play.Boot();
+        Play.Run("click MainMenuScreen.bCampaign", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew",
+            "call CampaignPanelUI.OnToggleCasualCampaign true", "click CampaignPanelUI.bAction", "frames 60");
+        return path;
+    }
+
+    // Clicks the file (or the mission panel) showing that title, as the player points at it on screen.
+    public static void ClickFile(string title)
+    {
+        ViewPoolButtonUI[] items = Object.FindObjectsOfType<ViewPoolButtonUI>();
+        int index = System.Array.FindIndex(items, item => item.TryGetText(0, out var text) && text.text.Contains(title));
+        Assert.True(index >= 0, "no file " + title);
+        Play.Run($"click ViewPoolButtonUI#{index + 1}.button");
+    }
+
+    // Proceeds through the open dialogue, a click a line, each line typed out first.
+    public static void ProceedToEnd(int lines)
+    {
+        for (int i = 0; i < lines; i++)
+        {
+            Play.Run("frames 200", "call DialogueDisplay.OnProceedClick");
+        }
+    }
+
+    public static Campaign.CampaignData Saved(string path) => JsonUtility.FromJson<Campaign.CampaignData>(File.ReadAllText(Path.Combine(path, "campaign0.json")));
+}
+
+public class CampaignTests : System.IDisposable
+{
+    // The campaign in play is a static of the game: the next test starts without one, as a new process would.
+    public void Dispose() => GameManager.CampaignData = null;
+
+    [Fact]
+    public void NewCasualCampaignOpensTheChaptersAndContinuesFromTheMainMenu()
+    {
+        string path = CampaignPlay.NewCasualCampaign();
+
+        Assert.Equal("Campaign", SceneManager.GetActiveScene().name);
+        Assert.Equal(ECampaign.Casual, CampaignPlay.Saved(path).type);
+        Assert.Contains("captionText: Chapter 1:\n<size=70%>\"Landing\"</size>", Program.Texts());
+        Assert.Contains("tRank: Cadet", Program.Texts());
+
+        Play.Run("call CampaignUI.Exit", "frames 60");
+        Assert.Equal(GameLoader.MAIN_MENU_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Contains(Program.Texts(), text => text.StartsWith("tLastSave: Campaign ["));
+
+        Play.Run("click MainMenuScreen.bContinue", "frames 60", "click ChapterButton.button");
+        Assert.Equal("Campaign", SceneManager.GetActiveScene().name);
+        Assert.Contains("FileTitle: <b>Welcome to the program</b>", Program.Texts());
+    }
+
+    [Fact]
+    public void ChapterFilesOpenInTurnAndTheRankLockedFileStaysLocked()
+    {
+        string path = CampaignPlay.NewCasualCampaign();
+        Play.Run("click ChapterButton.button");
+        Assert.DoesNotContain(Program.Texts(), text => text.Contains("Call:"));
+
+        CampaignPlay.ClickFile("Welcome to the program");
+        Assert.Contains("EmailTitle: Welcome to the program", Program.Texts());
+        Play.Run("click ViewPoolButtonUI.button");
+
+        CampaignPlay.ClickFile("Call: Commander, Engineer");
+        Play.Run("frames 200");
+        Assert.Contains("Subtitle: <b>Engineer:</b>\nCommander? Engineer here. The lander is fuelled and ready.", Program.Texts());
+        CampaignPlay.ProceedToEnd(2);
+        Assert.Contains("Subtitle: <b>Engineer:</b>\nFlat ground and ice nearby. We could not ask for more.", Program.Texts());
+        CampaignPlay.ProceedToEnd(1);
+        Assert.Empty(Object.FindObjectsOfType<Campaign.DialogueDisplay>());
+        Assert.Equal(new[] { 0, 1 }, CampaignPlay.Saved(path).missionData[0].viewedFilesIndexes);
+
+        string[] texts = Program.Texts();
+        foreach (string title in new[] { "Chat: Engineer, Commander", "Ten facts about Mars", "Launch day", "Photo", "Postcard", "Locked: access rank 2 (Officer)" })
+        {
+            Assert.Contains(texts, text => text.StartsWith("FileTitle: ") && text.Contains(title));
+        }
+
+        CampaignPlay.ClickFile("Locked: access rank 2");
+        Assert.Contains("FileTitle: Locked: access rank 2 (Officer)", Program.Texts());
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("EmailTitle: "));
+        Assert.Equal(new[] { 0, 1 }, CampaignPlay.Saved(path).missionData[0].viewedFilesIndexes);
+
+        CampaignPlay.ClickFile("Chat: Engineer, Commander");
+        CampaignPlay.ProceedToEnd(1);
+        Assert.Contains("ChatMessage: Two crates of them. And coffee.", Program.Texts());
+        CampaignPlay.ProceedToEnd(1);
+        CampaignPlay.ClickFile("Postcard");
+        Assert.Contains("PostcardText: Greetings from Earth! We miss you already.", Program.Texts());
+    }
+
+    [Fact]
+    public void PrologueDialogueRunsThroughTheDialogueSystemToItsGameplay()
+    {
+        CampaignPlay.NewCasualCampaign();
+        Play.Run("call CampaignUI.Exit", "frames 60");
+        Campaign.CampaignData campaign = GameManager.CampaignData;
+        ScenarioInfo prologue = DataManager.Instance.GetScenarioInfo("prologue");
+
+        GameLoader.Instance.LoadDialogueFromMenu(() => DialogueLoader.Instance.StartDialogue("Prologue", prologue, campaign));
+        Play.Run("frames 30");
+        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
+        Assert.Contains("Subtitle: Touchdown confirmed. Welcome to Mars, Commander.", Program.Texts());
+        Assert.Contains("nameText: Engineer", Program.Texts());
+        Play.Run("frames 150");
+        Assert.Contains("Subtitle: Thank you. Let's get the base running before the first dust storm.", Program.Texts());
+        Assert.Contains("nameText: Commander", Program.Texts());
+
+        Play.Run("frames 400");
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.Equal("prologue", GameManager.Instance.PlayData.header.scenarioId);
+    }
+}

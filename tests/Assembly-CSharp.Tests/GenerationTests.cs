@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A free-play game started as the scenario panel starts it, and a saved one loaded as the load panel loads it.
+public static class FreePlay
+{
+    public static ScenarioInfo Scenario => DataManager.Instance.GetScenarios(ScenarioInfo.EPlayType.Custom)[0];
+
+    public static string Start(string seed)
+    {
+        string path = Play.Boot();
+        ScenarioInfo scenario = Scenario;
+        GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.StartNewGame(scenario.dataForCloning.Copy(), seed, false, "0", EGameMode.Scenario, scenario.id));
+        Engine.Frames(30);
+        return path;
+    }
+
+    public static void Load(string path, EGameMode mode, string slot)
+    {
+        Program.Boot(path);
+        GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.SetState(SaveLoad.LoadGame(mode, slot)));
+        Engine.Frames(30);
+    }
+}
+
+public class GenerationTests
+{
+    [Fact]
+    public void SameSeedMakesTheSameMapAnotherSeedAnother()
+    {
+        ETerrainType[][] first = Map("RED SANDS");
+        LevelGeneratorData data = GameManager.Instance.ScenarioData.levelGeneratorData;
+
+        foreach (ETerrainType terrain in new[] { ETerrainType.Mineral, ETerrainType.Geothermal, ETerrainType.Wasteland, ETerrainType.Sand, ETerrainType.Canyon, ETerrainType.Mountain })
+        {
+            Assert.Equal(data.GetTerrainNumber(terrain), first[0].Count(t => t == terrain));
+        }
+        Assert.Equal(data.GetTerrainNumber(ETerrainType.Water), first[0].Count(t => t == ETerrainType.Water || t == ETerrainType.Ice));
+        Assert.Equal(first, Map("RED SANDS"));
+        Assert.NotEqual(first, Map("BLUE ICE"));
+    }
+
+    [Fact]
+    public void UndergroundRoomsAreJoinedByPaths()
+    {
+        FreePlay.Start("RED SANDS");
+        Level level = GameManager.Instance.CurrentLevel;
+        Assert.True(level.Dimension.z > 1);
+
+        for (int z = 1; z < level.Dimension.z; z++)
+        {
+            List<Location> openings = GameManager.Instance.PlayData.levelData.holes.Where(h => h.z == z - 1).Select(h => new Location(h.x, h.y, z)).ToList();
+            Assert.NotEmpty(openings);
+            HashSet<Location> reached = new HashSet<Location> { openings[0] };
+            Queue<Location> open = new Queue<Location>(reached);
+            while (open.Count > 0)
+            {
+                foreach (Location next in open.Dequeue().GetCrossNeighbors(level.Dimension))
+                {
+                    if (level.GetTile(next).TerrainType != ETerrainType.WallSolid && reached.Add(next))
+                    {
+                        open.Enqueue(next);
+                    }
+                }
+            }
+
+            Assert.All(openings, o => Assert.Contains(o, reached));
+            Assert.All(Tiles(level, z).Where(t => t.TerrainType == ETerrainType.Floor), t => Assert.Contains(t.Location, reached));
+        }
+    }
+
+    [Fact]
+    public void BuildingsGetPowerAndWaterThroughTheNetworks()
+    {
+        FreePlay.Start("RED SANDS");
+        PlayData playData = GameManager.Instance.PlayData;
+        Level level = GameManager.Instance.CurrentLevel;
+        Location home = playData.GetBuildings(EBuildingType.Base)[0].Location;
+        ETerrainType[] buildable = { ETerrainType.Ground, ETerrainType.Sand, ETerrainType.Wasteland };
+        Tile[] line = new[] { (1, 0), (-1, 0), (0, 1), (0, -1) }
+            .Select(d => Enumerable.Range(1, 3).Select(i => level.GetTile(new Location(home.x + d.Item1 * i, home.y + d.Item2 * i, 0))).ToArray())
+            .First(tiles => tiles.All(tile => tile != null && buildable.Contains(tile.TerrainType) && !tile.HasBuilding()));
+        Tile near = line[0], gap = line[1], far = line[2];
+
+        near.Build(DataManager.Instance.GetBuildingInfo(EBuildingType.Windmill));
+        far.Build(DataManager.Instance.GetBuildingInfo(EBuildingType.House));
+        playData.UpdateColony();
+        Building windmill = near.GetBuilding(EBuildingType.Windmill), house = far.GetBuilding(EBuildingType.House);
+        Assert.False(windmill.HasPenalty(Building.EPenalty.NoWires));
+        Assert.True(house.HasPenalty(Building.EPenalty.NoWires));
+        Assert.True(house.HasPenalty(Building.EPenalty.NoPipes));
+
+        gap.Build(DataManager.Instance.GetBuildingInfo(EBuildingType.PowerLine));
+        playData.UpdateColony();
+        Assert.False(house.HasPenalty(Building.EPenalty.NoWires));
+        Assert.True(house.HasPenalty(Building.EPenalty.NoPipes));
+
+        near.Build(DataManager.Instance.GetBuildingInfo(EBuildingType.WaterPipe));
+        gap.Build(DataManager.Instance.GetBuildingInfo(EBuildingType.WaterPipe));
+        playData.UpdateColony();
+        Assert.False(house.HasPenalty(Building.EPenalty.NoPipes));
+    }
+
+    private static ETerrainType[][] Map(string seed)
+    {
+        FreePlay.Start(seed);
+        Level level = GameManager.Instance.CurrentLevel;
+        return Enumerable.Range(0, level.Dimension.z).Select(z => Tiles(level, z).Select(t => t.TerrainType).ToArray()).ToArray();
+    }
+
+    private static IEnumerable<Tile> Tiles(Level level, int z)
+    {
+        for (int x = 0; x < level.Dimension.x; x++)
+        {
+            for (int y = 0; y < level.Dimension.y; y++)
+            {
+                yield return level.GetTile(new Location(x, y, z));
+            }
+        }
+    }
+}
