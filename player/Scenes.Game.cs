@@ -23,6 +23,9 @@ public static partial class Scenes
         Set(manager, "stormTilePrefab", Prefab<SpriteRenderer>());
         Set(manager, "hurricanePrefab", Prefab<SpriteRenderer>());
         manager.landingAnimation = Prefab<LandingAnimation>();
+        int penalties = System.Enum.GetValues(typeof(Building.EPenalty)).Length - 1;
+        Set(manager, "penaltyIcons", new Sprite[penalties]);
+        Set(manager, "conditionIcons", new Sprite[penalties]);
         manager.shaderController = Add<ShaderController>("ShaderController", manager.transform, true, Shaders);
         Set(manager, "screenRecorder", Add<ScreenRecorder>("ScreenRecorder", manager.transform, true, recorder =>
         {

@@ -27,8 +27,8 @@ public static partial class Scenes
         Set(menu, "pSlots", Add<SlotsPanelUI>("Slots", menu.transform, false, slots =>
         {
             Set(slots, "slotItemPrefab", Add<SlotItemUI>("SlotItem", slots.transform, false, item => Set(item, "campaignInfo", Asset<Campaign.CampaignInfo>("Campaign"))));
-            Set(slots, "startNew", Add<ExtendedButton>("startNew", slots.transform, true, button => button.onClick.AddListener(slots.OnStartButton)));
-            Set(slots, "loadButton", Add<ExtendedButton>("loadButton", slots.transform, true, button => button.onClick.AddListener(slots.OnLoadButton)));
+            Set(slots, "startNew", Add<ExtendedButton>("startNew", slots.transform, true, button => button.onClick.AddPersistentListener(slots.OnStartButton)));
+            Set(slots, "loadButton", Add<ExtendedButton>("loadButton", slots.transform, true, button => button.onClick.AddPersistentListener(slots.OnLoadButton)));
         }));
         Set(menu, "pScenario", ScenarioPanel(menu.transform));
         Set(menu, "pSandbox", Add<SandboxPanelUI>("Sandbox", menu.transform, false, panel => Set(panel, "customMapControls",

@@ -43,6 +43,11 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // Everything is destroyed as Unity destroys it (OnDisable, OnDestroy), so statics the game keeps are let go.
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (!go.destroyed && go.transform.parent == null) Guard(() => DestroyNow(go));
+            }
             foreach (GameObject go in objects)
             {
                 go.destroyed = true;
@@ -107,12 +112,12 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        // As in Unity, a behaviour enabled during this pass gets the message from the next one.
         private static void Each(Msg msg)
         {
-            int count = behaviours.Count;
-            for (int i = 0; i < count; i++)
+            MonoBehaviour[] due = behaviours.FindAll(b => b.started && b.enabledCalled && !b.destroyed).ToArray();
+            foreach (MonoBehaviour b in due)
             {
-                MonoBehaviour b = behaviours[i];
                 if (b.started && b.enabledCalled && !b.destroyed) Send(b, msg);
             }
         }

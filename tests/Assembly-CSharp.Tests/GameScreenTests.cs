@@ -1,0 +1,153 @@
+using System.Linq;
+using System.Reflection;
+using AeLa.EasyFeedback;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class GameScreenTests
+{
+    // A free-play sandbox game in the first slot, started from the main menu, past its loading screen.
+    public static void StartSandbox()
+    {
+        Play.Boot();
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew", "click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
+    }
+
+    private static object Field(object owner, string field)
+    {
+        for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                return f.GetValue(owner);
+            }
+        }
+        return null;
+    }
+
+    [Fact]
+    public void SandboxStartsFromTheMenuWithoutWinOrLose()
+    {
+        StartSandbox();
+
+        PlayData playData = GameManager.Instance.PlayData;
+        Assert.Equal((EGameMode.Sandbox, "freeplay", true), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox));
+        Assert.False(playData.CheckWinCondition() || playData.CheckLoseCondition(out _));
+        Assert.Contains("Money: 2000", Program.Texts());
+    }
+
+    [Fact]
+    public void EscapeMenuContinuesOpensSettingsRestartsQuitsAndAbandons()
+    {
+        StartSandbox();
+        Play.Run("frames 200", "key Escape");
+        Assert.True(SaveLoad.HasSaveGame(EGameMode.Sandbox, "0"));
+        Assert.Contains("Caption: Abandon game", Program.Texts());
+        Play.Run("call EscapeMenuUI.Settings");
+        Assert.NotNull(Object.FindObjectOfType<SettingsUI>());
+        Assert.DoesNotContain("Caption: Abandon game", Program.Texts());
+        Play.Run("key Escape");
+        Assert.Null(Object.FindObjectOfType<SettingsUI>());
+        Play.Run("call EscapeMenuUI.Continue");
+        Assert.Null(Object.FindObjectOfType<EscapeMenuUI>());
+
+        GameManager first = GameManager.Instance;
+        Play.Run("key Escape", "call EscapeMenuUI.RestartGame", "frames 30", "key Space", "frames 100");
+        Assert.NotSame(first, GameManager.Instance);
+        Assert.Equal(1, GameManager.Instance.PlayData.header.turnNumber);
+        Play.Run("key Escape", "call EscapeMenuUI.Quit", "frames 100");
+        Assert.Contains("Caption: Sandbox", Program.Texts());
+        Assert.True(SaveLoad.HasSaveGame(EGameMode.Sandbox, "0"));
+
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.loadButton", "frames 30", "key Space", "frames 100");
+        Play.Run("key Escape", "call EscapeMenuUI.AbandonGame", "frames 100");
+        Assert.Contains("Caption: Sandbox", Program.Texts());
+        Assert.False(SaveLoad.HasSaveGame(EGameMode.Sandbox, "0"));
+    }
+
+    // The terrains a table shows: each column's head tile names its terrain in its tooltip.
+    private static string[] TableShows(string table) => Object.FindObjectsOfType<HandbookTileUI>().Where(tile => tile.transform.parent.name == table)
+        .Select(tile => (string)Field(Field(tile, "tooltipArea"), "tooltipMessage") ?? "").ToArray();
+
+    [Fact]
+    public void HandbookListsTheTerrains()
+    {
+        StartSandbox();
+        Object.FindObjectOfType<BookUIView>(true).ToggleOpen(2);
+        Play.Run("frames 2");
+
+        Assert.Contains("TextMeshProUGUI0: Underground terraforming", Program.Texts());
+        string[] shown = TableShows("SurfaceTable");
+        Assert.All(DataManager.Instance.terrainData.Where(t => t.isGround && !t.hideInTerraformingHandbook), terrain => Assert.Contains(shown, tip => tip.StartsWith($"<color=yellow>{terrain.Title}</color>")));
+
+        Object.FindObjectsOfType<ViewPoolToggleUI>().First(item => item.TryGetText(0, out var text) && text.text == "Underground terraforming").SetToggle(true);
+        Play.Run("frames 2");
+        Assert.Empty(TableShows("SurfaceTable"));
+        shown = TableShows("UndergroundTable");
+        Assert.All(DataManager.Instance.terrainData.Where(t => t.isUnderground && !t.hideInTerraformingHandbook), terrain => Assert.Contains(shown, tip => tip.StartsWith($"<color=yellow>{terrain.Title}</color>")));
+    }
+
+    [Fact]
+    public void LayersDepthAndCameraChangeWhatTheScreenShows()
+    {
+        StartSandbox();
+        LayersController layers = Object.FindObjectOfType<LayersController>();
+        Renderer terrain = (Renderer)Field(GameManager.Instance.CurrentLevel.GetTile(new Location(5, 5, 0)), "terrainRenderer");
+        Play.Run("call LayersController.ChangeLayer 1");
+        Assert.Equal(ELayerType.Energy, layers.SelectedLayer);
+        Assert.Same(Field(layers, "grayscaleMaterial"), terrain.materials[0]);
+        Play.Run("call LayersController.ChangeLayer 0");
+        Assert.Same(Field(layers, "emptyMaterial"), terrain.materials[0]);
+
+        CameraBehavior camera = Object.FindObjectOfType<CameraBehavior>();
+        Vector3 start = camera.transform.position;
+        Input.mousePosition = new Vector3(500f, 500f);
+        Input.HoldMouse(0);
+        Play.Run("frames 1");
+        Input.mousePosition = new Vector3(600f, 500f);
+        Play.Run("frames 1");
+        Input.ReleaseMouse(0);
+        Play.Run("frames 1");
+        Assert.True(camera.transform.position.x < start.x);
+
+        GameObject ui = (GameObject)Field(GameManager.Instance, "uiHolder");
+        Play.Run("key F9");
+        Assert.False(ui.activeSelf);
+        Play.Run("key F9", "key F10", "frames 60");
+        Assert.True(ui.activeSelf);
+        Assert.Equal(GameManager.Instance.PlayData.baseBuilding.Location.x * 32f, camera.transform.position.x);
+    }
+
+    [Fact]
+    public void EndingATurnTicksTheSmallObjective()
+    {
+        StartSandbox();
+        Play.Run("frames 150");
+        Assert.Contains("Goal0: End a turn [0/1]", Program.Texts());
+        Play.Run("call GameScreen.NextTurn", "frames 300");
+        Assert.Contains("Goal0: <s>End a turn [1/1]</s>", Program.Texts());
+        Assert.Equal(1, GameManager.Instance.PlayData.tutorialSectionNumber);
+
+        ControlsTutorial controls = Object.FindObjectOfType<ControlsTutorial>(true);
+        controls.Show();
+        Play.Run("frames 2");
+        Assert.Contains("descriptionText: Drag the map with the left or middle mouse button.", Program.Texts());
+        Play.Run("call ControlsTutorial.OnProceedClick", "call ControlsTutorial.OnProceedClick", "call ControlsTutorial.OnProceedClick", "frames 60");
+        Assert.Null(Object.FindObjectOfType<ControlsTutorial>());
+    }
+
+    [Fact]
+    public void FeedbackReportCarriesTheSaves()
+    {
+        StartSandbox();
+        Play.Run("frames 200");
+        FeedbackForm form = Object.FindObjectOfType<FeedbackForm>();
+        GameManager.Instance.AttachSavefileToFeedbackForm(form);
+
+        Assert.Equal(4, form.CurrentReport.Attachments.Count);
+        Assert.All(form.CurrentReport.Attachments.Skip(2), file => Assert.NotEmpty(file.data));
+        Assert.Contains(form.CurrentReport.Attachments, file => file.name.StartsWith("old_gameSandbox0"));
+    }
+}
