@@ -95,7 +95,7 @@ public static class Program
             .Concat(Object.FindObjectsOfType<Text>().Where(t => t.enabled && !string.IsNullOrWhiteSpace(t.text)).Select(t => $"{t.gameObject.name}: {t.text}")).ToArray();
     }
 
-    // "Type.member" or "Type#2.member": the member of the n-th active object of that type.
+    // "Type.member" or "Type#2.member": the member of the n-th active object of that type ("field[1]": an item of an array field).
     private static (object target, string member) Find(string path)
     {
         string[] parts = path.Split('.', 2);
@@ -116,21 +116,26 @@ public static class Program
     private static void Click(string path)
     {
         (object target, string member) = Find(path);
+        string[] fieldAndIndex = member.TrimEnd(']').Split('[');
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo field = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            FieldInfo field = t.GetField(fieldAndIndex[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
             if (field == null)
             {
                 continue;
             }
 
-            switch (field.GetValue(target))
+            object value = field.GetValue(target);
+            switch (fieldAndIndex.Length > 1 ? ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])] : value)
             {
                 case Button button:
                     button.Press();
                     return;
                 case Toggle toggle:
                     toggle.Click();
+                    return;
+                case ViewPoolButtonUI item:
+                    item.Button.Press();
                     return;
                 default:
                     throw new ArgumentException($"{path} is not a Button or a Toggle");
@@ -167,6 +172,6 @@ public static class Program
     {
         Level level = GameManager.Instance.CurrentLevel;
         Tile tile = level.GetTile(new Location(x, y, level.SelectedDepth)) ?? throw new ArgumentException($"no tile {x} {y}");
-        Input.mousePosition = Camera.main.WorldToScreenPoint(tile.transform.position);
+        Input.mousePosition = Camera.main.WorldToScreenPoint(tile.transform.position + Tile.TILE_HALF);
     }
 }

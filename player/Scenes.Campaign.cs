@@ -43,7 +43,7 @@ public static partial class Scenes
         {
             ViewPoolButtonUI popup = Add<ViewPoolButtonUI>(field, ui.transform, false);
             ViewItem(popup, images, texts, Add<ExtendedButton>("Close", popup.transform));
-            popup.Button.onClick.AddListener(() =>
+            popup.Button.onClick.AddPersistentListener(() =>
             {
                 popup.gameObject.SetActive(false);
                 chapter.SetActive(true);
@@ -87,6 +87,15 @@ public static partial class Scenes
         Set(manager, "dialogueBridges", new[] { bridge });
     }
 
+    // The victory dialog that ends a mission, with its buttons and the pool of its scenario item.
+    private static void VictoryDialog(GameManager manager, Transform parent)
+    {
+        VictoryModalDialog victory = Add<VictoryModalDialog>("VictoryDialog", parent, false);
+        Set(victory, "buttons", Children<ExtendedButton>(victory.transform, 3));
+        Set(manager, "victoryDialogue", victory);
+        Set(Add<PoolRegister>("VictoryPool", parent), "pools", new[] { Pool("ModalDialog_ScenarioVictory", Prefab<ModalDialogViewItem>()) });
+    }
+
     // A ViewPoolItemUI with its images and named texts; its button, when given, is on the same object.
     private static void ViewItem(ViewPoolButtonUI item, int images, string[] texts, ExtendedButton button = null)
     {
@@ -98,17 +107,19 @@ public static partial class Scenes
         }
     }
 
-    // A dialogue display: its speakers share the display's typewriter, which types into the subtitle text.
+    // A dialogue display: its speakers share the display's typewriter, which types into the subtitle text (a chat has none).
     private static DialogueDisplay Display(string name, Transform parent, GameObject mainPanel, FileType type, int speakers, bool subtitle = true)
     {
         DialogueDisplay display = Add<DialogueDisplay>(name, parent, false);
         Set(display, "type", type);
         Set(display, "mainPanel", mainPanel);
-        Typewriter typewriter = subtitle ? Add<TextMeshProUGUI>("Subtitle", display.transform).gameObject.AddComponent<Typewriter>() : null;
+        Typewriter typewriter = null;
         if (subtitle)
         {
+            typewriter = Add<TextMeshProUGUI>("Subtitle", display.transform).gameObject.AddComponent<Typewriter>();
             Set(display, "typewriterEffect", typewriter);
         }
+
         Set(display, "uiSpeakers", Enumerable.Range(0, speakers).Select(i => Add<DialogueSpeakerUI>($"Speaker{i}", display.transform, true, speaker =>
         {
             Set(speaker, "images", Children<Image>(speaker.transform, 5));
@@ -155,7 +166,7 @@ public static partial class Scenes
             actor.gameObject.AddComponent<StoryCharacterDisplay>();
         })).ToArray());
         ExtendedButton skip = Add<ExtendedButton>("skipButton", chat.transform);
-        skip.onClick.AddListener(loader.SkipStory);
+        skip.onClick.AddPersistentListener(loader.SkipStory);
         Set(chat, "skipButton", skip);
         loader.voiceChatDisplay = chat;
     }

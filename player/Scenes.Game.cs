@@ -20,8 +20,6 @@ public static partial class Scenes
         Set(manager, "linePrefab", Prefab<WorldLine>());
         Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());
         Set(manager, "borderTilePrefab", Prefab<SpriteRenderer>());
-        Set(manager, "stormTilePrefab", Prefab<SpriteRenderer>());
-        Set(manager, "hurricanePrefab", Prefab<SpriteRenderer>());
         manager.landingAnimation = Prefab<LandingAnimation>();
         int penalties = System.Enum.GetValues(typeof(Building.EPenalty)).Length - 1;
         Set(manager, "penaltyIcons", new Sprite[penalties]);
@@ -43,7 +41,8 @@ public static partial class Scenes
         screen.gameInputHandler = input;
         Set(input, "cameraBehavior", cameraBehavior);
         MissionDialogue(manager, input);
-        input.terraformControllerUi = Terraforming(screen.transform);
+        VictoryDialog(manager, screen.transform);
+        input.terraformControllerUi = Terraforming(screen);
         input.layerController = Layers(screen.transform);
         input.depthController = Depth(screen.transform);
         Set(input, "infoPanel", Add<SelectionPanelUI>("SelectionPanel", screen.transform, true, panel =>
@@ -54,6 +53,7 @@ public static partial class Scenes
             Set(panel, "ubBackColors", new[] { Color.gray, Color.white });
             Set(panel, "infographicIcons", new Sprite[6]);
         }));
+        Buildings(screen, (SelectionPanelUI)FieldOf(input, "infoPanel"));
         screen.bookView = Book(screen.transform);
         GameScreenMenus(screen, input);
         Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
@@ -62,6 +62,7 @@ public static partial class Scenes
             Set(announce, "eventIcons", new Sprite[5]);
             Set(announce, "fillColors", new Color[5]);
         }).GetComponent<AnnounceUI>()));
+        Turn(manager, screen);
 
         PoolRegister pools = Add<PoolRegister>("PoolRegister");
         Set(pools, "pools", new[]
@@ -88,9 +89,10 @@ public static partial class Scenes
             Pool("TileFX", Prefab<TileFXAnimPI>()),
             Pool("MigrationShuttle", Prefab<TransitAnimPI_Migration>()),
             Pool("FallingCargo", Prefab<TransitAnimPI_FallingCargo>()),
-            Pool("FallingTerraform", Prefab<TransitAnimPI_Terraform>()),
+            Pool("FallingTerraform", FallingTerraformPrefab()),
             Pool("TradeShuttle", Prefab<TransitAnimPI_TradeShuttle>()),
-            Pool("BookTrade_Offer", Prefab<BookTradeUI_Offer>()),
+            Pool("BookTrade_Offer", BookTradeOffer()),
+            Pool("TechItemInfo", TechItemInfo()),
             Pool("TransitFilter", Prefab<ViewPoolToggleUI>(filter =>
             {
                 ExtendedToggle toggle = Add<ExtendedToggle>("toggle", filter.transform);
@@ -99,34 +101,6 @@ public static partial class Scenes
                 Set(filter, "images", new[] { Add<UnityEngine.UI.Image>("Icon", filter.transform) });
             })),
         });
-    }
-
-    // The terraforming panel: the receiving slot and the two storage slots, each with its tab and content.
-    private static TerraformingControllerUI Terraforming(Transform parent)
-    {
-        TerraformingControllerUI controller = Add<TerraformingControllerUI>("TerraformingController", parent);
-        TabsManager tabs = Add<TabsManager>("Tabs", controller.transform);
-        TerraformingSlotUI[] slots = Enumerable.Range(0, 3).Select(i => Add<TerraformingSlotUI>($"TerraformingSlot{i}", controller.transform, true, slot =>
-        {
-            Set(slot, "isMainSlot", i == 0);
-            Set(slot, "patternDisplayPrefab", Prefab<PatternDisplayUI>());
-            Set(slot, "stashSprites", new Sprite[2]);
-        })).ToArray();
-        ExtendedToggle[] tabToggles = Children<ExtendedToggle>(tabs.transform, 3);
-        for (int i = 0; i < tabToggles.Length; i++)
-        {
-            int index = i;
-            tabToggles[i].onValueChanged.AddPersistentListener(on => tabs.OnTabChange(index));
-        }
-
-        Set(tabs, "tabToggles", tabToggles);
-        Set(tabs, "appearanceAnimations", tabToggles.Select(tab => tab.gameObject.AddComponent<AppearanceAnimation>()).ToArray());
-        Set(tabs, "content", slots.Select(slot => slot.gameObject).ToArray());
-        Set(controller, "terraformingSlots", slots);
-        Set(controller, "fillColors", new[] { Color.white, Color.white });
-        Set(controller, "terraformIconSprites", new Sprite[1]);
-        Set(controller, "chestSprites", new Sprite[2]);
-        return controller;
     }
 
     // The layer toggles, one per ELayerType from Surface to Utility, in one group; each calls OnLayerChange as the scene wired it.
@@ -174,19 +148,6 @@ public static partial class Scenes
         Set(panel, "happinessText", Add<TMPro.TextMeshProUGUI>("happinessText", Add<RectTransform>("Happiness", panel.transform)));
         Set(panel, "tradeOffersText", Enumerable.Range(0, 3).Select(i => Add<TMPro.TextMeshProUGUI>("TradeOffers", Add<RectTransform>($"TradeOffers{i}", panel.transform))).ToArray());
         return panel;
-    }
-
-    // The book: the tech tree and trade pages, each behind a tab that the colony's mechanics unlock.
-    private static BookUIView Book(Transform parent)
-    {
-        BookUIView book = Add<BookUIView>("Book", parent, false);
-        BookUITab Tab<T>(EColonyMechanics mechanics) where T : BookUIPage => Add<BookUITab>(typeof(T).Name + "Tab", book.transform, true, tab =>
-        {
-            Set(tab, "page", Add<T>(typeof(T).Name, book.transform));
-            Set(tab, "colonyMechanics", mechanics);
-        });
-        Set(book, "tabs", new[] { Tab<TechTreePopup>(EColonyMechanics.TechTree), Tab<BookUIPageTrade>(EColonyMechanics.TradeBuy), Handbook(Tab<TerraformingHelpUI>(EColonyMechanics.Default)) });
-        return book;
     }
 
     // The construction materials step the shader's effect from 1 to 0; the fog cycles through its textures.

@@ -4,7 +4,6 @@ using System.Linq;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -29,6 +28,7 @@ public static partial class Scenes
             Set(slots, "slotItemPrefab", Add<SlotItemUI>("SlotItem", slots.transform, false, item => Set(item, "campaignInfo", Asset<Campaign.CampaignInfo>("Campaign"))));
             Set(slots, "startNew", Add<ExtendedButton>("startNew", slots.transform, true, button => button.onClick.AddPersistentListener(slots.OnStartButton)));
             Set(slots, "loadButton", Add<ExtendedButton>("loadButton", slots.transform, true, button => button.onClick.AddPersistentListener(slots.OnLoadButton)));
+            SaveSlots(slots);
         }));
         Set(menu, "pScenario", ScenarioPanel(menu.transform));
         Set(menu, "pSandbox", Add<SandboxPanelUI>("Sandbox", menu.transform, false, panel => Set(panel, "customMapControls",
@@ -46,6 +46,7 @@ public static partial class Scenes
         Add<GameManager>("PreviewGameManager", null, true, gm =>
         {
             Set(gm, "isLevelPreview", true);
+            PreviewScreen(gm);
             gm.shaderController = Add<ShaderController>("ShaderController", gm.transform, true, shader => Set(shader, "fogTextures", new Texture[] { new Texture2D(1, 1) }));
         });
     }

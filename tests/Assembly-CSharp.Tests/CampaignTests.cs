@@ -29,8 +29,25 @@ public static class CampaignPlay
     {
         for (int i = 0; i < lines; i++)
         {
-            Play.Run("frames 200", "call DialogueDisplay.OnProceedClick");
+            Play.Run("frames 200", "call DialogueDisplay.OnProceedClick", "frames 30");
         }
+    }
+
+    // Starts the chapter's mission from the campaign screen and passes the loading screen.
+    public static void StartMission()
+    {
+        Play.Run("click ChapterButton.button", "click ViewPoolButtonUI.button", "frames 30", "key Space", "frames 100");
+    }
+
+    // The windmill picked in the build panel (what its button does), then a tile next to the Base that takes it clicked.
+    public static void BuildWindmill()
+    {
+        BuildingInfo windmill = DataManager.Instance.GetBuildingInfo(EBuildingType.Windmill);
+        GameInputHandler.Instance.OnBuildingSelect(true, windmill, true);
+        Location hq = GameManager.Instance.PlayData.GetBuildings(EBuildingType.Base)[0].Location;
+        Tile tile = new[] { (1, 0), (-1, 0), (0, 1), (0, -1) }.Select(d => GameManager.Instance.CurrentLevel.GetTile(new Location(hq.x + d.Item1, hq.y + d.Item2, hq.z)))
+            .First(t => t != null && t.IsBuildPossible(windmill, false, false));
+        Play.Run($"tile {tile.Location.x} {tile.Location.y}", "frames 60");
     }
 
     public static Campaign.CampaignData Saved(string path) => JsonUtility.FromJson<Campaign.CampaignData>(File.ReadAllText(Path.Combine(path, "campaign0.json")));
@@ -100,6 +117,62 @@ public class CampaignTests : System.IDisposable
     }
 
     [Fact]
+    public void MissionStartsFromTheChapterAndItsVictoryGivesTheXPBackToTheCampaign()
+    {
+        string path = CampaignPlay.NewCasualCampaign();
+        CampaignPlay.StartMission();
+
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.Equal("prologue", GameManager.Instance.PlayData.header.scenarioId);
+        Assert.Equal(EGameMode.Campaign, GameManager.Instance.PlayData.header.gameMode);
+        Assert.True(CampaignPlay.Saved(path).isMissionActive);
+        Assert.Contains("objectiveText: <b>Objective</b>:\n- Build Windmill <color=green><size=80%>[+100 xp]</size></color>", Program.Texts());
+
+        CampaignPlay.BuildWindmill();
+        Assert.Contains("titleText: Victory", Program.Texts());
+        Assert.Contains(Program.Texts(), text => text.StartsWith("tText: The colony has reached its goal.\n<size=120%><color=green>+100 xp</color></size>"));
+        Assert.Contains("buttonText: <b><u>Proceed</u></b>", Program.Texts());
+        Play.Run("click VictoryModalDialog.buttons[0]", "frames 100");
+
+        Assert.Equal("Campaign", SceneManager.GetActiveScene().name);
+        Campaign.CampaignData saved = CampaignPlay.Saved(path);
+        Assert.Equal(100, saved.missionData[0].mainXP);
+        Assert.Equal(1, saved.currentMissionIndex);
+        Assert.False(saved.isMissionActive);
+        Assert.False(File.Exists(Path.Combine(path, "gameCampaign0.json")));
+        Play.Run("click ChapterButton.button");
+        Assert.Contains("MissionGoals: <sprite name=checkmark> <s>Build Windmill</s> <color=green><size=80%>[+100 xp]</size></color>", Program.Texts());
+        Assert.Contains("StartCaption: Replay", Program.Texts());
+    }
+
+    [Fact]
+    public void MissionStoryPlaysLineByLineWaitsForTheObjectiveAndResumesAfterASave()
+    {
+        CampaignPlay.NewCasualCampaign();
+        CampaignPlay.StartMission();
+        Assert.Contains("Subtitle: Touchdown confirmed. Welcome to Mars, Commander.", Program.Texts());
+        Assert.Contains("SpeakerName: Engineer", Program.Texts());
+
+        CampaignPlay.ProceedToEnd(1);
+        Assert.Contains("Subtitle: Thank you. Let's get the base running before the first dust storm.", Program.Texts());
+        Assert.Contains("SpeakerName: Commander", Program.Texts());
+        CampaignPlay.ProceedToEnd(1);
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("Subtitle: "));
+        Assert.Equal(2, GameManager.Instance.PlayData.storyData.index);
+
+        Play.Run("key Escape", "call EscapeMenuUI.Quit", "frames 60", "click MainMenuScreen.bContinue", "frames 30", "key Space", "frames 100");
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.Equal(2, GameManager.Instance.PlayData.storyData.index);
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("Subtitle: "));
+
+        CampaignPlay.BuildWindmill();
+        Assert.Contains("Subtitle: The colonists are counting on us. Start with power and water.", Program.Texts());
+        CampaignPlay.ProceedToEnd(1);
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("Subtitle: "));
+        Assert.Contains("titleText: Victory", Program.Texts());
+    }
+
+    [Fact]
     public void PrologueDialogueRunsThroughTheDialogueSystemToItsGameplay()
     {
         CampaignPlay.NewCasualCampaign();
@@ -115,6 +188,11 @@ public class CampaignTests : System.IDisposable
         Play.Run("frames 150");
         Assert.Contains("Subtitle: Thank you. Let's get the base running before the first dust storm.", Program.Texts());
         Assert.Contains("nameText: Commander", Program.Texts());
+
+        Play.Run("click VoiceChatDisplay.skipButton");
+        Assert.Contains("descriptionText: Skip the story?", Program.Texts());
+        Play.Run("click ModalDialog.buttons[1]", "frames 30");
+        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
 
         Play.Run("frames 400");
         Assert.Equal("Game", SceneManager.GetActiveScene().name);

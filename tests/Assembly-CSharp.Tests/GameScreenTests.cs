@@ -11,7 +11,9 @@ public class GameScreenTests
     public static void StartSandbox()
     {
         Play.Boot();
-        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew", "click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew");
+        MenuTests.Widget<TMPro.TMP_InputField>("CustomMapControls.seedInputField").text = "RED SANDS";
+        Play.Run("click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
     }
 
     private static object Field(object owner, string field)
@@ -33,7 +35,7 @@ public class GameScreenTests
         StartSandbox();
 
         PlayData playData = GameManager.Instance.PlayData;
-        Assert.Equal((EGameMode.Sandbox, "freeplay", true), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox));
+        Assert.Equal((EGameMode.Sandbox, "freeplay", true, "RED SANDS"), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox, playData.header.seed));
         Assert.False(playData.CheckWinCondition() || playData.CheckLoseCondition(out _));
         Assert.Contains("Money: 2000", Program.Texts());
     }
@@ -45,8 +47,8 @@ public class GameScreenTests
         Play.Run("frames 200", "key Escape");
         Assert.True(SaveLoad.HasSaveGame(EGameMode.Sandbox, "0"));
         Assert.Contains("Caption: Abandon game", Program.Texts());
-        Play.Run("call EscapeMenuUI.Settings");
-        Assert.NotNull(Object.FindObjectOfType<SettingsUI>());
+        Play.Run("call EscapeMenuUI.Settings", "click SettingsUI.toggleLines");
+        Assert.True(Config.showTilesEdges && PlayerPrefs.GetInt("SETTING_LINES") == 1);
         Assert.DoesNotContain("Caption: Abandon game", Program.Texts());
         Play.Run("key Escape");
         Assert.Null(Object.FindObjectOfType<SettingsUI>());
@@ -75,7 +77,8 @@ public class GameScreenTests
     public void HandbookListsTheTerrains()
     {
         StartSandbox();
-        Object.FindObjectOfType<BookUIView>(true).ToggleOpen(2);
+        BookUIView book = Object.FindObjectOfType<BookUIView>(true);
+        book.ToggleOpen(System.Array.FindIndex((BookUITab[])Field(book, "tabs"), tab => tab.Page is TerraformingHelpUI));
         Play.Run("frames 2");
 
         Assert.Contains("TextMeshProUGUI0: Underground terraforming", Program.Texts());
@@ -100,6 +103,8 @@ public class GameScreenTests
         Assert.Same(Field(layers, "grayscaleMaterial"), terrain.materials[0]);
         Play.Run("call LayersController.ChangeLayer 0");
         Assert.Same(Field(layers, "emptyMaterial"), terrain.materials[0]);
+        Play.Run("call DepthController.OnClick true");
+        Assert.Equal(GameManager.Instance.CurrentLevel.GetMaxDiscoveredDepth(true), GameManager.Instance.CurrentLevel.SelectedDepth);
 
         CameraBehavior camera = Object.FindObjectOfType<CameraBehavior>();
         Vector3 start = camera.transform.position;
@@ -111,6 +116,13 @@ public class GameScreenTests
         Input.ReleaseMouse(0);
         Play.Run("frames 1");
         Assert.True(camera.transform.position.x < start.x);
+        Camera lens = (Camera)Field(camera, "cameraComponent");
+        float size = lens.orthographicSize;
+        Input.mouseScrollDelta = new Vector2(0f, 1f);
+        Play.Run("frames 60");
+        Assert.True(lens.orthographicSize < size);
+        Play.Run("key Minus", "frames 60");
+        Assert.Equal(size, lens.orthographicSize);
 
         GameObject ui = (GameObject)Field(GameManager.Instance, "uiHolder");
         Play.Run("key F9");
@@ -126,7 +138,9 @@ public class GameScreenTests
         StartSandbox();
         Play.Run("frames 150");
         Assert.Contains("Goal0: End a turn [0/1]", Program.Texts());
-        Play.Run("call GameScreen.NextTurn", "frames 300");
+        Play.Run("call GameScreen.NextTurn");
+        ((ViewPoolButtonUI[])Field(Object.FindObjectOfType<MigrationPopup>(), "buttonUIs"))[0].Button.Press();
+        Play.Run("frames 300");
         Assert.Contains("Goal0: <s>End a turn [1/1]</s>", Program.Texts());
         Assert.Equal(1, GameManager.Instance.PlayData.tutorialSectionNumber);
 

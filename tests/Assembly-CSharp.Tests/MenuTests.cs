@@ -50,8 +50,9 @@ public class MenuTests
             Widget<TMP_Dropdown>("SettingsUI.dropdownResolutions").value = 0;
             Widget<Slider>("SettingsUI.musicSlider").value = 10;
             Widget<Slider>("SettingsUI.masterSlider").value = 0;
+            Play.Run("call SettingsUI.ToggleDebug true");
 
-            Assert.True(Config.showTilesEdges && Config.moveCameraOnScreenEdges && !Config.pixelPerfectCamera);
+            Assert.True(Config.showTilesEdges && Config.moveCameraOnScreenEdges && !Config.pixelPerfectCamera && GameManager.debugMode);
             Assert.Equal((0, false, 1280), (QualitySettings.vSyncCount, Screen.fullScreen, Screen.width));
             Assert.Equal(972f, UnityEngine.Object.FindObjectOfType<CanvasScaler>().referenceResolution.y);
             AudioMixer mixer = Widget<AudioMixer>("SettingsUI.master");
@@ -63,13 +64,13 @@ public class MenuTests
             Program.Boot(path);
             Play.Run("click MainMenuScreen.bSettings");
             Assert.Contains("Caption: 设置", Program.Texts());
-            Assert.True(Widget<Toggle>("SettingsUI.toggleLines").isOn && Config.showTilesEdges && !Config.pixelPerfectCamera);
+            Assert.True(Widget<Toggle>("SettingsUI.toggleLines").isOn && Config.showTilesEdges && !Config.pixelPerfectCamera && GameManager.debugMode);
             Assert.Equal((10f, 0, 1280), (Widget<Slider>("SettingsUI.musicSlider").value, QualitySettings.vSyncCount, Screen.width));
             Assert.Equal(("zh", 0), (PlayerPrefs.GetString("SETTING_LANGUAGE"), PlayerPrefs.GetInt("SETTING_GUI_SCALE")));
         }
         finally
         {
-            Play.Run("call SettingsUI.SetLanguage en");
+            Play.Run("call SettingsUI.SetLanguage en", "call SettingsUI.ToggleDebug false");
             Screen.SetResolution(1920, 1080, true);
         }
     }
@@ -117,6 +118,7 @@ public class MenuTests
         probe.Stop();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
+        string redirect = UnityWebRequest.RedirectHost;
         UnityWebRequest.RedirectHost = $"http://127.0.0.1:{port}";
         try
         {
@@ -144,7 +146,7 @@ public class MenuTests
         }
         finally
         {
-            UnityWebRequest.RedirectHost = null;
+            UnityWebRequest.RedirectHost = redirect;
         }
     }
 

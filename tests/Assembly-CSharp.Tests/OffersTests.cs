@@ -18,11 +18,14 @@ public class OffersTests
     {
         FreePlay.Start("RED SANDS");
         PlayData playData = GameManager.Instance.PlayData;
+        // as a new turn refreshes them, the 6th with 60 inhabitants
         playData.scenarioData.tradingScenario.TryRefresh(6, 60);
 
         string[] offers = Offers(playData, "RED SANDS");
-        Assert.Contains(offers, o => o.StartsWith("trade"));
-        Assert.Contains(offers, o => o.StartsWith("terraform"));
+        GameEvents.TradingScenarioData.GeneratorTrade generator = playData.scenarioData.tradingScenario.GetRelevantGeneratorTrade(60);
+        Assert.NotEmpty(Transit.TransitOpenOffers);
+        Assert.All(Transit.TransitOpenOffers, o => Assert.Contains(o.resources[0].type, (o.tradingType == ETradingType.Buy ? generator.rangesBuy : generator.rangesSell).Select(r => r.value1)));
+        Assert.NotEmpty(Transit.TerraformOpenOffers);
         Assert.Equal(offers, Offers(playData, "RED SANDS"));
         Assert.NotEqual(offers, Offers(playData, "BLUE ICE"));
     }

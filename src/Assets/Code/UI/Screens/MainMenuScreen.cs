@@ -309,7 +309,7 @@ public class MainMenuScreen : UIScreen
                 Campaign.CampaignData campaignData = SaveLoad.LoadCampaign(slot.ToString());
                 tLastSave.text = $"{HelperTools.Localize("CAMPAIGN")} [{campaignData.dateTime.ToString("dd MMMM yyyy")} {campaignData.dateTime:HH:mm}]";
             }
-            else if (mode == EGameMode.FreePlay)
+            else if (mode == pScenario.GameMode)
             {
                 var header = LoadSlotPlayHeader(mode, slot.ToString()).header;
                 tLastSave.text = $"{HelperTools.Localize("FREEPLAY")} [{header.dateTime.ToString("dd MMMM yyyy")} {header.dateTime:HH:mm}]";
