@@ -16,14 +16,15 @@ public static partial class Scenes
             Set(tab, "page", page);
             Set(tab, "colonyMechanics", mechanics);
         });
-        BookUITab[] sideTabs = new BookUITab[2];
+        BookUIPage_Colony colony = Add<BookUIPage_Colony>("BookUIPage_Colony", book.transform);
         Set(book, "tabs", new[]
         {
-            Tab(Colony(book.transform, sideTabs), EColonyMechanics.Default),
+            Tab(colony, EColonyMechanics.Default),
             Tab(TechTree(book.transform), EColonyMechanics.TechTree),
             Tab(Trade(book.transform), EColonyMechanics.TradeBuy),
             Handbook(Tab(Add<TerraformingHelpUI>("TerraformingHelpUI", book.transform), EColonyMechanics.Default)),
         });
+        BookUITab[] sideTabs = Colony(colony);
         Set(book, "sideTabs", sideTabs);
 
         GameScreen screen = parent.GetComponent<GameScreen>();
@@ -38,10 +39,9 @@ public static partial class Scenes
         return book;
     }
 
-    // The colony page: its loans and parties sub-pages hold one inactive item each, which the page copies per loan and party.
-    private static BookUIPage_Colony Colony(Transform parent, BookUITab[] sideTabs)
+    // The colony page's loans and parties tabs (the book's side tabs); their pages hold one inactive item each, copied per loan and party.
+    private static BookUITab[] Colony(BookUIPage_Colony colony)
     {
-        BookUIPage_Colony colony = Add<BookUIPage_Colony>("BookUIPage_Colony", parent);
         BookUIPage loans = Add<BookUIPage>("Loans", colony.transform);
         BookUIPage parties = Add<BookUIPage>("Parties", colony.transform);
         Set(colony, "loanItem", Add<BookColonyUI_Loan>("Loan", loans.transform, false));
@@ -51,8 +51,7 @@ public static partial class Scenes
             Set(tab, "page", page);
             Set(tab, "colonyMechanics", mechanics);
         });
-        sideTabs[0] = Tab(loans, EColonyMechanics.Loans);
-        sideTabs[1] = Tab(parties, EColonyMechanics.Parties);
+        BookUITab[] sideTabs = { Tab(loans, EColonyMechanics.Loans), Tab(parties, EColonyMechanics.Parties) };
         Set(colony, "tabs", sideTabs);
         Set(colony, "toggleGroup", colony.gameObject.AddComponent<ToggleGroup>());
         Set(colony, "timelineBlockPrefab", Prefab<TimelineBlock>(block =>
@@ -61,7 +60,7 @@ public static partial class Scenes
             Set(block, "text", text);
             Set(block, "link", text.gameObject.AddComponent<TextLinkTooltip>());
         }));
-        return colony;
+        return sideTabs;
     }
 
     // The tech tree: a node per technology (its toggle on the node, in one group), the learn button, the science panel.
@@ -133,6 +132,32 @@ public static partial class Scenes
         Set(offer, "button", Add<ExtendedButton>("button", offer.transform));
         Set(offer, "imsMood", Children<Image>(offer.transform, 4));
         Set(offer, "backSprites", new[] { new Sprite(), new Sprite(), new Sprite() });
+    });
+
+    // The cargo a bought offer drops on a trade platform; its frames are blank but for the closed box it leaves there.
+    private static GameObject FallingCargoPrefab() => Prefab<TransitAnimPI_FallingCargo>(cargo =>
+    {
+        foreach (string part in new[] { "Parachute", "Cargo" })
+        {
+            SpriteRenderer renderer = Add<SpriteRenderer>(part, cargo.transform);
+            Set(cargo, "sr" + part, renderer);
+            Set(cargo, "fa" + part, renderer.gameObject.AddComponent<FrameAnimation>());
+        }
+        Set(cargo, "spCargoClose", new[] { new Sprite() });
+        Set(cargo, "tResourceIcons", Add<TextMeshPro>("tResourceIcons", cargo.transform));
+        Set(cargo, "audioSource", cargo.gameObject.AddComponent<AudioSource>());
+        Set(cargo, "fallingOffset", new Vector3(0f, 10f, 0f));
+        Set(cargo, "fallingTime", 2f);
+    });
+
+    // The shuttle that lifts a sold offer off a trade platform with a shuttle; its frames are blank.
+    private static GameObject TradeShuttlePrefab() => Prefab<TransitAnimPI_TradeShuttle>(ship =>
+    {
+        Set(ship, "srShip", ship.gameObject.AddComponent<SpriteRenderer>());
+        Set(ship, "faShip", ship.gameObject.AddComponent<FrameAnimation>());
+        Set(ship, "audioSource", ship.gameObject.AddComponent<AudioSource>());
+        Set(ship, "animInfo", new[] { ScriptableObject.CreateInstance<SpaceShipAnimInfo>() });
+        Set(ship, "flyOffset", new Vector3(0f, 10f, 0f));
     });
 
     // What a technology unlocks, listed under the tree when it is selected.

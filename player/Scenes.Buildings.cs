@@ -113,12 +113,19 @@ public static partial class Scenes
         Set(panel, "areaOffsetControlsUI", offset);
     }
 
-    // A pool item of the selection panel: its images and texts as children.
+    // A pool item of the selection panel: its images and texts as children, the texts named after it.
     private static T Item<T>(string name, Transform parent, int images, int texts) where T : ViewPoolItemUI
     {
         T item = Add<T>(name, parent);
         Set(item, "images", Children<Image>(item.transform, images));
-        Set(item, "texts", Children<TextMeshProUGUI>(item.transform, texts));
+        Set(item, "texts", Enumerable.Range(0, texts).Select(i => Add<TextMeshProUGUI>(name, item.transform)).ToArray());
         return item;
+    }
+
+    // A building's display (the "BuildDisplay" pool): the sprites its half-power and switched-off states loop.
+    private static void StatusSprites(BuildingDisplay display)
+    {
+        Set(display, "halfEnabledSprites", new[] { new Sprite() });
+        Set(display, "disabledSprites", new[] { new Sprite() });
     }
 }

@@ -131,7 +131,7 @@ public static partial class Scenes
         return display;
     }
 
-    // Serialized fields the scene leaves empty ("None" in the inspector): filled now, then emptied.
+    // Serialized fields the scene leaves empty ("None" in the inspector): the others filled now, from what the scene holds so far.
     private static void Leave(Component component, params string[] fields)
     {
         Engine.Fill(component);

@@ -40,8 +40,6 @@ public static partial class Scenes
         GameInputHandler input = Add<GameInputHandler>("GameInputHandler", screen.transform);
         screen.gameInputHandler = input;
         Set(input, "cameraBehavior", cameraBehavior);
-        MissionDialogue(manager, input);
-        VictoryDialog(manager, screen.transform);
         input.terraformControllerUi = Terraforming(screen);
         input.layerController = Layers(screen.transform);
         input.depthController = Depth(screen.transform);
@@ -56,6 +54,8 @@ public static partial class Scenes
         Buildings(screen, (SelectionPanelUI)FieldOf(input, "infoPanel"));
         screen.bookView = Book(screen.transform);
         GameScreenMenus(screen, input);
+        MissionDialogue(manager, input);
+        VictoryDialog(manager, screen.transform);
         Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
         screen.eventAnnouncer = Add<Announcer>("Announcer", screen.transform, true, announcer => Set(announcer, "prefab", Prefab<AnnounceUI>(announce =>
         {
@@ -83,14 +83,14 @@ public static partial class Scenes
                 Set(infographics, "connectedSprites", new Sprite[5]);
                 Set(infographics, "disconnectedSprites", new Sprite[5]);
             })),
-            Pool("BuildDisplay", Prefab<BuildingDisplay>()),
+            Pool("BuildDisplay", Prefab<BuildingDisplay>(StatusSprites)),
             Pool("Anomaly", Prefab<AnomalyAnimPI>()),
             Pool("TerraformAnim", Prefab<TerraformAnimPI>()),
             Pool("TileFX", Prefab<TileFXAnimPI>()),
-            Pool("MigrationShuttle", Prefab<TransitAnimPI_Migration>()),
-            Pool("FallingCargo", Prefab<TransitAnimPI_FallingCargo>()),
+            Pool("MigrationShuttle", MigrationShuttlePrefab()),
+            Pool("FallingCargo", FallingCargoPrefab()),
             Pool("FallingTerraform", FallingTerraformPrefab()),
-            Pool("TradeShuttle", Prefab<TransitAnimPI_TradeShuttle>()),
+            Pool("TradeShuttle", TradeShuttlePrefab()),
             Pool("BookTrade_Offer", BookTradeOffer()),
             Pool("TechItemInfo", TechItemInfo()),
             Pool("TransitFilter", Prefab<ViewPoolToggleUI>(filter =>
@@ -139,7 +139,7 @@ public static partial class Scenes
     private static ColonyInfoControllerUI ResourcePanel(Transform parent)
     {
         ColonyInfoControllerUI panel = Add<ColonyInfoControllerUI>("Resources", parent);
-        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Research };
+        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Research, EResourceType.TerraTech };
         Set(panel, "resourcesDisplay", shown.Select(type => Add<ResourceDisplayUI>(type + "Display", panel.transform, true, display =>
         {
             Set(display, "resourceType", type);

@@ -34,7 +34,7 @@ public static partial class Scenes
         Set(menu, "pSandbox", Add<SandboxPanelUI>("Sandbox", menu.transform, false, panel => Set(panel, "customMapControls",
             Add<CustomMapControls>("CustomMapControls", panel.transform, true, controls => Set(controls, "referenceScenarioInfo", Asset<ScenarioInfo>("Freeplay"))))));
         Set(menu, "pSettings", SettingsPanel(menu.transform, scaler));
-        Set(menu, "pCredits", Credits(menu));
+        Credits(menu);
         Add<SocialMediaManager>("SocialMediaManager", menu.transform);
         Add<TextMeshProUGUI>("Links", menu.transform, true, text =>
         {
@@ -139,18 +139,20 @@ public static partial class Scenes
         return tab;
     }
 
-    private static CreditsScreenUI Credits(MainMenuScreen menu)
+    // The credits: bCredits shows them as the scene wired it (the toggle sets the screen active), and they scroll on enable.
+    private static void Credits(MainMenuScreen menu)
     {
         CreditsScreenUI credits = Add<CreditsScreenUI>("Credits", menu.transform, false);
         RectTransform content = Add<RectTransform>("Content", credits.transform);
         content.sizeDelta = new Vector2(1920f, 500f);
         Caption(content, "CREDITS_TITLE");
+        ExtendedToggle toggle = (ExtendedToggle)FieldOf(menu, "bCredits");
+        toggle.onValueChanged.AddPersistentListener(credits.gameObject.SetActive);
         ExtendedButton back = Add<ExtendedButton>("backButton", credits.transform);
-        back.onClick.AddPersistentListener(() => credits.gameObject.SetActive(false));
-        back.onClick.AddPersistentListener(() => ((Toggle)FieldOf(menu, "bCredits")).isOn = false);
+        back.onClick.AddPersistentListener(() => toggle.isOn = false);
         Set(credits, "contentHolder", content);
         Set(credits, "backButton", back);
-        return credits;
+        Set(credits, "autoPlayScroll", true);
     }
 
     private static void Subscription(Transform parent)

@@ -107,6 +107,7 @@ public static partial class Scenes
         TransitUIView view = Add<TransitUIView>("TransitView", parent);
         TransitUIPageTerraform page = Add<TransitUIPageTerraform>("PageTerraform", view.transform);
         Set(view, "pageTerraform", page);
+        Set(view, "testIFTurn", Add<TMP_InputField>("testIFTurn", Add<RectTransform>("Test", view.transform)));
         Set(page, "rtFilters", Add<RectTransform>("Filters", page.transform));
         ToggleGroup filters = page.gameObject.AddComponent<ToggleGroup>();
         filters.allowSwitchOff = true;

@@ -1,5 +1,6 @@
 // The end of the turn in the "Game" scene (see Scenes.Game.cs): the next-turn button in its content panel, the
-// migration and colony level-up popups, the pool of the anomalies' dialog items, the dust storm's prefabs.
+// migration and colony level-up popups, the animations of the resources and of the migration shuttle, the pool of the
+// anomalies' dialog items, the dust storm's prefabs.
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -48,6 +49,8 @@ public static partial class Scenes
         // The items of the anomalies' dialog (the victory dialog is laid out in Scenes.Campaign.cs).
         Set(Add<PoolRegister>("ModalDialogViewPool", screen.transform), "pools", new[] { Pool("ModalDialogView", Prefab<ModalDialogViewItem>()) });
 
+        screen.animationController = ResourceAnimations(screen);
+
         Set(manager, "stormTilePrefab", Prefab<StormTile>(tile =>
         {
             foreach (string field in new[] { "shadowRenderer", "dustRenderer", "fxRenderer" })
@@ -68,6 +71,36 @@ public static partial class Scenes
             Set(hurricane, "transparentAlphaValue", 0.3f);
         }));
     }
+
+    // Income and losses fly to, or fall from, the resource bar's display of each resource (the bar itself for those it does not show).
+    private static AnimationsController ResourceAnimations(GameScreen screen)
+    {
+        AnimationsController animations = Add<AnimationsController>("Animations", screen.transform);
+        Set(animations, "animationsHolder", animations.transform);
+        Set(animations, "resourceIconPrefab", Prefab<ResourceAnimation>(icon =>
+        {
+            Set(icon, "scaleAnimation", icon.gameObject.AddComponent<AppearanceAnimation>());
+            Set(icon, "spriteImage", icon.gameObject.AddComponent<Image>());
+        }));
+        ColonyInfoControllerUI bar = (ColonyInfoControllerUI)FieldOf(screen, "resourcePanelUI");
+        ResourceDisplayUI[] displays = (ResourceDisplayUI[])FieldOf(bar, "resourcesDisplay");
+        Transform[] targets = System.Enum.GetValues(typeof(EResourceType)).Cast<EResourceType>()
+            .Select(type => displays.FirstOrDefault(d => (EResourceType)FieldOf(d, "resourceType") == type)?.transform ?? bar.transform).ToArray();
+        Set(animations, "resourceDestinations", targets);
+        Set(animations, "resourceScaleAnimations", targets.Select(t => t == bar.transform ? null : t.gameObject.AddComponent<SpringScaleAnimation>()).ToArray());
+        Set(animations, "resourceDecayingAnimations", targets.Select(t => Add<DecayAnimation>("Decay", t, true, decay => decay.gameObject.AddComponent<Image>().sprite = new Sprite())).ToArray());
+        return animations;
+    }
+
+    // The shuttle that brings colonists to a trade platform; its frames are blank.
+    private static GameObject MigrationShuttlePrefab() => Prefab<TransitAnimPI_Migration>(ship =>
+    {
+        Set(ship, "srShip", ship.gameObject.AddComponent<SpriteRenderer>());
+        Set(ship, "faShip", ship.gameObject.AddComponent<FrameAnimation>());
+        Set(ship, "audioSource", ship.gameObject.AddComponent<AudioSource>());
+        Set(ship, "animInfo", new[] { ScriptableObject.CreateInstance<SpaceShipAnimInfo>() });
+        Set(ship, "flyOffset", new Vector3(0f, 10f, 0f));
+    });
 
     private static T PopupItem<T>(string name, Transform parent, int texts, int images) where T : ViewPoolItemUI
     {

@@ -1,33 +1,256 @@
-using System.IO;
 using System.Linq;
-using System.Text;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
+// Buildings in a started free-play game ("RED SANDS": the Base at 4,6; ground at 4,7 and row 9; sand at 5,6; ice at 3,6),
+// placed, demolished, duplicated and operated through the build panel, the tiles and the selection panel.
 public class BuildingTests
 {
-    [Fact]
-    public void Explore()
+    private static PlayData Data => GameManager.Instance.PlayData;
+
+    private static (int metal, int glass) Paid => (Data.GetResourceValue(EResourceType.Metal), Data.GetResourceValue(EResourceType.Glass));
+
+    private static Tile TileAt(int x, int y, int z = 0) => GameManager.Instance.CurrentLevel.GetTile(new Location(x, y, z));
+
+    private static Building Surface(int x, int y) => TileAt(x, y).GetBuildingDisplay(ELayerType.Surface)?.Building;
+
+    private static object Field(object owner, string field)
     {
-        Play.Boot();
-        Play.Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", "click ViewPoolToggleUI#4.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
-        Play.Run(File.ReadAllLines("/tmp/b11/cmds.txt"));
-        Level level = GameManager.Instance.CurrentLevel;
-        var sb = new StringBuilder();
-        for (int y = level.Dimension.y - 1; y >= 0; y--)
+        for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
         {
-            for (int x = 0; x < level.Dimension.x; x++)
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null)
             {
-                Tile t = level.GetTile(new Location(x, y, 0));
-                sb.Append($"{(int)t.TerrainType,3}{(t.HasBuilding() ? "B" : level.GetDiscoveryState(t.Location).HasFlag(EDiscovery.Open) ? "." : "?")}");
+                return f.GetValue(owner);
             }
-            sb.AppendLine($"   y={y}");
         }
-        foreach (Building b in (System.Collections.Generic.List<Building>)typeof(PlayData).GetField("buildings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(GameManager.Instance.PlayData)) sb.AppendLine($"{b.BuildingInfo.type} {b.Location} en={b.EnabledModifier} pen={string.Join(",", b.GetPenalties())} prod={b.GetProduction(EResourceType.Energy)}");
-        PlayData pd = GameManager.Instance.PlayData;
-        GameInputHandler.Instance.TryGetSelectedTile(out Location sel); sb.AppendLine($"selected {sel} mode {GameInputHandler.Instance.SelectedDisplayMode} mouse {Input.mousePosition} world {UIManager.MouseToWorldPosition} tilepos {level.GetTile(new Location(5,6,0)).transform.position}");
-        foreach (EResourceType r in new[] { EResourceType.Energy, EResourceType.Metal, EResourceType.Water, EResourceType.House }) sb.AppendLine($"{r}: {pd.GetResourceValue(r)} income {pd.GetIncome(r)}");
-        sb.AppendLine(string.Join("\n", Program.Texts()));
-        File.WriteAllText("/tmp/b11/map.txt", sb.ToString());
+        return null;
+    }
+
+    private static void Click(object owner, string toggle)
+    {
+        ((Toggle)Field(owner, toggle)).Click();
+        Play.Run("frames 2");
+    }
+
+    // The building's button in the build panel, its category opened first as the player opens it.
+    private static BuildingButton Button(EBuildingType type)
+    {
+        BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
+        if (!((Toggle[])Field(Object.FindObjectOfType<BuildControllerUI>(), "categoryToggles"))[(int)info.categoryType].isOn)
+        {
+            Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        }
+        return Object.FindObjectsOfType<BuildingButton>().Single(button => button.BuildingInfo == info);
+    }
+
+    // Picks the building, clicks each tile, and puts the building back.
+    private static void Build(EBuildingType type, params (int x, int y)[] tiles)
+    {
+        BuildingButton button = Button(type);
+        Click(button, "buildingToggle");
+        foreach ((int x, int y) in tiles)
+        {
+            Play.Run($"tile {x} {y}");
+        }
+        Click(button, "buildingToggle");
+    }
+
+    private static void PanelButton(string field) => Click(Field(Object.FindObjectOfType<BuildControllerUI>(), field), "buildingToggle");
+
+    [Fact]
+    public void TwoBuildingsOnFittingTilesCostWhatTheyCost()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.House, (4, 7));
+        Build(EBuildingType.Windmill, (5, 6));
+
+        Assert.Equal((200 - 30 - 20, 100 - 10 - 5), Paid);
+        Assert.Contains("Metal: 150", Program.Texts());
+        foreach ((int x, int y, EBuildingType type) in new[] { (4, 7, EBuildingType.House), (5, 6, EBuildingType.Windmill) })
+        {
+            BuildingDisplay display = TileAt(x, y).GetBuildingDisplay(ELayerType.Surface);
+            Assert.Equal(type, display.Building.BuildingInfo.type);
+            Assert.True(display.gameObject.activeInHierarchy && display.CurrentSkin != null);
+            Assert.Single(Data.GetBuildings(type));
+        }
+    }
+
+    [Fact]
+    public void AWrongTileAndAnUnpaidBuildingAreRefusedAndCostNothing()
+    {
+        FreePlay.Start("RED SANDS");
+        Click(Button(EBuildingType.House), "buildingToggle");
+        Play.Run("tile 3 6");
+        Assert.Contains("textField: <color=#ff6464>Wrong terrain</color>", Program.Texts());
+        Assert.False(TileAt(3, 6).HasBuilding());
+        Assert.Equal((200, 100), Paid);
+
+        Play.Run("tile 0 9", "tile 1 9", "tile 2 9", "tile 3 9", "tile 4 9", "tile 5 9");
+        Assert.Equal((20, 40), Paid);
+        Play.Run("tile 6 9");
+        Assert.Contains("textField: <color=#ff6464>Not enough resources</color>", Program.Texts());
+        Assert.False(TileAt(6, 9).HasBuilding());
+        Assert.Equal((20, 40), Paid);
+    }
+
+    [Fact]
+    public void DemolishingOnTheBuildTurnRefundsTheCostLessTheLinesThatStay()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.House, (4, 7));
+        PanelButton("demolishButton");
+        Play.Run("tile 4 7", "frames 60");
+
+        Assert.Equal((200 - 2 - 2, 100), Paid);
+        Assert.Null(Surface(4, 7));
+        Assert.Empty(Data.GetBuildings(EBuildingType.House));
+        Assert.True(TileAt(4, 7).HasBuilding(EBuildingType.PowerLine) && TileAt(4, 7).HasBuilding(EBuildingType.WaterPipe));
+    }
+
+    [Fact]
+    public void DuplicatingATilePicksItsBuildingToBuildAgain()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.House, (4, 7));
+        PanelButton("duplicateButton");
+        Play.Run("tile 4 7");
+        Assert.Equal(EBuildingType.House, GameInputHandler.Instance.SelectedBuilding.type);
+        Assert.True(((Toggle)Field(Button(EBuildingType.House), "buildingToggle")).isOn);
+
+        Play.Run("tile 3 7");
+        Assert.Equal(EBuildingType.House, Surface(3, 7).BuildingInfo.type);
+        Assert.Equal((140, 80), Paid);
+    }
+
+    [Fact]
+    public void SwitchingOffStopsTheProductionAndOnOrHalfPowerBringsItBack()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.Windmill, (5, 6));
+        Play.Run("tile 5 6");
+        int others = Data.GetIncome(EResourceType.Energy) - 4;
+        Assert.Contains("Produces: <sprite name=energy> 4", Program.Texts());
+
+        Play.Run("click SelectionPanelUI.controlTurnOn");
+        Assert.Equal(others, Data.GetIncome(EResourceType.Energy));
+        Assert.Contains("Produces: <sprite name=energy> 0", Program.Texts());
+        Assert.Contains("buildingStateText: Switched off", Program.Texts());
+
+        Play.Run("click SelectionPanelUI.controlTurnOn");
+        Assert.Equal(others + 4, Data.GetIncome(EResourceType.Energy));
+        Assert.Contains("buildingStateText: Working", Program.Texts());
+
+        Play.Run("click SelectionPanelUI.controlHalfMode");
+        Assert.Equal(others + 2, Data.GetIncome(EResourceType.Energy));
+        Assert.Contains("Produces: <sprite name=energy> 2", Program.Texts());
+        Assert.Contains("buildingStateText: Half power", Program.Texts());
+    }
+
+    [Fact]
+    public void AModuleIsInstalledForItsCostAndUninstalledOnTheSameTurnForItsRefund()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.Farm, (4, 5));
+        Play.Run("tile 4 5", "click SelectionPanelUI.moduleToggle");
+        Click(Object.FindObjectsOfType<ViewPoolToggleUI>().Single(item => item.transform.parent.name == "ModulesList"), "toggle");
+        Assert.Contains("modulesCost:  <color=white><sprite name=metal>10</color>,  <color=white><sprite name=glass>5</color>", Program.Texts());
+
+        Play.Run("click SelectionPanelUI.modulesAction");
+        Assert.True(Surface(4, 5).HasModule(EModuleType.ArtificialLight));
+        Assert.Equal((180 - 10, 90 - 5), Paid);
+        Assert.Contains("modulesActionText: Uninstall", Program.Texts());
+
+        Play.Run("click SelectionPanelUI.modulesAction");
+        Assert.False(Surface(4, 5).HasModule());
+        Assert.Equal((180, 90), Paid);
+        Assert.Contains("modulesActionText: Install", Program.Texts());
+    }
+
+    [Fact]
+    public void TheAreaOffsetMovesWhileTheParkStaysInItsAreaAndResets()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.Park, (7, 6));
+        Play.Run("tile 7 6");
+        Building park = Surface(7, 6);
+        Button[] buttons = (Button[])Field(Object.FindObjectOfType<AreaOffsetControlsUI>(), "buttons");
+
+        Play.Run("click AreaOffsetControlsUI.buttons[1]");
+        Assert.Equal(new Location(1, 0, 0), park.AreaOffset);
+        Assert.True(park.IsInAreaEffect(new Location(10, 6, 0)) && !park.IsInAreaEffect(new Location(5, 6, 0)));
+        Play.Run("click AreaOffsetControlsUI.buttons[1]");
+        Assert.Equal(new Location(2, 0, 0), park.AreaOffset);
+        Assert.False(buttons[1].interactable);
+
+        Play.Run("call AreaOffsetControlsUI.ResetOffset");
+        Assert.Equal(Location.Zero, park.AreaOffset);
+        Assert.All(buttons, button => Assert.True(button.interactable));
+
+        Play.Run("click AreaOffsetControlsUI.buttons[3]", "click SelectionPanelUI.controlHalfMode");
+        Assert.Equal(Location.Zero, park.AreaOffset);
+        Assert.Equal(1, park.EffectRadius);
+    }
+
+    // The rules of Tile.IsBuildPossible: the terrain, the layer already taken, the discovery (not for lines) and the depth.
+    [Fact]
+    public void BuildPossibleNeedsAFittingTerrainAFreeLayerAnOpenTileAndAnAllowedDepth()
+    {
+        FreePlay.Start("RED SANDS");
+        BuildingInfo house = DataManager.Instance.GetBuildingInfo(EBuildingType.House);
+        BuildingInfo line = DataManager.Instance.GetBuildingInfo(EBuildingType.PowerLine);
+        Tile.EBuildError Error(Tile tile, BuildingInfo info, bool allowDuplicate = false)
+        {
+            tile.IsBuildPossible(info, false, out Tile.EBuildError error, out _, true, allowDuplicate);
+            return error;
+        }
+
+        Assert.Equal(Tile.EBuildError.None, Error(TileAt(4, 7), house));
+        Assert.Equal(Tile.EBuildError.WrongTerrain, Error(TileAt(3, 6), house));
+        Assert.Equal(Tile.EBuildError.HasBuilding, Error(TileAt(4, 6), house));
+        Assert.Equal(Tile.EBuildError.HasBuilding, Error(TileAt(4, 6), line));
+        Assert.Equal(Tile.EBuildError.None, Error(TileAt(4, 6), line, true));
+        Assert.Equal(Tile.EBuildError.Undiscovered, Error(TileAt(4, 6, 1), house));
+        Assert.Equal(Tile.EBuildError.TooDeep, Error(TileAt(4, 6, 1), line));
+
+        BuildingInfo undergroundOnly = ScriptableObject.CreateInstance<BuildingInfo>();
+        undergroundOnly.maxDepthToBuild = -1;
+        Assert.Equal(new[] { Tile.EBuildError.UndergroundOnly, Tile.EBuildError.None, Tile.EBuildError.TooDeep },
+            new[] { 0, 1, 2 }.Select(depth => { undergroundOnly.IsProperDepth(depth, true, out Tile.EBuildError error); return error; }));
+    }
+
+    // What a building costs on a tile leaves out the line already there; what is left must cover it.
+    [Fact]
+    public void TheCostLeavesOutTheLinesOnTheTileAndMustBeCovered()
+    {
+        FreePlay.Start("RED SANDS");
+        Build(EBuildingType.PowerLine, (7, 6));
+        Build(EBuildingType.House, (0, 9), (1, 9), (2, 9), (3, 9), (4, 9), (5, 9));
+        Assert.Equal((18, 40), Paid);
+
+        BuildingInfo windmill = DataManager.Instance.GetBuildingInfo(EBuildingType.Windmill);
+        Assert.False(TileAt(8, 6).IsBuildPossible(windmill, false, out Tile.EBuildError error, out _, true));
+        Assert.Equal(Tile.EBuildError.NoResources, error);
+        Assert.True(TileAt(7, 6).IsBuildPossible(windmill, false, true));
+
+        Build(EBuildingType.Windmill, (8, 6), (7, 6));
+        Assert.Null(Surface(8, 6));
+        Assert.Equal(EBuildingType.Windmill, Surface(7, 6).BuildingInfo.type);
+        Assert.Equal((0, 35), Paid);
+    }
+
+    // The refund: the cost less the lines the building leaves, whole on the turn it was built, a third later, none for the Base.
+    [Fact]
+    public void TheRefundIsWholeOnTheBuildTurnAThirdLaterAndNoneForTheBase()
+    {
+        FreePlay.Start("RED SANDS");
+        int turn = Data.header.turnNumber;
+        Building House(int built) => new Building(new Location(4, 7, 0), DataManager.Instance.GetBuildingInfo(EBuildingType.House), 1, false, null, null, null, built, 1f);
+
+        Assert.Equal((26, 10), (House(turn).DemolishCost(EResourceType.Metal, false, false, turn), House(turn).DemolishCost(EResourceType.Glass, false, false, turn)));
+        Assert.Equal((9, 3), (House(turn - 1).DemolishCost(EResourceType.Metal, false, false, turn), House(turn - 1).DemolishCost(EResourceType.Glass, false, false, turn)));
+        Assert.Equal(0, Data.baseBuilding.DemolishCost(EResourceType.Metal, false, false, turn));
     }
 }

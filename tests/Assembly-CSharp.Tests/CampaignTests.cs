@@ -39,11 +39,11 @@ public static class CampaignPlay
         Play.Run("click ChapterButton.button", "click ViewPoolButtonUI.button", "frames 30", "key Space", "frames 100");
     }
 
-    // The windmill picked in the build panel (what its button does), then a tile next to the Base that takes it clicked.
+    // The windmill picked in the build panel (the first button of the third category), then a tile next to the Base that takes it.
     public static void BuildWindmill()
     {
         BuildingInfo windmill = DataManager.Instance.GetBuildingInfo(EBuildingType.Windmill);
-        GameInputHandler.Instance.OnBuildingSelect(true, windmill, true);
+        Play.Run("click BuildControllerUI.categoryToggles[2]", "click BuildingButton#3.buildingToggle");
         Location hq = GameManager.Instance.PlayData.GetBuildings(EBuildingType.Base)[0].Location;
         Tile tile = new[] { (1, 0), (-1, 0), (0, 1), (0, -1) }.Select(d => GameManager.Instance.CurrentLevel.GetTile(new Location(hq.x + d.Item1, hq.y + d.Item2, hq.z)))
             .First(t => t != null && t.IsBuildPossible(windmill, false, false));
@@ -180,6 +180,7 @@ public class CampaignTests : System.IDisposable
         Campaign.CampaignData campaign = GameManager.CampaignData;
         ScenarioInfo prologue = DataManager.Instance.GetScenarioInfo("prologue");
 
+        // No menu control loads the prologue (MissionSelectionUI has no click handler): loaded as that handler would load it.
         GameLoader.Instance.LoadDialogueFromMenu(() => DialogueLoader.Instance.StartDialogue("Prologue", prologue, campaign));
         Play.Run("frames 30");
         Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);

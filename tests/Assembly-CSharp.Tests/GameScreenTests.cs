@@ -141,8 +141,7 @@ public class GameScreenTests
         Play.Run("call GameScreen.NextTurn");
         ((ViewPoolButtonUI[])Field(Object.FindObjectOfType<MigrationPopup>(), "buttonUIs"))[0].Button.Press();
         Play.Run("frames 300");
-        Assert.Contains("Goal0: <s>End a turn [1/1]</s>", Program.Texts());
-        Assert.Equal(1, GameManager.Instance.PlayData.tutorialSectionNumber);
+        Assert.Equal((2, 1, false), (GameManager.Instance.PlayData.header.turnNumber, GameManager.Instance.PlayData.tutorialSectionNumber, GameManager.Instance.PlayData.isTutorialActive));
 
         ControlsTutorial controls = Object.FindObjectOfType<ControlsTutorial>(true);
         controls.Show();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking (UnityWebRequest and its handlers): requests really sent with HttpClient, optionally redirected to a local host.
+// Stand-in for UnityEngine.Networking (UnityWebRequest and its handlers): requests really sent with HttpClient, always redirected to a host on this machine.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -37,8 +37,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest
     {
-        // When set (e.g. "http://127.0.0.1:8080"), replaces the scheme, host and port of every request's URL.
-        public static string RedirectHost;
+        // Replaces the scheme, host and port of every request's URL, so that no request leaves this machine:
+        // MARS_WEB_HOST, else a server on this machine's port 8080.
+        public static string RedirectHost = Environment.GetEnvironmentVariable("MARS_WEB_HOST") ?? "http://127.0.0.1:8080";
 
         private static readonly HttpClient client = new HttpClient();
         private readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();

@@ -608,6 +608,7 @@ public class GameManager : MonoBehaviour
         }
 
         playData.levelData = (LevelData)currentLevel.GetState();
+        playData.ColonyRewardApply(this.ScenarioData, this.ScenarioData.colonyInfo.GetLevelInfo(0), new List<ColonyInfo.Specialist>());
 
         UIManager.Instance.SetScreen(ScreenType.Game);
 
@@ -629,8 +630,6 @@ public class GameManager : MonoBehaviour
         BlockUserInteraction = false;
         UIManager.Instance.OnTurnFinished(playData);
         gameScreen.eventAnnouncer.OnTurnStarted(playData.scenarioData, playData);
-
-        playData.ColonyRewardApply(this.ScenarioData, this.ScenarioData.colonyInfo.GetLevelInfo(0), new List<ColonyInfo.Specialist>());
 
         scenarioDataCopy.tradingScenario.TryRefresh(1, 0);
 

@@ -85,8 +85,6 @@ public class MainMenuScreen : UIScreen
     private SettingsUI pSettings;
     [SerializeField]
     private SandboxPanelUI pSandbox;
-    [SerializeField]
-    private CreditsScreenUI pCredits;
 
     private PanelUI activePanel;
 
@@ -194,7 +192,6 @@ public class MainMenuScreen : UIScreen
         bScenario.onValueChanged.AddListener((bool b) => SelectPanel(b, true, pScenario));
         bSettings.onValueChanged.AddListener((bool b) => SelectPanel(b, false, pSettings));
         bSandbox.onValueChanged.AddListener((bool b) => SelectPanel(b, true, pSandbox));
-        bCredits.onValueChanged.AddListener((bool b) => { if (b) pCredits.ShowWithFade(); });
         bQuit.onValueChanged.AddListener((bool b) => QuitGame());
     }
 

@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BookTests
+{
+    // A free-play game started from the main menu, past its loading screen.
+    private static PlayData StartFreePlay()
+    {
+        Play.Boot();
+        Play.Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", "click ViewPoolToggleUI#4.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
+        return GameManager.Instance.PlayData;
+    }
+
+    // The turn ended through the game's own call; no migrants are taken when the migration popup asks.
+    private static void EndTurn(int migrationChoice = 0)
+    {
+        Play.Run("call GameScreen.NextTurn", "frames 60");
+        if (UnityEngine.Object.FindObjectOfType<MigrationPopup>() != null)
+        {
+            Play.Run($"click MigrationPopup.buttonUIs[{migrationChoice}]");
+        }
+        Play.Run("frames 700");
+    }
+
+    // "Type#n" of the active object of that type that matches, as the player's commands name it.
+    private static string Nth<T>(Func<T, bool> match) where T : UnityEngine.Object
+    {
+        return $"{typeof(T).Name}#{Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), item => match(item)) + 1}";
+    }
+
+    // The book's pages: the colony page's loans shortcut opens it; its tabs are the colony, tech tree, trade and handbook.
+    private static void OpenBook(int page)
+    {
+        Play.Run("click GameScreen.loansShortcutButton", $"click BookUITab#{page + 1}.toggle");
+    }
+
+    private static Location FreeTileNearBase(BuildingInfo info)
+    {
+        Level level = GameManager.Instance.CurrentLevel;
+        Location home = GameManager.Instance.PlayData.baseBuilding.Location;
+        return Enumerable.Range(-3, 7).SelectMany(dx => Enumerable.Range(-3, 7).Select(dy => new Location(home.x + dx, home.y + dy, 0)))
+            .First(location => level.GetTile(location)?.IsBuildPossible(info, true, false) ?? false);
+    }
+
+    [Fact]
+    public void ResearchedTechnologyPutsItsBuildingInTheBuildMenu()
+    {
+        PlayData playData = StartFreePlay();
+        EndTurn();
+        EndTurn();
+        Assert.Equal(6, playData.sciencePoints);
+        BuildingInfo depot = DataManager.Instance.GetBuildingInfo(EBuildingType.TradeDepot);
+        Assert.False(GameManager.Instance.IsBuildingAvailable(depot.type));
+
+        OpenBook(1);
+        Play.Run($"click {Nth<UITechnology>(tech => tech.techInfo.id == "trading")}.toggle", "click TechTreePopup.learnButton");
+        Assert.Contains("trading", playData.researchedTech);
+        Assert.Equal(0, playData.sciencePoints);
+
+        Play.Run("key Escape", "click BuildControllerUI.categoryToggles[1]");
+        Location tile = FreeTileNearBase(depot);
+        int metal = playData.GetResourceValue(EResourceType.Metal);
+        Play.Run($"click {Nth<BuildingButton>(button => button.BuildingInfo == depot)}.buildingToggle", $"tile {tile.x} {tile.y}", "frames 3");
+        Assert.True(GameManager.Instance.CurrentLevel.GetTile(tile).HasBuilding(EBuildingType.TradeDepot));
+        Assert.Equal(metal - depot.metalCost, playData.GetResourceValue(EResourceType.Metal));
+    }
+
+    [Fact]
+    public void TechnologyIsLearnedOnlyWithItsPriceInScience()
+    {
+        PlayData playData = StartFreePlay();
+        TechInfo trading = DataManager.Instance.GetTechInfo("trading");
+        OpenBook(1);
+        string node = Nth<UITechnology>(tech => tech.techInfo == trading);
+
+        playData.sciencePoints = trading.unlockPrice - 1;
+        Play.Run($"click {node}.toggle", "click TechTreePopup.learnButton");
+        Assert.DoesNotContain("trading", playData.researchedTech);
+        Assert.Equal(trading.unlockPrice - 1, playData.sciencePoints);
+
+        playData.sciencePoints = trading.unlockPrice + 2;
+        Play.Run($"click {node}.toggle", $"click {node}.toggle", "click TechTreePopup.learnButton");
+        Assert.Contains("trading", playData.researchedTech);
+        Assert.Equal(2, playData.sciencePoints);
+        Assert.True(GameManager.Instance.IsBuildingAvailable(EBuildingType.TradeDepot));
+    }
+
+    [Fact]
+    public void LoanPaysNowAndIsRepaidEachTurn()
+    {
+        PlayData playData = StartFreePlay();
+        PlayData.Loan loan = playData.GetLoan(0);
+        int money = playData.GetResourceValue(EResourceType.Money);
+        Play.Run("click GameScreen.loansShortcutButton", "click BookColonyUI_Loan.button", "key Escape");
+        Assert.True(loan.Active);
+        Assert.Equal(money + 500, playData.GetResourceValue(EResourceType.Money));
+
+        EndTurn();
+        EndTurn();
+        Assert.Equal(money + 500 - 2 * 130, playData.GetResourceValue(EResourceType.Money));
+        Play.Run("click GameScreen.loansShortcutButton");
+        Assert.Contains("tDurationValue: <sprite name=time> 8", Program.Texts());
+        Assert.Contains("tButton: Repay <color=white><sprite name=money> 400", Program.Texts());
+    }
+
+    [Fact]
+    public void LoanIsRepaidOverItsTurnsOrAtOnceForWhatIsLeft()
+    {
+        ColonyInfo.Loan data = new ColonyInfo.Loan { bodyMin = 500, bodyCoef = 10, turns = 10, rate = 0.1f };
+        PlayData.Loan loan = new PlayData.Loan(data);
+        Assert.Equal(500, loan.GetBodyNow(20));
+        Assert.Equal(600, loan.GetBodyNow(60));
+
+        loan.Activate(3, 60, out int body);
+        Assert.Equal(600, body);
+        Assert.Equal(156, loan.GetAmountPerTurn(0));
+        Assert.Equal(1556, loan.GetAmounTotal(0));
+        Assert.Equal(300, loan.GetAmountLeft(8));
+        loan.TryClose(12);
+        Assert.True(loan.Active);
+        loan.TryClose(13);
+        Assert.False(loan.Active);
+    }
+
+    [Fact]
+    public void PartyCheersTheColonyAndRestsBeforeTheNext()
+    {
+        PlayData playData = StartFreePlay();
+        float happiness = playData.happiness;
+        Play.Run("click GameScreen.partyShortcutButton", "click BookColonyUI_Party.button");
+        Assert.Equal(happiness + 1, playData.happiness);
+        Assert.Contains("tButton: Reset in 5 <sprite name=time>", Program.Texts());
+
+        Play.Run("click BookColonyUI_Party.button");
+        Assert.Equal(happiness + 1, playData.happiness);
+    }
+}
