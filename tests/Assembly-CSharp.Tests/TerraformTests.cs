@@ -31,23 +31,24 @@ public class TerraformTests
         var sw = new System.IO.StringWriter(); System.Console.SetOut(sw);
         FreePlay.Start("RED SANDS");
         PlayData pd = GameManager.Instance.PlayData;
-        Level level = GameManager.Instance.CurrentLevel;
-        void B(int x, int y, EBuildingType t) => level.GetTile(new Location(x, y, 0)).Build(DataManager.Instance.GetBuildingInfo(t));
-        B(4, 7, EBuildingType.House);
-        B(4, 5, EBuildingType.TradePlatform);
-        B(5, 6, EBuildingType.Windmill);
-        Play.Run("frames 60");
+        BuildingInfo info = DataManager.Instance.GetBuildingInfo(EBuildingType.TradePlatform);
+        Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        BuildingButton button = Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingInfo == info);
+        ((UnityEngine.UI.Toggle)typeof(BuildingButton).GetField("buildingToggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(button)).Click();
+        Play.Run("tile 4 5", "frames 5");
+        ((UnityEngine.UI.Toggle)typeof(BuildingButton).GetField("buildingToggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(button)).Click();
+        output.WriteLine($"platforms {pd.Transit_DepotsTotal(false)} money {pd.GetResourceValue(EResourceType.Money)} metal {pd.GetResourceValue(EResourceType.Metal)}");
         for (int i = 0; i < 5; i++)
         {
             Play.Run("click NextTurnControlsUI.nextTurnButton", "frames 5");
-            if (Object.FindObjectOfType<MigrationPopup>() != null) Play.Run("click MigrationPopup.buttonUIs[2]");
+            if (Object.FindObjectOfType<MigrationPopup>() != null) Play.Run($"click MigrationPopup.buttonUIs[{(i == 0 ? 2 : 0)}]");
             Play.Run("frames 600");
             if (!GameInputHandler.Instance.terraformControllerUi.MainSlot.IsEmpty) Play.Run("call TerraformingControllerUI.OnSkipSelect true");
-            output.WriteLine($"turn {pd.header.turnNumber} pop {pd.RealPopulation} depots {pd.Transit_DepotsFree(false)} offers {Transit.TerraformOpenOffers.Count}");
+            output.WriteLine(string.Join(" ; ", Program.Texts().Where(t => t.StartsWith("next") || t.StartsWith("t") || t.StartsWith("title"))));
+            output.WriteLine($"turn {pd.header.turnNumber} pop {pd.RealPopulation} depots {pd.Transit_DepotsFree(false)}");
         }
         Play.Run("click TerraformingControllerUI.toggleStore");
         output.WriteLine($"offers {Transit.TerraformOpenOffers.Count}");
-        foreach (var o in Object.FindObjectsOfType<ReworkedTerraformOffer>(true)) { var t = o.transform; string path = ""; while (t != null) { path = t.name + (t.gameObject.activeSelf ? "" : "(off)") + "/" + path; t = t.parent; } output.WriteLine(path + " offer " + (o.Offer?.Id)); }
         Dump("store");
         Play.Run("click ReworkedTerraformOffer.extendedButton");
         Dump("bought");
