@@ -96,14 +96,20 @@ public static class Program
     }
 
     // "Type.member" or "Type#2.member": the member of the n-th active object of that type ("field[1]": an item of an array field).
-    private static (object target, string member) Find(string path)
+    // A method is called on an inactive object where no active one is, as a button wired in a scene would.
+    private static (object target, string member) Find(string path, bool orInactive = false)
     {
         string[] parts = path.Split('.', 2);
         string[] typeAndIndex = parts[0].Split('#');
         Type type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeAndIndex[0] || t.FullName == typeAndIndex[0])
             ?? throw new ArgumentException($"no type {typeAndIndex[0]}");
-        var find = typeof(Object).GetMethods().First(m => m.Name == "FindObjectsOfType" && m.IsGenericMethod && m.GetParameters().Length == 0).MakeGenericMethod(type);
-        var found = (Object[])find.Invoke(null, null);
+        var find = typeof(Object).GetMethods().First(m => m.Name == "FindObjectsOfType" && m.IsGenericMethod && m.GetParameters().Length == 1).MakeGenericMethod(type);
+        var found = (Object[])find.Invoke(null, new object[] { false });
+        if (found.Length == 0 && orInactive)
+        {
+            found = (Object[])find.Invoke(null, new object[] { true });
+        }
+
         int index = typeAndIndex.Length > 1 ? int.Parse(typeAndIndex[1]) - 1 : 0;
         if (index >= found.Length)
         {
@@ -147,7 +153,7 @@ public static class Program
 
     private static void Call(string path, string[] args)
     {
-        (object target, string member) = Find(path);
+        (object target, string member) = Find(path, true);
         MethodInfo method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
             .FirstOrDefault(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
             ?? throw new ArgumentException($"no public method {path} taking {args.Length} arguments");

@@ -1,6 +1,6 @@
 // The book in the "Game" scene (see Scenes.Game.cs): the colony page with its loans and parties (the game screen's
 // shortcuts open them), the tech tree with the science panel, the trade page with one column per traded resource,
-// the handbook; and the pooled items its pages show.
+// the handbook; the pooled items its pages show, and the cargo and shuttle that carry the trade at the turn's end.
 using System.Linq;
 using TMPro;
 using UnityEngine;

@@ -26,7 +26,7 @@ public static partial class Scenes
         store.onClick.AddPersistentListener(screen.transitView.Toggle);
         Set(controller, "toggleStore", store);
 
-        // The tabs show one slot at a time; a click on a tab is told to the tabs before the tab toggles.
+        // The tabs show one slot at a time, or none. The scene also told TabsManager.OnClick of a click on a tab.
         Transform content = Add<RectTransform>("Content", controller.transform);
         Set(controller, "terraformingContent", content.gameObject);
         TabsManager tabs = Add<TabsManager>("Tabs", content);
@@ -140,6 +140,23 @@ public static partial class Scenes
         Set(page, "rtContent", grid.transform);
         return view;
     }
+
+    // A terraformed tile's fall and its smoke: each with its own renderers and frames (blank).
+    private static GameObject TerraformAnimPrefab() => Prefab<TerraformAnimPI>(anim =>
+    {
+        foreach (string part in new[] { "main", "back" })
+        {
+            SpriteRenderer renderer = Add<SpriteRenderer>(part, anim.transform);
+            Set(anim, part + "SR", renderer);
+            Set(anim, part + "FA", renderer.gameObject.AddComponent<FrameAnimation>());
+        }
+    });
+
+    private static GameObject TileFXPrefab() => Prefab<TileFXAnimPI>(fx =>
+    {
+        Set(fx, "sprite", fx.gameObject.AddComponent<SpriteRenderer>());
+        Set(fx, "frameAnim", fx.gameObject.AddComponent<FrameAnimation>());
+    });
 
     // The terraform a trade platform receives: a ship that flies in and lands; its frames are blank.
     private static GameObject FallingTerraformPrefab() => Prefab<TransitAnimPI_Terraform>(ship =>

@@ -60,6 +60,9 @@ public static partial class Scenes
             Set(tile, "dustAnimation", tile.gameObject.AddComponent<FrameAnimation>());
             Set(tile, "fxAnimation", Add<FrameAnimation>("fxAnimation", tile.transform));
             Set(tile, "audioPlayer", tile.gameObject.AddComponent<AudioSource>());
+            SoundInfo storm = ScriptableObject.CreateInstance<SoundInfo>();
+            Set(storm, "clips", new[] { new AudioClip { length = 4f } });
+            Set(tile, "dustStormSound", storm);
             Set(tile, "shadowSprites", new Sprite[6]);
             Set(tile, "dustStormSprites", new Sprite[4]);
             Set(tile, "boltFxSprites", new[] { new SpriteArray { sprites = new Sprite[4] } });

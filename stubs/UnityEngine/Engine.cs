@@ -873,7 +873,7 @@ namespace UnityEngine
 
         private static Object ObjectPlaceholder(Type type, string fieldName, Component owner, List<Object> chain, int depth)
         {
-            bool engineType = type.Namespace != null && (type.Namespace.StartsWith("UnityEngine") || type.Namespace.StartsWith("TMPro"));
+            bool engineType = IsStub(type);
             if (!engineType && !IsWidget(type))
             {
                 Object placed = typeof(Component).IsAssignableFrom(type) ? FindPlaced(type, owner) : null;

@@ -33,15 +33,48 @@ public class BookTests
     // The book's pages: the colony page's loans shortcut opens it; its tabs are the colony, tech tree, trade and handbook.
     private static void OpenBook(int page)
     {
-        Play.Run("click GameScreen.loansShortcutButton", $"click BookUITab#{page + 1}.toggle");
+        if (UnityEngine.Object.FindObjectOfType<BookUIView>() == null)
+        {
+            Play.Run("click GameScreen.loansShortcutButton");
+        }
+        Play.Run($"click BookUITab#{page + 1}.toggle");
     }
 
-    private static Location FreeTileNearBase(BuildingInfo info)
+    private static void Research(string id)
+    {
+        OpenBook(1);
+        Play.Run($"click {Nth<UITechnology>(tech => tech.techInfo.id == id)}.toggle", "click TechTreePopup.learnButton", "key Escape");
+    }
+
+    // The tiles beside the Base (then further out) where the building can stand.
+    private static Location[] FreeTilesNearBase(BuildingInfo info, int count)
     {
         Level level = GameManager.Instance.CurrentLevel;
         Location home = GameManager.Instance.PlayData.baseBuilding.Location;
         return Enumerable.Range(-3, 7).SelectMany(dx => Enumerable.Range(-3, 7).Select(dy => new Location(home.x + dx, home.y + dy, 0)))
-            .First(location => level.GetTile(location)?.IsBuildPossible(info, true, false) ?? false);
+            .OrderBy(location => Math.Abs(location.x - home.x) + Math.Abs(location.y - home.y))
+            .Where(location => level.GetTile(location)?.IsBuildPossible(info, true, false) ?? false).Take(count).ToArray();
+    }
+
+    // Built from the build menu: its category, the building's button, a click on each tile, the button again.
+    private static Location[] Build(EBuildingType type, int count)
+    {
+        BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
+        Location[] tiles = FreeTilesNearBase(info, count);
+        Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        string button = Nth<BuildingButton>(b => b.BuildingInfo == info);
+        Play.Run($"click {button}.buildingToggle");
+        Play.Run(tiles.Select(tile => $"tile {tile.x} {tile.y}").ToArray());
+        Play.Run($"click {button}.buildingToggle", $"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        return tiles;
+    }
+
+    // An offer on the trade page: its item as the player's commands name it, and the offer.
+    private static (string item, TransitOfferTrading offer) Offer(ETradingType trading, EResourceType resource)
+    {
+        BookTradeUI_Offer[] items = UnityEngine.Object.FindObjectsOfType<BookTradeUI_Offer>();
+        int index = Array.FindIndex(items, o => o.Offer.TradingType == trading && o.Offer.ResourceType == resource);
+        return ($"BookTradeUI_Offer#{index + 1}", items[index].Offer);
     }
 
     [Fact]
@@ -54,15 +87,12 @@ public class BookTests
         BuildingInfo depot = DataManager.Instance.GetBuildingInfo(EBuildingType.TradeDepot);
         Assert.False(GameManager.Instance.IsBuildingAvailable(depot.type));
 
-        OpenBook(1);
-        Play.Run($"click {Nth<UITechnology>(tech => tech.techInfo.id == "trading")}.toggle", "click TechTreePopup.learnButton");
+        Research("trading");
         Assert.Contains("trading", playData.researchedTech);
         Assert.Equal(0, playData.sciencePoints);
 
-        Play.Run("key Escape", "click BuildControllerUI.categoryToggles[1]");
-        Location tile = FreeTileNearBase(depot);
         int metal = playData.GetResourceValue(EResourceType.Metal);
-        Play.Run($"click {Nth<BuildingButton>(button => button.BuildingInfo == depot)}.buildingToggle", $"tile {tile.x} {tile.y}", "frames 3");
+        Location tile = Build(EBuildingType.TradeDepot, 1)[0];
         Assert.True(GameManager.Instance.CurrentLevel.GetTile(tile).HasBuilding(EBuildingType.TradeDepot));
         Assert.Equal(metal - depot.metalCost, playData.GetResourceValue(EResourceType.Metal));
     }
@@ -135,5 +165,60 @@ public class BookTests
 
         Play.Run("click BookColonyUI_Party.button");
         Assert.Equal(happiness + 1, playData.happiness);
+    }
+
+    [Fact]
+    public void BoughtAndSoldGoodsChangeHandsAtTheTurnsEnd()
+    {
+        PlayData playData = StartFreePlay();
+        Location[] platforms = Build(EBuildingType.TradePlatform, 2);
+        EndTurn(migrationChoice: 2);
+        while (playData.header.turnNumber < 6)
+        {
+            EndTurn();
+        }
+        Research("trading");
+        Play.Run($"tile {platforms[1].x} {platforms[1].y}", "click SelectionPanelUI.moduleToggle");
+        Play.Run($"click {Nth<ViewPoolToggleUI>(item => item.transform.parent.name == "ModulesList")}.toggle", "click SelectionPanelUI.modulesAction");
+        Assert.Equal((1, 1), (playData.Transit_DepotsTotal(false), playData.Transit_DepotsTotal(true)));
+
+        OpenBook(2);
+        (string buy, TransitOfferTrading bought) = Offer(ETradingType.Buy, EResourceType.Metal);
+        (string sell, TransitOfferTrading sold) = Offer(ETradingType.Sell, EResourceType.Glass);
+        (int money, int metal, int glass) = (playData.GetResourceValue(EResourceType.Money), playData.GetResourceValue(EResourceType.Metal), playData.GetResourceValue(EResourceType.Glass));
+        Play.Run($"click {buy}.button", $"click {sell}.button", "key Escape");
+        Assert.Equal((money - bought.Price, metal, glass - sold.Amount), (playData.GetResourceValue(EResourceType.Money), playData.GetResourceValue(EResourceType.Metal), playData.GetResourceValue(EResourceType.Glass)));
+
+        EndTurn();
+        Assert.Equal((money - bought.Price + sold.Price, metal + bought.Amount, glass - sold.Amount), (playData.GetResourceValue(EResourceType.Money), playData.GetResourceValue(EResourceType.Metal), playData.GetResourceValue(EResourceType.Glass)));
+        Assert.Empty(playData.Transit_Offers_Active);
+    }
+
+    [Fact]
+    public void OfferReservesItsPriceTillTakenBackAndIsRefusedWithoutMoneyOrPlatform()
+    {
+        PlayData playData = StartFreePlay();
+        Build(EBuildingType.TradePlatform, 1);
+        playData.scenarioData.tradingScenario.TryRefresh(6, 10);
+        OpenBook(2);
+        (string metal, TransitOfferTrading metalOffer) = Offer(ETradingType.Buy, EResourceType.Metal);
+        string food = Offer(ETradingType.Buy, EResourceType.Food).item;
+        int money = playData.GetResourceValue(EResourceType.Money);
+
+        Play.Run($"click {metal}.button");
+        Assert.Equal(money - metalOffer.Price, playData.GetResourceValue(EResourceType.Money));
+        Assert.Equal(EOfferState.Active, metalOffer.State);
+        Play.Run($"click {food}.button");
+        Assert.Single(playData.Transit_Offers_Active);
+        Play.Run($"click {metal}.button");
+        Assert.Equal(money, playData.GetResourceValue(EResourceType.Money));
+        Assert.Empty(playData.Transit_Offers_Active);
+
+        playData.AddResource(EResourceType.Money, metalOffer.Price - 1 - money);
+        OpenBook(0);
+        OpenBook(2);
+        Play.Run($"click {Offer(ETradingType.Buy, EResourceType.Metal).item}.button");
+        Assert.Empty(playData.Transit_Offers_Active);
+        Assert.Equal(metalOffer.Price - 1, playData.GetResourceValue(EResourceType.Money));
     }
 }

@@ -1,4 +1,5 @@
 public enum ETerraformAnim
 {
-    None = 0
+    None = 0,
+    Fall = 1
 }
