@@ -11,32 +11,18 @@ namespace PixelCrushers.DialogueSystem
     {
         public const string FileName = "Dialogue.json";
 
-        // Host setting: the database file; when null it is Data/Dialogue.json beside the program, else src/Data above the current directory.
-        public static string DatabasePath;
-
         private DialogueDatabase database;
 
         public DialogueDatabase DefaultDatabase => database ??= Load();
 
         private static DialogueDatabase Load()
         {
-            string path = DatabasePath ?? FindFile();
-            if (path != null && File.Exists(path)) return JsonConvert.DeserializeObject<DialogueDatabase>(File.ReadAllText(path)) ?? new DialogueDatabase();
+            string path = Path.Combine(Engine.DataPath, FileName);
+            if (File.Exists(path)) return JsonConvert.DeserializeObject<DialogueDatabase>(File.ReadAllText(path)) ?? new DialogueDatabase();
             Debug.LogError("Dialogue System: database " + FileName + " not found");
             return new DialogueDatabase();
         }
 
-        private static string FindFile()
-        {
-            string path = Path.Combine(AppContext.BaseDirectory, "Data", FileName);
-            if (File.Exists(path)) return path;
-            for (DirectoryInfo dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
-            {
-                path = Path.Combine(dir.FullName, "src", "Data", FileName);
-                if (File.Exists(path)) return path;
-            }
-            return null;
-        }
     }
 
     public class DialogueDatabase

@@ -11,12 +11,8 @@ namespace I2.Loc
     {
         public const string FileName = "I2Languages.json";
 
-        // Host setting: the terms file to read; when null it is Data/I2Languages.json beside the program, else src/Data above the current directory.
-        public static string TermsPath;
-
         private static TermsFile data;
         private static string loadedPath;
-        private static string defaultPath;
         private static readonly Dictionary<string, List<string>> byTerm = new Dictionary<string, List<string>>();
         private static int current;
 
@@ -68,28 +64,17 @@ namespace I2.Loc
 
         private static void Load()
         {
-            string path = TermsPath ?? (defaultPath ??= FindFile());
+            string path = Path.Combine(Engine.DataPath, FileName);
             if (data != null && path == loadedPath) return;
             loadedPath = path;
             data = new TermsFile();
-            if (path != null && File.Exists(path)) data = JsonConvert.DeserializeObject<TermsFile>(File.ReadAllText(path)) ?? new TermsFile();
+            if (File.Exists(path)) data = JsonConvert.DeserializeObject<TermsFile>(File.ReadAllText(path)) ?? new TermsFile();
             else Debug.LogError("I2 Localization: terms file " + FileName + " not found");
             byTerm.Clear();
             foreach (TermData t in data.terms) byTerm[t.term] = t.values;
             current = 0;
         }
 
-        private static string FindFile()
-        {
-            string path = Path.Combine(AppContext.BaseDirectory, "Data", FileName);
-            if (File.Exists(path)) return path;
-            for (DirectoryInfo dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
-            {
-                path = Path.Combine(dir.FullName, "src", "Data", FileName);
-                if (File.Exists(path)) return path;
-            }
-            return null;
-        }
 
         private class TermsFile
         {

@@ -15,6 +15,9 @@ namespace UnityEngine
     {
         public static float FrameTime = 1f / 60f;
 
+        // The game's data (src/Data), copied beside the program.
+        public static string DataPath => System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+
         public static event Action BeforeUpdate;
 
         // The data assets by name: JsonUtility reads a reference to a UnityEngine.Object written as a name string through it.
