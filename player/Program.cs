@@ -123,32 +123,21 @@ public static class Program
     {
         (object target, string member) = Find(path);
         string[] fieldAndIndex = member.TrimEnd(']').Split('[');
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        object value = Scenes.FieldOf(target, fieldAndIndex[0]);
+        switch (fieldAndIndex.Length > 1 ? ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])] : value)
         {
-            FieldInfo field = t.GetField(fieldAndIndex[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field == null)
-            {
-                continue;
-            }
-
-            object value = field.GetValue(target);
-            switch (fieldAndIndex.Length > 1 ? ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])] : value)
-            {
-                case Button button:
-                    button.Press();
-                    return;
-                case Toggle toggle:
-                    toggle.Click();
-                    return;
-                case ViewPoolButtonUI item:
-                    item.Button.Press();
-                    return;
-                default:
-                    throw new ArgumentException($"{path} is not a Button or a Toggle");
-            }
+            case Button button:
+                button.Press();
+                break;
+            case Toggle toggle:
+                toggle.Click();
+                break;
+            case ViewPoolButtonUI item:
+                item.Button.Press();
+                break;
+            default:
+                throw new ArgumentException($"{path} is not a Button or a Toggle");
         }
-
-        throw new ArgumentException($"no field {path}");
     }
 
     private static void Call(string path, string[] args)

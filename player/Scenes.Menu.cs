@@ -170,11 +170,6 @@ public static partial class Scenes
         return Add<TextMeshProUGUI>("Caption", parent, true, text => text.gameObject.AddComponent<Localize>().SetTerm(term));
     }
 
-    private static object FieldOf(object target, string field)
-    {
-        return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
-    }
-
     // A listener as the scene held it: a method of the target by name (persistent calls reach private methods too).
     private static void Listen<T>(UnityEvent<T> onValueChanged, object target, string method)
     {

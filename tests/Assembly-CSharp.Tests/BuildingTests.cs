@@ -16,22 +16,9 @@ public class BuildingTests
 
     private static Building Surface(int x, int y) => TileAt(x, y).GetBuildingDisplay(ELayerType.Surface)?.Building;
 
-    private static object Field(object owner, string field)
-    {
-        for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(owner);
-            }
-        }
-        return null;
-    }
-
     private static void Click(object owner, string toggle)
     {
-        ((Toggle)Field(owner, toggle)).Click();
+        ((Toggle)Scenes.FieldOf(owner, toggle)).Click();
         Play.Run("frames 2");
     }
 
@@ -39,7 +26,7 @@ public class BuildingTests
     private static BuildingButton Button(EBuildingType type)
     {
         BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
-        if (!((Toggle[])Field(Object.FindObjectOfType<BuildControllerUI>(), "categoryToggles"))[(int)info.categoryType].isOn)
+        if (!((Toggle[])Scenes.FieldOf(Object.FindObjectOfType<BuildControllerUI>(), "categoryToggles"))[(int)info.categoryType].isOn)
         {
             Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
         }
@@ -58,7 +45,7 @@ public class BuildingTests
         Click(button, "buildingToggle");
     }
 
-    private static void PanelButton(string field) => Click(Field(Object.FindObjectOfType<BuildControllerUI>(), field), "buildingToggle");
+    private static void PanelButton(string field) => Click(Scenes.FieldOf(Object.FindObjectOfType<BuildControllerUI>(), field), "buildingToggle");
 
     [Fact]
     public void TwoBuildingsOnFittingTilesCostWhatTheyCost()
@@ -118,7 +105,7 @@ public class BuildingTests
         PanelButton("duplicateButton");
         Play.Run("tile 4 7");
         Assert.Equal(EBuildingType.House, GameInputHandler.Instance.SelectedBuilding.type);
-        Assert.True(((Toggle)Field(Button(EBuildingType.House), "buildingToggle")).isOn);
+        Assert.True(((Toggle)Scenes.FieldOf(Button(EBuildingType.House), "buildingToggle")).isOn);
 
         Play.Run("tile 3 7");
         Assert.Equal(EBuildingType.House, Surface(3, 7).BuildingInfo.type);
@@ -176,7 +163,7 @@ public class BuildingTests
         Build(EBuildingType.Park, (7, 6));
         Play.Run("tile 7 6");
         Building park = Surface(7, 6);
-        Button[] buttons = (Button[])Field(Object.FindObjectOfType<AreaOffsetControlsUI>(), "buttons");
+        Button[] buttons = (Button[])Scenes.FieldOf(Object.FindObjectOfType<AreaOffsetControlsUI>(), "buttons");
 
         Play.Run("click AreaOffsetControlsUI.buttons[1]");
         Assert.Equal(new Location(1, 0, 0), park.AreaOffset);

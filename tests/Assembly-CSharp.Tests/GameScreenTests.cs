@@ -16,19 +16,6 @@ public class GameScreenTests
         Play.Run("click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
     }
 
-    private static object Field(object owner, string field)
-    {
-        for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(owner);
-            }
-        }
-        return null;
-    }
-
     [Fact]
     public void SandboxStartsFromTheMenuWithoutWinOrLose()
     {
@@ -71,14 +58,14 @@ public class GameScreenTests
 
     // The terrains a table shows: each column's head tile names its terrain in its tooltip.
     private static string[] TableShows(string table) => Object.FindObjectsOfType<HandbookTileUI>().Where(tile => tile.transform.parent.name == table)
-        .Select(tile => (string)Field(Field(tile, "tooltipArea"), "tooltipMessage") ?? "").ToArray();
+        .Select(tile => (string)Scenes.FieldOf(Scenes.FieldOf(tile, "tooltipArea"), "tooltipMessage") ?? "").ToArray();
 
     [Fact]
     public void HandbookListsTheTerrains()
     {
         StartSandbox();
         BookUIView book = Object.FindObjectOfType<BookUIView>(true);
-        book.ToggleOpen(System.Array.FindIndex((BookUITab[])Field(book, "tabs"), tab => tab.Page is TerraformingHelpUI));
+        book.ToggleOpen(System.Array.FindIndex((BookUITab[])Scenes.FieldOf(book, "tabs"), tab => tab.Page is TerraformingHelpUI));
         Play.Run("frames 2");
 
         Assert.Contains("TextMeshProUGUI0: Underground terraforming", Program.Texts());
@@ -97,12 +84,12 @@ public class GameScreenTests
     {
         StartSandbox();
         LayersController layers = Object.FindObjectOfType<LayersController>();
-        Renderer terrain = (Renderer)Field(GameManager.Instance.CurrentLevel.GetTile(new Location(5, 5, 0)), "terrainRenderer");
+        Renderer terrain = (Renderer)Scenes.FieldOf(GameManager.Instance.CurrentLevel.GetTile(new Location(5, 5, 0)), "terrainRenderer");
         Play.Run("call LayersController.ChangeLayer 1");
         Assert.Equal(ELayerType.Energy, layers.SelectedLayer);
-        Assert.Same(Field(layers, "grayscaleMaterial"), terrain.materials[0]);
+        Assert.Same(Scenes.FieldOf(layers, "grayscaleMaterial"), terrain.materials[0]);
         Play.Run("call LayersController.ChangeLayer 0");
-        Assert.Same(Field(layers, "emptyMaterial"), terrain.materials[0]);
+        Assert.Same(Scenes.FieldOf(layers, "emptyMaterial"), terrain.materials[0]);
         Play.Run("call DepthController.OnClick true");
         Assert.Equal(GameManager.Instance.CurrentLevel.GetMaxDiscoveredDepth(true), GameManager.Instance.CurrentLevel.SelectedDepth);
 
@@ -116,7 +103,7 @@ public class GameScreenTests
         Input.ReleaseMouse(0);
         Play.Run("frames 1");
         Assert.True(camera.transform.position.x < start.x);
-        Camera lens = (Camera)Field(camera, "cameraComponent");
+        Camera lens = (Camera)Scenes.FieldOf(camera, "cameraComponent");
         float size = lens.orthographicSize;
         Input.mouseScrollDelta = new Vector2(0f, 1f);
         Play.Run("frames 60");
@@ -124,7 +111,7 @@ public class GameScreenTests
         Play.Run("key Minus", "frames 60");
         Assert.Equal(size, lens.orthographicSize);
 
-        GameObject ui = (GameObject)Field(GameManager.Instance, "uiHolder");
+        GameObject ui = (GameObject)Scenes.FieldOf(GameManager.Instance, "uiHolder");
         Play.Run("key F9");
         Assert.False(ui.activeSelf);
         Play.Run("key F9", "key F10", "frames 60");
@@ -139,7 +126,7 @@ public class GameScreenTests
         Play.Run("frames 150");
         Assert.Contains("Goal0: End a turn [0/1]", Program.Texts());
         Play.Run("call GameScreen.NextTurn");
-        ((ViewPoolButtonUI[])Field(Object.FindObjectOfType<MigrationPopup>(), "buttonUIs"))[0].Button.Press();
+        ((ViewPoolButtonUI[])Scenes.FieldOf(Object.FindObjectOfType<MigrationPopup>(), "buttonUIs"))[0].Button.Press();
         Play.Run("frames 300");
         Assert.Equal((2, 1, false), (GameManager.Instance.PlayData.header.turnNumber, GameManager.Instance.PlayData.tutorialSectionNumber, GameManager.Instance.PlayData.isTutorialActive));
 
