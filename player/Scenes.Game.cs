@@ -16,15 +16,7 @@ public static partial class Scenes
 
         GameManager manager = Add<GameManager>("GameManager");
         Set(manager, "cameraComponent", camera);
-        Set(manager, "tilePrefab", Prefab<Tile>(tile => Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>())));
-        Set(manager, "linePrefab", Prefab<WorldLine>());
-        Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());
-        Set(manager, "borderTilePrefab", Prefab<SpriteRenderer>());
-        manager.landingAnimation = Prefab<LandingAnimation>();
-        int penalties = System.Enum.GetValues(typeof(Building.EPenalty)).Length - 1;
-        Set(manager, "penaltyIcons", new Sprite[penalties]);
-        Set(manager, "conditionIcons", new Sprite[penalties]);
-        manager.shaderController = Add<ShaderController>("ShaderController", manager.transform, true, Shaders);
+        Board(manager);
         Set(manager, "screenRecorder", Add<ScreenRecorder>("ScreenRecorder", manager.transform, true, recorder =>
         {
             recorder.captureWidth = 320;
@@ -63,6 +55,20 @@ public static partial class Scenes
             Set(announce, "fillColors", new Color[5]);
         }).GetComponent<AnnounceUI>()));
         Turn(manager, screen);
+    }
+
+    // The GameManager's prefabs, icons and shader, and the pools its level takes from: the game's board and the menu's preview of it.
+    private static void Board(GameManager manager)
+    {
+        Set(manager, "tilePrefab", Prefab<Tile>(tile => Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>())));
+        Set(manager, "linePrefab", Prefab<WorldLine>());
+        Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());
+        Set(manager, "borderTilePrefab", Prefab<SpriteRenderer>());
+        manager.landingAnimation = Prefab<LandingAnimation>();
+        int penalties = System.Enum.GetValues(typeof(Building.EPenalty)).Length - 1;
+        Set(manager, "penaltyIcons", new Sprite[penalties]);
+        Set(manager, "conditionIcons", new Sprite[penalties]);
+        manager.shaderController = Add<ShaderController>("ShaderController", manager.transform, true, Shaders);
 
         PoolRegister pools = Add<PoolRegister>("PoolRegister");
         Set(pools, "pools", new[]

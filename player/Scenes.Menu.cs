@@ -46,9 +46,11 @@ public static partial class Scenes
         Add<GameManager>("PreviewGameManager", null, true, gm =>
         {
             Set(gm, "isLevelPreview", true);
-            PreviewScreen(gm);
-            gm.shaderController = Add<ShaderController>("ShaderController", gm.transform, true, shader => Set(shader, "fogTextures", new Texture[] { new Texture2D(1, 1) }));
+            Board(gm);
         });
+        // The backdrop: a save of the shipped scenario made by the game, shown from the Base (4, 6) and from a corner.
+        Set(menu, "previewHeaderSaves", new[] { new Set2<TextAsset, Set2<Location[], int[]>>(new TextAsset(System.IO.File.ReadAllText(System.IO.Path.Combine(Engine.DataPath, "PreviewSave.json"))),
+            new Set2<Location[], int[]>(new[] { new Location(4, 6), new Location(12, 3) }, new[] { 1, 2 })) });
     }
 
     // The settings page: its controls call SettingsUI as the scene wired them; the sliders go 0..20 (the code divides by 20).

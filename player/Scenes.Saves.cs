@@ -1,6 +1,4 @@
-// The main menu's saves: the slot item's saved-game captions, the erase buttons (erase asks, the verification deletes),
-// and the preview GameManager's screen, whose escape menu names its own caption rather than the menu's Continue.
-using I2.Loc;
+// The main menu's saves: the slot item's saved-game captions and the erase buttons (erase asks, the verification deletes).
 using TMPro;
 using UnityEngine;
 
@@ -16,11 +14,5 @@ public static partial class Scenes
         ExtendedButton verify = Add<ExtendedButton>("eraseVerificationButton", slots.transform, true, button => button.onClick.AddPersistentListener(slots.OnSlotDelete));
         Set(slots, "eraseVerificationButton", verify);
         Set(slots, "eraseButton", Add<ExtendedButton>("eraseButton", slots.transform, true, button => button.onClick.AddPersistentListener(() => verify.gameObject.SetActive(true))));
-    }
-
-    private static void PreviewScreen(GameManager preview)
-    {
-        Set(preview, "gameScreen", Add<GameScreen>("GameScreen", preview.transform, true, screen => Set(screen, "escapeMenu",
-            Add<EscapeMenuUI>("EscapeMenu", screen.transform, false, escape => Set(escape, "abandonLocalize", escape.gameObject.AddComponent<Localize>())))));
     }
 }

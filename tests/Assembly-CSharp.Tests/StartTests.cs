@@ -37,6 +37,9 @@ public class StartTests
         }
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.sceneCount);
         Assert.False(GameLoader.Instance.IsLoading);
+        // the backdrop: the shipped save's board behind the menu
+        Assert.Equal("RED SANDS", GameManager.Instance.PlayData.header.seed);
+        Assert.NotNull(GameManager.Instance.CurrentLevel.GetTile(new Location(4, 6)));
     }
 
     [Fact]
