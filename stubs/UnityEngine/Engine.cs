@@ -526,11 +526,11 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine, IEnumerator enumerator)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
         {
             foreach (Coroutine c in coroutines.ToArray())
             {
-                if (c.owner == owner && ((routine != null && c == routine) || (enumerator != null && c.routine == enumerator))) Stop(c);
+                if (c.owner == owner && c == routine) Stop(c);
             }
         }
 
@@ -626,7 +626,7 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, bool worldSpace)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -659,8 +659,6 @@ namespace UnityEngine
                     t.localEulerAngles = source.transform.eulerAngles;
                 }
                 if (parent != null) t.SetParent(parent, worldSpace);
-                if (position.HasValue) t.position = position.Value;
-                if (rotation.HasValue) t.rotation = rotation.Value;
                 List<GameObject> made = new List<GameObject>();
                 foreach (Object o in map.Values)
                 {

@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public void UnPause() => isPlaying = clip != null;
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 

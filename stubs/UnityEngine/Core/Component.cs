@@ -18,21 +18,14 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
 
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -52,9 +45,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine, null);
-
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, null, routine);
+        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
 
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
     }

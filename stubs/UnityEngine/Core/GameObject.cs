@@ -83,8 +83,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default;
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> list = new List<T>();
@@ -99,16 +97,6 @@ namespace UnityEngine
             {
                 if (includeInactive || child.gameObject.active) CollectInChildren(child.gameObject, includeInactive, list);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
         }
 
         public void SendMessage(string methodName) => Engine.SendMessage(this, methodName);

@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => data != null && data.loaded;
 
-        public bool IsValid() => data != null;
     }
 
     internal sealed class SceneData

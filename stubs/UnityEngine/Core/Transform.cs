@@ -13,12 +13,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
-        public Transform Find(string n) => children.Find(c => c.name == n);
-
         public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
