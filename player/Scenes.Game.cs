@@ -60,7 +60,12 @@ public static partial class Scenes
     // The GameManager's prefabs, icons and shader, and the pools its level takes from: the game's board and the menu's preview of it.
     private static void Board(GameManager manager)
     {
-        Set(manager, "tilePrefab", Prefab<Tile>(tile => Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>())));
+        Set(manager, "tilePrefab", Prefab<Tile>(tile =>
+        {
+            Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>());
+            // the light under a hole: one blank sprite, in the form TerrainInfo.json gives sprite sets
+            Set(tile, "spriteSetCaveLight", JsonUtility.FromJson<TerrainSpritesSet>("{\"singleVariantSprites\":[{\"sprites\":[\"\"]}]}"));
+        }));
         Set(manager, "linePrefab", Prefab<WorldLine>());
         Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());
         Set(manager, "borderTilePrefab", Prefab<SpriteRenderer>());

@@ -18,6 +18,9 @@ public class CellularAutomata
         }
     }
 
+    private const int SmoothingPasses = 4;
+
+    // cells of types 1..smoothingProcesses grow into clusters, 0 is empty; the callers read each type as a key
     public int[,] GenerateMap(Configuration config, int width, int height, int smoothingProcesses)
     {
         int[,] map = new int[width, height];
@@ -25,37 +28,49 @@ public class CellularAutomata
         {
             for (int y = 0; y < height; y++)
             {
-                map[x, y] = UnityEngine.Random.Range(0, 100) < config.fillPercent ? 1 : 0;
+                map[x, y] = UnityEngine.Random.Range(0, 100) < config.fillPercent ? UnityEngine.Random.Range(1, smoothingProcesses + 1) : 0;
             }
         }
-        for (int i = 0; i < smoothingProcesses; i++)
+        for (int i = 0; i < SmoothingPasses; i++)
         {
-            map = SmoothMap(map, config.neighborsThreshold);
+            map = SmoothMap(map, config.neighborsThreshold, smoothingProcesses);
         }
         return map;
     }
 
-    private static int[,] SmoothMap(int[,] map, int neighborsThreshold)
+    private static int[,] SmoothMap(int[,] map, int neighborsThreshold, int types)
     {
         int width = map.GetLength(0);
         int height = map.GetLength(1);
         int[,] result = new int[width, height];
+        int[] counts = new int[types + 1];
         for (int x = 0; x < width; x++)
         {
             for (int y = 0; y < height; y++)
             {
-                int neighbors = 0;
+                Array.Clear(counts, 0, counts.Length);
                 for (int nx = Mathf.Max(0, x - 1); nx <= Mathf.Min(width - 1, x + 1); nx++)
                 {
                     for (int ny = Mathf.Max(0, y - 1); ny <= Mathf.Min(height - 1, y + 1); ny++)
                     {
-                        if ((nx != x || ny != y) && map[nx, ny] == 1)
+                        if (nx != x || ny != y)
                         {
-                            neighbors++;
+                            counts[map[nx, ny]]++;
                         }
                     }
                 }
-                result[x, y] = neighbors > neighborsThreshold ? 1 : neighbors < neighborsThreshold ? 0 : map[x, y];
+                int neighbors = 0;
+                int commonest = 1;
+                for (int type = 1; type <= types; type++)
+                {
+                    neighbors += counts[type];
+                    if (counts[type] > counts[commonest])
+                    {
+                        commonest = type;
+                    }
+                }
+                // a cell fills with the commonest filled type around it
+                result[x, y] = neighbors > neighborsThreshold ? commonest : neighbors < neighborsThreshold ? 0 : map[x, y];
             }
         }
         return result;
