@@ -6,11 +6,4 @@ public struct Set3<T1, T2, T3>
     public T1 value1;
     public T2 value2;
     public T3 value3;
-
-    public Set3(T1 value1, T2 value2, T3 value3)
-    {
-        this.value1 = value1;
-        this.value2 = value2;
-        this.value3 = value3;
-    }
 }
