@@ -49,6 +49,7 @@ public static partial class Scenes
         MissionDialogue(manager, input);
         VictoryDialog(manager, screen.transform);
         Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
+        Set(screen, "musicData", Music());
         screen.eventAnnouncer = Add<Announcer>("Announcer", screen.transform, true, announcer => Set(announcer, "prefab", Prefab<AnnounceUI>(announce =>
         {
             Set(announce, "eventIcons", new Sprite[5]);
@@ -175,6 +176,18 @@ public static partial class Scenes
         Set(shader, "freeShrinkMaterials", Steps());
         Set(shader, "freeOffsetMaterials", Steps());
         Set(shader, "fogTextures", new Texture[] { new Texture2D(1, 1) });
+    }
+
+    // The game's music playlist: one silent two-minute track.
+    private static SoundCollectionInfo Music()
+    {
+        SoundInfo track = ScriptableObject.CreateInstance<SoundInfo>();
+        track.type = ESoundType.Music;
+        Set(track, "clips", new[] { new AudioClip { length = 120f } });
+        SoundCollectionInfo music = ScriptableObject.CreateInstance<SoundCollectionInfo>();
+        music.sounds = new[] { track };
+        music.isMusicPlaylist = true;
+        return music;
     }
 
     private static PoolRegister.PoolInfo Pool(string id, GameObject prefab) => new PoolRegister.PoolInfo { id = id, prefab = prefab };
