@@ -6,12 +6,7 @@ using Xunit;
 public class BookTests
 {
     // A free-play game started from the main menu, past its loading screen.
-    private static PlayData StartFreePlay()
-    {
-        Play.Boot();
-        Play.Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", "click ViewPoolToggleUI#4.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
-        return GameManager.Instance.PlayData;
-    }
+    private static PlayData StartFreePlay() => Play.StartFreePlay(4);
 
     // The turn ended through the game's own call; no migrants are taken when the migration popup asks.
     private static void EndTurn(int migrationChoice = 0)

@@ -13,6 +13,15 @@ public static class Play
         return path;
     }
 
+    // A free-play game started from the main menu in the first slot, past its loading screen; the difficulty is the n-th
+    // star toggle (4: two stars, 5: one star).
+    public static PlayData StartFreePlay(int difficultyToggle)
+    {
+        Boot();
+        Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", $"click ViewPoolToggleUI#{difficultyToggle}.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
+        return GameManager.Instance.PlayData;
+    }
+
     public static void Run(params string[] commands)
     {
         foreach (string command in commands)

@@ -7,12 +7,7 @@ public class TurnTests
     private static readonly EResourceType[] Stocked = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Food, EResourceType.Water, EResourceType.Energy };
 
     // A free-play game started from the main menu at the last difficulty (one star: 60 colonists by turn 21).
-    private static PlayData StartFreePlay()
-    {
-        Play.Boot();
-        Play.Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", "click ViewPoolToggleUI#5.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
-        return GameManager.Instance.PlayData;
-    }
+    private static PlayData StartFreePlay() => Play.StartFreePlay(5);
 
     private static void Build(int x, int y, EBuildingType type)
     {
