@@ -90,8 +90,18 @@ public class GameScreenTests
         Assert.Same(Scenes.FieldOf(layers, "grayscaleMaterial"), terrain.materials[0]);
         Play.Run("call LayersController.ChangeLayer 0");
         Assert.Same(Scenes.FieldOf(layers, "emptyMaterial"), terrain.materials[0]);
+        // a Canyon terraformed over a hole opens it: the depth below can be shown, its tiles in place of the surface's
+        Level level = GameManager.Instance.CurrentLevel;
         Play.Run("call DepthController.OnClick true");
-        Assert.Equal(GameManager.Instance.CurrentLevel.GetMaxDiscoveredDepth(true), GameManager.Instance.CurrentLevel.SelectedDepth);
+        Assert.Equal(0, level.SelectedDepth);
+        Location hole = GameManager.Instance.PlayData.levelData.holes.First(h => h.z == 0);
+        level.GetTile(hole).SetTerrain(ETerrainType.Canyon, false, true);
+        Play.Run("call DepthController.OnClick true");
+        Assert.Equal(1, level.SelectedDepth);
+        Assert.True(level.GetTile(new Location(hole.x, hole.y, 1)).gameObject.activeInHierarchy);
+        Assert.False(level.GetTile(hole).gameObject.activeInHierarchy);
+        Play.Run("call DepthController.OnClick false");
+        Assert.Equal(0, level.SelectedDepth);
 
         CameraBehavior camera = Object.FindObjectOfType<CameraBehavior>();
         Vector3 start = camera.transform.position;
