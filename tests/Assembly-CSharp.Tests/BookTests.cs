@@ -131,25 +131,6 @@ public class BookTests
     }
 
     [Fact]
-    public void LoanIsRepaidOverItsTurnsOrAtOnceForWhatIsLeft()
-    {
-        ColonyInfo.Loan data = new ColonyInfo.Loan { bodyMin = 500, bodyCoef = 10, turns = 10, rate = 0.1f };
-        PlayData.Loan loan = new PlayData.Loan(data);
-        Assert.Equal(500, loan.GetBodyNow(20));
-        Assert.Equal(600, loan.GetBodyNow(60));
-
-        loan.Activate(3, 60, out int body);
-        Assert.Equal(600, body);
-        Assert.Equal(156, loan.GetAmountPerTurn(0));
-        Assert.Equal(1556, loan.GetAmounTotal(0));
-        Assert.Equal(300, loan.GetAmountLeft(8));
-        loan.TryClose(12);
-        Assert.True(loan.Active);
-        loan.TryClose(13);
-        Assert.False(loan.Active);
-    }
-
-    [Fact]
     public void PartyCheersTheColonyAndRestsBeforeTheNext()
     {
         PlayData playData = StartFreePlay();

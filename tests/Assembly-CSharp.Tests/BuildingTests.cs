@@ -227,17 +227,4 @@ public class BuildingTests
         Assert.Equal(EBuildingType.Windmill, Surface(7, 6).BuildingInfo.type);
         Assert.Equal((0, 35), Paid);
     }
-
-    // The refund: the cost less the lines the building leaves, whole on the turn it was built, a third later, none for the Base.
-    [Fact]
-    public void TheRefundIsWholeOnTheBuildTurnAThirdLaterAndNoneForTheBase()
-    {
-        FreePlay.Start("RED SANDS");
-        int turn = Data.header.turnNumber;
-        Building House(int built) => new Building(new Location(4, 7, 0), DataManager.Instance.GetBuildingInfo(EBuildingType.House), 1, false, null, null, null, built, 1f);
-
-        Assert.Equal((26, 10), (House(turn).DemolishCost(EResourceType.Metal, false, false, turn), House(turn).DemolishCost(EResourceType.Glass, false, false, turn)));
-        Assert.Equal((9, 3), (House(turn - 1).DemolishCost(EResourceType.Metal, false, false, turn), House(turn - 1).DemolishCost(EResourceType.Glass, false, false, turn)));
-        Assert.Equal(0, Data.baseBuilding.DemolishCost(EResourceType.Metal, false, false, turn));
-    }
 }

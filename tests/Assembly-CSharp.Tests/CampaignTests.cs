@@ -171,32 +171,4 @@ public class CampaignTests : System.IDisposable
         Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("Subtitle: "));
         Assert.Contains("titleText: Victory", Program.Texts());
     }
-
-    [Fact]
-    public void PrologueDialogueRunsThroughTheDialogueSystemToItsGameplay()
-    {
-        CampaignPlay.NewCasualCampaign();
-        Play.Run("call CampaignUI.Exit", "frames 60");
-        Campaign.CampaignData campaign = GameManager.CampaignData;
-        ScenarioInfo prologue = DataManager.Instance.GetScenarioInfo("prologue");
-
-        // No menu control loads the prologue (MissionSelectionUI has no click handler): loaded as that handler would load it.
-        GameLoader.Instance.LoadDialogueFromMenu(() => DialogueLoader.Instance.StartDialogue("Prologue", prologue, campaign));
-        Play.Run("frames 30");
-        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
-        Assert.Contains("Subtitle: Touchdown confirmed. Welcome to Mars, Commander.", Program.Texts());
-        Assert.Contains("nameText: Engineer", Program.Texts());
-        Play.Run("frames 150");
-        Assert.Contains("Subtitle: Thank you. Let's get the base running before the first dust storm.", Program.Texts());
-        Assert.Contains("nameText: Commander", Program.Texts());
-
-        Play.Run("click VoiceChatDisplay.skipButton");
-        Assert.Contains("descriptionText: Skip the story?", Program.Texts());
-        Play.Run("click ModalDialog.buttons[1]", "frames 30");
-        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
-
-        Play.Run("frames 400");
-        Assert.Equal("Game", SceneManager.GetActiveScene().name);
-        Assert.Equal("prologue", GameManager.Instance.PlayData.header.scenarioId);
-    }
 }

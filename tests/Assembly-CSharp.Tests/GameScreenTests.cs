@@ -8,7 +8,7 @@ using Xunit;
 public class GameScreenTests
 {
     // A free-play sandbox game in the first slot, started from the main menu, past its loading screen.
-    public static void StartSandbox()
+    private static void StartSandbox()
     {
         Play.Boot();
         Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew");

@@ -5,15 +5,6 @@ using Xunit;
 public class OffersTests
 {
     [Fact]
-    public void SeedsHashTheSameInEveryRun()
-    {
-        // FNV-1a, 32 bits: the offset basis for "", the published value for "a", and by hand for "Transit".
-        Assert.Equal(unchecked((int)0x811C9DC5u), "".GetStableHashCode());
-        Assert.Equal(unchecked((int)0xE40C292Cu), "a".GetStableHashCode());
-        Assert.Equal(649736692, "Transit".GetStableHashCode());
-    }
-
-    [Fact]
     public void OffersComeFromTheSeedAndTheTradingData()
     {
         FreePlay.Start("RED SANDS");

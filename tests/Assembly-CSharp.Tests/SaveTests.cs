@@ -128,4 +128,32 @@ public class SaveTests
         Assert.Contains("Caption: Continue", texts);
         Assert.DoesNotContain("titleText: Can't load the game", texts);
     }
+
+    [Fact]
+    public void ANewGameInADeletedSlotHasNoUndoOfTheOldOne()
+    {
+        StartWithAHouse();
+        EndTurn();
+        Play.Run("key Escape", "call EscapeMenuUI.Quit", "frames 100", "click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle",
+            "click SlotsPanelUI.eraseButton", "click SlotsPanelUI.eraseVerificationButton");
+        Play.Run("click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle", "click ViewPoolToggleUI#4.toggle", "click ScenarioPanelUI.bAction", "frames 30",
+            "key Space", "call GameManager.UndoTurn", "frames 30", "key Space", "frames 100");
+        Assert.Equal(("Game", 1), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, GameManager.Instance.PlayData.header.turnNumber));
+        Assert.Empty(GameManager.Instance.PlayData.GetBuildings(EBuildingType.House));
+    }
+
+    [Fact]
+    public void AFreePlayGameStartedAfterACampaignEndsInTheMainMenu()
+    {
+        string path = CampaignPlay.NewCasualCampaign();
+        Play.Run("call CampaignUI.Exit", "frames 60");
+        string campaign = File.ReadAllText(Path.Combine(path, "campaign0.json"));
+        Play.Run("click MainMenuScreen.bScenario", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click ScenarioItemUI.toggle",
+            "click ViewPoolToggleUI#4.toggle", "click ScenarioPanelUI.bAction", "frames 30", "key Space", "frames 300");
+
+        Play.Run("key Escape", "call EscapeMenuUI.AbandonGame", "frames 100");
+
+        Assert.Equal(GameLoader.MAIN_MENU_SCENE, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(campaign, File.ReadAllText(Path.Combine(path, "campaign0.json")));
+    }
 }

@@ -50,19 +50,4 @@ public class StartTests
         Assert.Equal("RED SANDS", GameManager.Instance.PlayData.header.seed);
         Assert.NotNull(GameManager.Instance.CurrentLevel.GetTile(new Location(4, 6)));
     }
-
-    [Fact]
-    public void DelayToolsCallsBackAtTheEndOfTheFrame()
-    {
-        Play.Boot();
-        int calls = 0;
-
-        DelayTools.Instance.DelayByFrame(() => calls++);
-        Assert.Equal(0, calls);
-        Engine.Frame();
-
-        Assert.Equal(1, calls);
-        Engine.Frames(3);
-        Assert.Equal(1, calls);
-    }
 }

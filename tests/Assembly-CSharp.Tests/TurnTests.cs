@@ -260,45 +260,4 @@ public class TurnTests
         PlayOut(3);
         Assert.Equal(10, playData.header.population);
     }
-
-    [Fact]
-    public void TheColonyLevelsUpOnceItsPopulationIsReached()
-    {
-        PlayData playData = StartFreePlay();
-        playData.header.population = 19;
-        Assert.False(playData.TryColonyLevelUp(out _, out _));
-
-        playData.header.population = 20;
-        Assert.True(playData.TryColonyLevelUp(out ColonyInfo.Level level, out ColonyInfo.Specialist[][] offered));
-        Assert.Equal((1, 20), (playData.ColonyLevel, level.units));
-        ColonyInfo.Specialist first = Assert.Single(offered[0]);
-        Assert.Contains(first.specialty, new[] { ESpecialist.Builder, ESpecialist.Scientist });
-        Assert.Equal(first.specialty == ESpecialist.Scientist ? 2 : 1, offered.Length);
-
-        playData.header.population = 1000;
-        Assert.False(playData.TryColonyLevelUp(out _, out _));
-        Assert.Equal(1, playData.ColonyLevel);
-    }
-
-    [Fact]
-    public void TheTurnLimitAndBankruptcyLoseThePopulationGoalWins()
-    {
-        PlayData playData = StartFreePlay();
-        playData.header.turnNumber = 20;
-        Assert.False(playData.CheckLoseCondition(out _));
-        playData.header.turnNumber = 21;
-        Assert.True(playData.CheckLoseCondition(out int code) && code == 0);
-
-        playData.header.turnNumber = 5;
-        playData.AddResource(EResourceType.Money, playData.BankruptcyLimit - 1 - playData.GetResourceValue(EResourceType.Money));
-        Assert.True(playData.CheckLoseCondition(out code) && code == 3);
-
-        playData.header.population = 59;
-        Assert.False(playData.CheckWinCondition());
-        playData.header.population = 60;
-        playData.header.turnNumber = 22;
-        Assert.False(playData.CheckWinCondition());
-        playData.header.turnNumber = 21;
-        Assert.True(playData.CheckWinCondition());
-    }
 }

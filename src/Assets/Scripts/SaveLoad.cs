@@ -114,6 +114,7 @@ public class SaveLoad
             {
                 File.Delete(PlayData.SaveLocation(mode, slot.ToString(), true));
                 File.Delete(PlayData.SaveLocation(mode, slot, false));
+                File.Delete(PlayData.SaveLocation(mode, slot, false, true));
             }
         }
         catch (Exception e)

@@ -18,7 +18,11 @@ using Unity.Services.Analytics;
 
 public class GameManager : MonoBehaviour
 {
-    public static class CampaignType { public const ECampaign Type1 = ECampaign.Casual; }
+    public static class CampaignType
+    {
+        public const ECampaign Type1 = ECampaign.Casual;
+    }
+
     private PlayData playData;
 
     [SerializeField] private bool isLevelPreview;

@@ -80,6 +80,7 @@ public class ScenarioPanelUI : PanelWithSlotsUI
 
     protected override void OnActionButton()
     {
+        GameManager.CampaignData = null;
         GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.StartNewGame(scenarioDescriptionUI.GetScenarioDataWithSelectedDifficulty(), scenarioDescriptionUI.RngSeed, scenarioDescriptionUI.IsRandomSeed, SlotId, EGameMode.Scenario, scenarioDescriptionUI.ScenarioID));
     }
 }
