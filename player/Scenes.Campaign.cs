@@ -19,7 +19,7 @@ public static partial class Scenes
         Set(ui, "fileIcons", Enumerable.Range(0, 9).Select(i => new SpriteArray { sprites = new[] { new Sprite(), new Sprite(), new Sprite() } }).ToArray());
 
         MissionSelectionScreen missions = Add<MissionSelectionScreen>("MissionSelectionScreen", ui.transform);
-        Set(missions, "chapterButtons", new List<ChapterButton> { Add<ChapterButton>("ChapterButton", missions.transform) });
+        Set(missions, "chapterButtons", Children<ChapterButton>(missions.transform, 2).ToList());
         Set(ui, "missionSelectionScreen", missions);
         Set(ui, "profileUI", Add<ProfileUI>("Profile", ui.transform, true, profile =>
         {
@@ -68,6 +68,21 @@ public static partial class Scenes
         DialogueDisplay scene = Display("SceneDisplay", ui.transform, chapter, FileType.Scene, 2);
         Set(scene, "characterHolders", Children<RectTransform>(scene.transform, 2));
         Set(ui, "sceneDisplay", scene);
+
+        // The credits that a file showing them opens as it closes: they fade in and scroll, then their back button hides them.
+        CreditsScreenUI credits = Add<CreditsScreenUI>("Credits", ui.transform, false);
+        RectTransform content = Add<RectTransform>("Content", credits.transform);
+        content.sizeDelta = new Vector2(1920f, 500f);
+        Caption(content, "CREDITS_TITLE");
+        ExtendedButton back = Add<ExtendedButton>("backButton", credits.transform);
+        back.onClick.AddPersistentListener(() => credits.gameObject.SetActive(false));
+        Set(credits, "contentHolder", content);
+        Set(credits, "backButton", back);
+        Set(credits, "canvasGroup", credits.gameObject.AddComponent<CanvasGroup>());
+        foreach (string field in new[] { "callDisplay", "chatDisplay", "videoDisplay", "sceneDisplay" })
+        {
+            Set(FieldOf(ui, field), "creditsScreen", credits);
+        }
     }
 
     // The mission's story in the "Game" scene: a display for the lines and one for the cutscenes, which the GameManager and the input
