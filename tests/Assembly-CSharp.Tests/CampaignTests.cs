@@ -200,3 +200,59 @@ public class CampaignTests : System.IDisposable
         Assert.Equal("prologue", GameManager.Instance.PlayData.header.scenarioId);
     }
 }
+
+// The second chapter, the epilogue: it opens once the first chapter's mission is won, and its last file ends with the credits.
+public class CampaignChapterTests : System.IDisposable
+{
+    public void Dispose() => GameManager.CampaignData = null;
+
+    private static void WinFirstMission()
+    {
+        CampaignPlay.NewCasualCampaign();
+        Assert.DoesNotContain("captionText: Epilogue", Program.Texts());
+        CampaignPlay.StartMission();
+        CampaignPlay.BuildWindmill();
+        Play.Run("click VictoryModalDialog.buttons[0]", "frames 100");
+    }
+
+    [Fact]
+    public void WinningTheFirstMissionRaisesTheRankUnlocksTheRankedFileAndOpensTheEpilogue()
+    {
+        WinFirstMission();
+        Assert.Contains("tRank: Officer", Program.Texts());
+        Assert.Contains("tProgress: 0 / 200", Program.Texts());
+        Assert.Contains("captionText: Epilogue", Program.Texts());
+
+        Play.Run("click ChapterButton.button");
+        CampaignPlay.ClickFile("Welcome to the program");
+        Play.Run("click ViewPoolButtonUI.button");
+        CampaignPlay.ClickFile("Call: Commander, Engineer");
+        CampaignPlay.ProceedToEnd(3);
+        CampaignPlay.ClickFile("Classified report");
+        Assert.Contains("EmailTitle: Classified report", Program.Texts());
+
+        Play.Run("click ViewPoolButtonUI.button", "click CampaignUI.chaptersNavigationButtons[1]");
+        Assert.Contains("FileTitle: <b>Call: Engineer, Commander</b>", Program.Texts());
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("MissionTitle: "));
+    }
+
+    [Fact]
+    public void TheLastFileOfTheCampaignShowsTheCreditsAsItCloses()
+    {
+        WinFirstMission();
+        Play.Run("click ChapterButton#2.button");
+        CampaignPlay.ClickFile("Call: Engineer, Commander");
+        CampaignPlay.ProceedToEnd(1);
+        Assert.Contains("Subtitle: <b>Commander:</b>\nThen our work here is done. Thank you, Engineer.", Program.Texts());
+        Assert.DoesNotContain("Caption: Credits", Program.Texts());
+
+        CampaignPlay.ProceedToEnd(1);
+        Assert.Contains("Caption: Credits", Program.Texts());
+        Play.Run("frames 60");
+        Assert.Empty(Object.FindObjectsOfType<Campaign.DialogueDisplay>());
+        Assert.Contains("FileTitle: Call: Engineer, Commander", Program.Texts());
+
+        Play.Run("frames 700", "click CreditsScreenUI.backButton");
+        Assert.DoesNotContain("Caption: Credits", Program.Texts());
+    }
+}
