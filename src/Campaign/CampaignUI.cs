@@ -271,7 +271,7 @@ namespace Campaign {
         }
 
         private void UpdateFiles(int chapterIndex, CampaignData campaignData) {
-            CampaignInfo.Chapter currentChapter = campaignInfo.chapters[Mathf.Clamp(chapterIndex, 0, campaignInfo.chapters.Length)];
+            CampaignInfo.Chapter currentChapter = campaignInfo.chapters[Mathf.Clamp(chapterIndex, 0, campaignInfo.chapters.Length - 1)];
 
             int startingIndex = 0;
             bool foundMission = false;
