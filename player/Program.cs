@@ -4,7 +4,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -75,6 +77,15 @@ public static class Program
                     PointAtTile(int.Parse(words[1]), int.Parse(words[2]));
                     Input.ClickMouse(0);
                     break;
+                case "type":
+                    TypeInto(words[1], string.Join(' ', words.Skip(2)));
+                    break;
+                case "link":
+                    ClickLink(words[1], int.Parse(words[2]));
+                    break;
+                case "drag":
+                    Drag(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4]));
+                    break;
                 default:
                     Console.WriteLine($"unknown command: {words[0]}");
                     return true;
@@ -119,12 +130,17 @@ public static class Program
         return (found[index], parts.Length > 1 ? parts[1] : null);
     }
 
-    private static void Click(string path)
+    private static object Field(string path)
     {
         (object target, string member) = Find(path);
         string[] fieldAndIndex = member.TrimEnd(']').Split('[');
         object value = Scenes.FieldOf(target, fieldAndIndex[0]);
-        switch (fieldAndIndex.Length > 1 ? ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])] : value)
+        return fieldAndIndex.Length > 1 ? ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])] : value;
+    }
+
+    private static void Click(string path)
+    {
+        switch (Field(path))
         {
             case Button button:
                 button.Press();
@@ -138,6 +154,55 @@ public static class Program
             default:
                 throw new ArgumentException($"{path} is not a Button or a Toggle");
         }
+    }
+
+    // Typed as a user types into the field (not into a read-only or disabled one): over the text selected on focus, a change a character.
+    private static void TypeInto(string path, string text)
+    {
+        Selectable field = Field(path) as Selectable;
+        if (field is not TMP_InputField and not InputField)
+        {
+            throw new ArgumentException($"{path} is not an input field");
+        }
+
+        if (!field.IsActive() || !field.IsInteractable() || field is TMP_InputField { readOnly: true })
+        {
+            return;
+        }
+
+        for (int i = text.Length == 0 ? 0 : 1; i <= text.Length; i++)
+        {
+            if (field is TMP_InputField tmp) tmp.text = text[..i];
+            else ((InputField)field).text = text[..i];
+        }
+    }
+
+    // A click on the n-th link (from 0) of a text: the pointer goes along the text to the first point over that link, and the text's handler gets the click.
+    private static void ClickLink(string path, int link)
+    {
+        (object target, _) = Find(path);
+        TMP_Text text = ((Component)target).GetComponent<TMP_Text>();
+        Rect rect = text.rectTransform.rect;
+        Vector3 origin = text.rectTransform.position;
+        Vector2 point = Enumerable.Range(0, (int)rect.width).Select(x => new Vector2(origin.x + rect.x + x + 0.5f, origin.y + rect.y + rect.height / 2f))
+            .Where(p => TMP_TextUtilities.FindIntersectingLink(text, p, null) == link).Cast<Vector2?>().FirstOrDefault() ?? throw new ArgumentException($"no link {link} in {path}");
+        Input.mousePosition = point;
+        ((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current) { position = point });
+    }
+
+    // The map dragged with the mouse held, from one tile to where another is on screen; prints where the camera went.
+    private static void Drag(int x1, int y1, int x2, int y2)
+    {
+        PointAtTile(x2, y2);
+        Vector3 to = Input.mousePosition;
+        PointAtTile(x1, y1);
+        Input.HoldMouse(0);
+        Engine.Frames(1);
+        Input.mousePosition = to;
+        Engine.Frames(1);
+        Input.ReleaseMouse(0);
+        Engine.Frames(1);
+        Console.WriteLine($"camera: {Camera.main.transform.position}");
     }
 
     private static void Call(string path, string[] args)
