@@ -16,6 +16,23 @@ public static partial class Scenes
         scaler.referenceResolution = new Vector2(1920f, 1080f);
         MainMenuScreen menu = Add<MainMenuScreen>("MainMenuScreen", loader.transform);
         Set(loader, "screens", new UIScreen[] { menu });
+        // The campaign panel, laid out first: its casual and normal toggles are ExtendedToggle#1 and #2 while they show.
+        Set(menu, "pCampaign", Add<CampaignPanelUI>("Campaign", menu.transform, false, panel =>
+        {
+            Transform main = Add<RectTransform>("mainPanel", panel.transform);
+            ToggleGroup group = main.gameObject.AddComponent<ToggleGroup>();
+            foreach ((string term, UnityAction<bool> action) in new (string, UnityAction<bool>)[] { ("CASUAL", panel.OnToggleCasualCampaign), ("NORMAL", panel.OnToggleNormalCampaign) })
+            {
+                ExtendedToggle toggle = Add<ExtendedToggle>(term, main);
+                toggle.buttonText = Caption(toggle.transform, term);
+                toggle.group = group;
+                toggle.onValueChanged.AddPersistentListener(action);
+            }
+
+            Set(panel, "mainPanel", main.gameObject);
+            Set(panel, "campaignToggleGroup", group);
+            Set(panel, "bAction", Add<ExtendedButton>("bAction", panel.transform, true, button => button.buttonText = Add<TextMeshProUGUI>("Caption", button.transform)));
+        }));
         foreach ((string field, string term) in new[] { ("bContinue", "CONTINUE"), ("bCampaign", "CAMPAIGN"), ("bScenario", "SCENARIO"), ("bSandbox", "SANDBOX"), ("bSettings", "SETTINGS"), ("bCredits", "CREDITS"), ("bQuit", "QUIT") })
         {
             ExtendedToggle toggle = Add<ExtendedToggle>(field, menu.transform);

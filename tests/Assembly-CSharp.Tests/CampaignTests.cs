@@ -11,7 +11,7 @@ public static class CampaignPlay
     {
         string path = Play.Boot();
         Play.Run("click MainMenuScreen.bCampaign", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew",
-            "call CampaignPanelUI.OnToggleCasualCampaign true", "click CampaignPanelUI.bAction", "frames 60");
+            "call ExtendedToggle#1.Click", "click CampaignPanelUI.bAction", "frames 60");
         return path;
     }
 

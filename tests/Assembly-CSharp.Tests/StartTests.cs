@@ -44,11 +44,24 @@ public class StartTests
         {
             Assert.Contains("Caption: " + caption, texts);
         }
+        Assert.DoesNotContain("Caption: Start", texts);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.sceneCount);
         Assert.False(GameLoader.Instance.IsLoading);
         // the backdrop: the shipped save's board behind the menu
         Assert.Equal("RED SANDS", GameManager.Instance.PlayData.header.seed);
         Assert.NotNull(GameManager.Instance.CurrentLevel.GetTile(new Location(4, 6)));
+    }
+
+    [Fact]
+    public void TheLoadingScreenShowsATipAndItsButtonStepsThroughThemAll()
+    {
+        Play.Boot();
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew", "click SandboxPanelUI.bAction", "frames 30");
+        Assert.Contains("pressAnyKeyText: Press any key to continue", Program.Texts());
+        TMPro.TextMeshProUGUI tip = MenuTests.Widget<TMPro.TextMeshProUGUI>("GameLoader.tipText");
+        string[] tips = Enumerable.Range(0, 5).Select(i => { Play.Run(i > 0 ? "click GameLoader.nextTipButton" : "frames 1"); return tip.text; }).ToArray();
+        Assert.Equal(4, tips.Distinct().Count());
+        Assert.Equal(tips[0], tips[4]);
     }
 
     [Fact]
