@@ -49,7 +49,15 @@ public static partial class Scenes
         }));
         Set(menu, "pScenario", ScenarioPanel(menu.transform));
         Set(menu, "pSandbox", Add<SandboxPanelUI>("Sandbox", menu.transform, false, panel => Set(panel, "customMapControls",
-            Add<CustomMapControls>("CustomMapControls", panel.transform, true, controls => Set(controls, "referenceScenarioInfo", Asset<ScenarioInfo>("Freeplay"))))));
+            Add<CustomMapControls>("CustomMapControls", panel.transform, true, controls =>
+            {
+                Set(panel, "mainPanel", controls.gameObject);
+                Set(controls, "referenceScenarioInfo", Asset<ScenarioInfo>("Sandbox"));
+                Set(controls, "seedInputField", Add<TMP_InputField>("seedInputField", controls.transform));
+                Set(controls, "generatorTypeSetting", Setting("generatorType", controls.transform));
+                Set(controls, "mapSizeSetting", Setting("mapSize", controls.transform));
+                Set(controls, "mapAttributesController", MapAttributes(controls.transform));
+            }))));
         Set(menu, "pSettings", SettingsPanel(menu.transform, scaler));
         Credits(menu);
         Add<SocialMediaManager>("SocialMediaManager", menu.transform);
@@ -68,6 +76,16 @@ public static partial class Scenes
         // The backdrop: a save of the shipped scenario made by the game, shown from the Base (4, 6) and from a corner.
         Set(menu, "previewHeaderSaves", new[] { new Set2<TextAsset, Set2<Location[], int[]>>(new TextAsset(System.IO.File.ReadAllText(System.IO.Path.Combine(Engine.DataPath, "PreviewSave.json"))),
             new Set2<Location[], int[]>(new[] { new Location(4, 6), new Location(12, 3) }, new[] { 1, 2 })) });
+    }
+
+    // A setting of the custom map: its arrows step through the values, its text shows the chosen one.
+    private static SettingController Setting(string name, Transform parent)
+    {
+        SettingController setting = Add<SettingController>(name, parent);
+        Set(setting, "settingsText", Add<TextMeshProUGUI>(name, setting.transform));
+        Set(setting, "leftArrow", Add<ExtendedButton>("leftArrow", setting.transform, true, button => button.onClick.AddPersistentListener(setting.PreviousItem)));
+        Set(setting, "rightArrow", Add<ExtendedButton>("rightArrow", setting.transform, true, button => button.onClick.AddPersistentListener(setting.NextItem)));
+        return setting;
     }
 
     // The settings page: its controls call SettingsUI as the scene wired them; the sliders go 0..20 (the code divides by 20).

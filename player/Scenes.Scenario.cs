@@ -37,8 +37,20 @@ public static partial class Scenes
         Set(description, "difficultyToggleGroup", difficulties);
         Set(description, "difficultyStarColors", new[] { Color.gray, Color.yellow });
 
+        Set(description, "mapAttributesController", MapAttributes(page));
         Set(panel, "scenarioDescriptionUI", description);
         Set(panel, "scenarioDescriptionPanel", page.gameObject);
         return panel;
+    }
+
+    // The map attributes: one item each, its button turns the attribute on or off.
+    private static MapAttributesController MapAttributes(Transform parent)
+    {
+        return Add<MapAttributesController>("MapAttributes", parent, true, controller => Set(controller, "modifierPrefab", Prefab<MapAttributeUI>(item =>
+        {
+            item.gameObject.AddComponent<LayoutElement>();
+            Set(item, "tooltipArea", item.gameObject.AddComponent<TooltipArea>());
+            Set(item, "button", Add<ExtendedButton>("button", item.transform, true, button => button.onClick.AddPersistentListener(item.Toggle)));
+        })));
     }
 }

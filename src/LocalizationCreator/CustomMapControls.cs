@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -45,6 +46,15 @@ public class CustomMapControls : MonoBehaviour
     }
     public bool IsRandomSeed => string.IsNullOrEmpty(seedInputField.text);
     public string RngSeed => IsRandomSeed ? HelperTools.RandomString(16) : seedInputField.text;
+
+    private void Start()
+    {
+        List<string> types = new List<string>(Enum.GetNames(typeof(LevelGeneratorData.EGeneratorType)));
+        List<string> sizes = new List<string>(Enum.GetNames(typeof(LevelGeneratorData.EMapSize)));
+        generatorTypeSetting.Init((int)ScenarioData.levelGeneratorData.generatorType, types.Count, types, value => OnGeneratorTypeChange((LevelGeneratorData.EGeneratorType)value), true);
+        mapSizeSetting.Init((int)scenarioData.levelGeneratorData.mapSize, sizes.Count, sizes, value => OnMapSizeChange((LevelGeneratorData.EMapSize)value), true);
+        mapAttributesController.Init();
+    }
 
     private void OnGeneratorTypeChange(LevelGeneratorData.EGeneratorType value)
     {

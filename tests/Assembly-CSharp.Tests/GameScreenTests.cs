@@ -22,7 +22,7 @@ public class GameScreenTests
         StartSandbox();
 
         PlayData playData = GameManager.Instance.PlayData;
-        Assert.Equal((EGameMode.Sandbox, "freeplay", true, "RED SANDS"), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox, playData.header.seed));
+        Assert.Equal((EGameMode.Sandbox, "sandbox", true, "RED SANDS"), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox, playData.header.seed));
         Assert.False(playData.CheckWinCondition() || playData.CheckLoseCondition(out _));
         Assert.Contains("Money: 2000", Program.Texts());
     }

@@ -8,17 +8,11 @@ public static class FreePlay
 {
     public static ScenarioInfo Scenario => DataManager.Instance.GetScenarios(ScenarioInfo.EPlayType.Custom)[0];
 
-    // levelGeneratorJson overwrites fields of the copied scenario's LevelGeneratorData, as the scenario file would set them
-    public static string Start(string seed, string levelGeneratorJson = null)
+    public static string Start(string seed)
     {
         string path = Play.Boot();
         ScenarioInfo scenario = Scenario;
-        ScenarioData data = scenario.dataForCloning.Copy();
-        if (levelGeneratorJson != null)
-        {
-            JsonUtility.FromJsonOverwrite(levelGeneratorJson, data.levelGeneratorData);
-        }
-        GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.StartNewGame(data, seed, false, "0", EGameMode.Scenario, scenario.id));
+        GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.StartNewGame(scenario.dataForCloning.Copy(), seed, false, "0", EGameMode.Scenario, scenario.id));
         Engine.Frames(30);
         return path;
     }
@@ -28,6 +22,20 @@ public static class FreePlay
         Program.Boot(path);
         GameLoader.Instance.LoadGameFromMenu(() => GameManager.Instance.SetState(SaveLoad.LoadGame(mode, slot)));
         Engine.Frames(30);
+    }
+}
+
+// A sandbox game started from the menu in the first slot with a typed seed, after the given clicks on the custom map's controls.
+public static class Sandbox
+{
+    public static PlayData Start(string seed, params string[] controls)
+    {
+        Play.Boot();
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew");
+        MenuTests.Widget<TMPro.TMP_InputField>("CustomMapControls.seedInputField").text = seed;
+        Play.Run(controls);
+        Play.Run("click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 300");
+        return GameManager.Instance.PlayData;
     }
 }
 
@@ -55,46 +63,28 @@ public class GenerationTests
         AssertUndergroundJoined();
     }
 
-    // The scenario's data switched to the Reworked generator: rooms grown from cellular automata, joined by A* paths.
-    private const string ReworkedGenerator = @"{
-        ""generatorType"": 2,
-        ""terrainToGenerate"": [
-            { ""value1"": 0, ""value2"": 7, ""value3"": 4 }, { ""value1"": 0, ""value2"": 0, ""value3"": 4 }, { ""value1"": 0, ""value2"": 10, ""value3"": 2 },
-            { ""value1"": 0, ""value2"": 6, ""value3"": 6 }, { ""value1"": 0, ""value2"": 5, ""value3"": 8 }, { ""value1"": 0, ""value2"": 2, ""value3"": 5 },
-            { ""value1"": 0, ""value2"": 1, ""value3"": 5 },
-            { ""value1"": 1, ""value2"": 14, ""value3"": 70 }, { ""value1"": 1, ""value2"": 7, ""value3"": 3 }, { ""value1"": 1, ""value2"": 0, ""value3"": 2 },
-            { ""value1"": 1, ""value2"": 2, ""value3"": 3 }, { ""value1"": 1, ""value2"": 15, ""value3"": 2 }, { ""value1"": 1, ""value2"": 12, ""value3"": 4 }
-        ],
-        ""randomHolesNumber"": [2],
-        ""roomsPer100Tiles"": [3],
-        ""roomsFillPercent"": [25],
-        ""minDistanceBetweenRooms"": [3],
-        ""doubleRoomsPercent"": [20],
-        ""tripleRoomsPercent"": [0],
-        ""solidFloorPercentRandomized"": [50],
-        ""percentOfRoomsWithGroupedSolidFloor"": [50],
-        ""minNeighborsForRoomsExpansion"": 3,
-        ""roomsCellularAutomataConfig"": { ""fillPercent"": 45, ""neighborsThreshold"": 4 },
-        ""sandWastelandCellularAutomataConfig"": { ""fillPercent"": 50, ""neighborsThreshold"": 4 },
-        ""solidFloorCellularAutomataConfig"": { ""fillPercent"": 40, ""neighborsThreshold"": 4 },
-        ""roomEdgesFillPercent"": 50,
-        ""middleTerrainPercentOnRoomEdges"": 0,
-        ""roomEdgesMiddleTerrainType"": 6,
-        ""perlinNoiseCoordinateMultiplier"": 0.2,
-        ""minResourceDepositSize"": 1,
-        ""surfaceResourcesPercentOutsideOfRooms"": 25,
-        ""sandWastelandPercentOutsideOfRooms"": 50
-    }";
-
+    // The Reworked generator chosen in the sandbox: holes, rooms grown from cellular automata and caves, joined by A* paths; the depth button shows the tiles below.
     [Fact]
     public void UndergroundRoomsOfTheReworkedGeneratorAreJoinedByPaths()
     {
-        ETerrainType[][] first = Map("RED SANDS", ReworkedGenerator);
+        ETerrainType[][] first = Map("RED SANDS", "click SettingController.rightArrow");
         LevelGeneratorData data = GameManager.Instance.ScenarioData.levelGeneratorData;
         Assert.Equal(LevelGeneratorData.EGeneratorType.Reworked, data.generatorType);
         Assert.Equal(data.GetTerrainNumber(ETerrainType.WallSolid, 1), first[1].Count(t => t == ETerrainType.WallSolid));
+        Assert.True(first[0].Contains(ETerrainType.Hole) && first[1].Contains(ETerrainType.Floor) && first[1].Contains(ETerrainType.Wall));
         AssertUndergroundJoined();
-        Assert.Equal(first, Map("RED SANDS", ReworkedGenerator));
+        Play.Run("call DepthController.OnClick true");
+        Assert.Equal(1, GameManager.Instance.CurrentLevel.SelectedDepth);
+        Assert.Equal(first, Map("RED SANDS", "click SettingController.rightArrow"));
+    }
+
+    [Fact]
+    public void TheSandboxMapSizeChoosesTheBoardSize()
+    {
+        Sandbox.Start("RED SANDS");
+        Assert.Equal(new Location(16, 12, 2), GameManager.Instance.CurrentLevel.Dimension);
+        Sandbox.Start("RED SANDS", "click SettingController#2.rightArrow");
+        Assert.Equal(new Location(24, 18, 2), GameManager.Instance.CurrentLevel.Dimension);
     }
 
     [Fact]
@@ -157,9 +147,9 @@ public class GenerationTests
         }
     }
 
-    private static ETerrainType[][] Map(string seed, string levelGeneratorJson = null)
+    private static ETerrainType[][] Map(string seed, string sandboxControl = null)
     {
-        FreePlay.Start(seed, levelGeneratorJson);
+        if (sandboxControl == null) FreePlay.Start(seed); else Sandbox.Start(seed, sandboxControl);
         Level level = GameManager.Instance.CurrentLevel;
         return Enumerable.Range(0, level.Dimension.z).Select(z => Tiles(level, z).Select(t => t.TerrainType).ToArray()).ToArray();
     }

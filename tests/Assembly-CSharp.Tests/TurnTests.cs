@@ -244,8 +244,8 @@ public class TurnTests
     [Fact]
     public void NoMigrantsLandDuringADustStorm()
     {
-        PlayData playData = StartFreePlay();
-        playData.scenarioData.AddMapAttributes(new[] { EMapAttribute.DustStorms });
+        PlayData playData = Sandbox.Start("RED SANDS", "click MapAttributeUI#1.button");
+        Assert.Equal(new[] { EMapAttribute.DustStorms }, playData.scenarioData.mapAttributes);
         playData.scenarioData.dustStormInfo.first_storm_turn = 2;
         Build(4, 5, EBuildingType.TradePlatform);
         EndTurn(2);

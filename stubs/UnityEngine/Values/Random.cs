@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: one global xorshift128 generator whose State can be saved, restored and serialized.
+// Stand-in for UnityEngine.Random: one global xorshift128 generator, seeded from the clock at start as Unity's is, whose State can be saved, restored and serialized.
 using System;
 
 namespace UnityEngine
@@ -14,7 +14,7 @@ namespace UnityEngine
             [SerializeField] internal int s3;
         }
 
-        private static State current = Seeded(0);
+        private static State current = Seeded((int)DateTime.Now.Ticks);
 
         public static State state
         {

@@ -80,11 +80,12 @@ public class LevelGeneratorData
     public CellularAutomata.Configuration sandWastelandCellularAutomataConfig;
     public CellularAutomata.Configuration solidFloorCellularAutomataConfig;
 
-    public int Width => width;
-    public int Height => height;
+    // A scenario gives its board's size, or its map size chooses it: Small is the shipped scenarios' 16x12, each size up half as wide and high again.
+    public int Width => width > 0 ? width : 16 + 8 * (int)mapSize;
+    public int Height => height > 0 ? height : 12 + 6 * (int)mapSize;
     public int MaxDepth => maxDepth;
-    public Location MaxLocation => new Location(width, height, 0);
-    public Vector2Int Bounds => new Vector2Int(width, height);
+    public Location MaxLocation => new Location(Width, Height, 0);
+    public Vector2Int Bounds => new Vector2Int(Width, Height);
     public DateTime DateCreated => new DateTime(dateCreatedTicks);
     public int SafeAreaRadius => safeAreaRadius;
     public float MinAnomalyRadius => minAnomalyRadius;
