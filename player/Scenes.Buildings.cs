@@ -14,6 +14,7 @@ public static partial class Scenes
         BuildingControls(panel);
         BuildingModules(panel);
         AreaOffset(panel);
+        PanelLists(panel);
     }
 
     // One category toggle per EBuildingCategoryType the data uses, each calls OnCategoryChange as the scene wired it.
@@ -113,6 +114,25 @@ public static partial class Scenes
         Set(panel, "areaOffsetControlsUI", offset);
     }
 
+    // The panel's image, a house's happiness, the item templates of its lists (area effects, discovery marks, level
+    // breakdown, penalties) each in its block, the extra level, and a deposit's amount: one text per level, each in its row.
+    private static void PanelLists(SelectionPanelUI panel)
+    {
+        Set(panel, "mainImage", Add<DoubleImageUI>("mainImage", panel.transform));
+        Set(panel, "happinessUI", Item<ViewPoolItemUI>("Happiness", panel.transform, 1, 2));
+        Set(panel, "areaEffectUI", Item<ViewPoolItemUI>("AreaEffect", ((GameObject)FieldOf(panel, "areaGO")).transform, 1, 1));
+        foreach ((string block, string item, int images, int texts) in new[] { ("infographicGO", "infographicUI", 1, 1), ("ubGO", "ubPrefab", 2, 2), ("errorGO", "errorUI", 1, 0), ("upgradeGO", "upgradeExtraLevel", 3, 3) })
+        {
+            Transform holder = Add<RectTransform>(block, panel.transform).transform;
+            Set(panel, block, holder.gameObject);
+            Set(panel, item, Item<ViewPoolItemUI>(item, holder, images, texts));
+        }
+
+        Transform deposit = Add<RectTransform>("Deposit", panel.transform).transform;
+        Set(panel, "depositGO", deposit.gameObject);
+        Set(panel, "depositTexts", Enumerable.Range(0, 3).Select(i => Add<TextMeshProUGUI>("depositText", Add<RectTransform>($"DepositLevel{i}", deposit).transform)).ToArray());
+    }
+
     // A pool item of the selection panel: its images and texts as children, the texts named after it.
     private static T Item<T>(string name, Transform parent, int images, int texts) where T : ViewPoolItemUI
     {
@@ -122,9 +142,10 @@ public static partial class Scenes
         return item;
     }
 
-    // A building's display (the "BuildDisplay" pool): the sprites its half-power and switched-off states loop.
+    // A building's display (the "BuildDisplay" pool): its frame animation, the sprites its half-power and switched-off states loop.
     private static void StatusSprites(BuildingDisplay display)
     {
+        Set(display, "buildingFrameAnimation", display.gameObject.AddComponent<FrameAnimation>());
         Set(display, "halfEnabledSprites", new[] { new Sprite() });
         Set(display, "disabledSprites", new[] { new Sprite() });
     }

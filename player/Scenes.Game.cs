@@ -28,6 +28,7 @@ public static partial class Scenes
         GameScreen screen = Add<GameScreen>("GameScreen", loader.transform);
         Set(loader, "screens", new UIScreen[] { screen });
         Set(manager, "gameScreen", screen);
+        Set(manager, "uiHolder", screen.gameObject);
 
         GameInputHandler input = Add<GameInputHandler>("GameInputHandler", screen.transform);
         screen.gameInputHandler = input;
@@ -64,6 +65,7 @@ public static partial class Scenes
         Set(manager, "tilePrefab", Prefab<Tile>(tile =>
         {
             Set(tile, "terrainRenderer", tile.gameObject.AddComponent<SpriteRenderer>());
+            Set(tile, "frameAnimation", tile.gameObject.AddComponent<FrameAnimation>());
             // the light under a hole: one blank sprite, in the form TerrainInfo.json gives sprite sets
             Set(tile, "spriteSetCaveLight", JsonUtility.FromJson<TerrainSpritesSet>("{\"singleVariantSprites\":[{\"sprites\":[\"\"]}]}"));
         }));
@@ -96,7 +98,11 @@ public static partial class Scenes
                 Set(infographics, "disconnectedSprites", new Sprite[5]);
             })),
             Pool("BuildDisplay", Prefab<BuildingDisplay>(StatusSprites)),
-            Pool("Anomaly", Prefab<AnomalyAnimPI>()),
+            Pool("Anomaly", Prefab<AnomalyAnimPI>(anomaly =>
+            {
+                Set(anomaly, "faStars", Add<FrameAnimation>("Stars", anomaly.transform));
+                Set(anomaly, "faAnomaly", Add<FrameAnimation>("Anomaly", anomaly.transform));
+            })),
             Pool("TerraformAnim", TerraformAnimPrefab()),
             Pool("TileFX", TileFXPrefab()),
             Pool("MigrationShuttle", MigrationShuttlePrefab()),
@@ -147,7 +153,8 @@ public static partial class Scenes
         return depth;
     }
 
-    // The resource bar: one display per resource the colony counts, the turn, and the three trade offer counters.
+    // The resource bar: one display per resource the colony counts (with its income for the turn, but for the workers,
+    // houses and colonists), the turn and the happiness that spring when they change, and the three trade offer counters.
     private static ColonyInfoControllerUI ResourcePanel(Transform parent)
     {
         ColonyInfoControllerUI panel = Add<ColonyInfoControllerUI>("Resources", parent);
@@ -156,8 +163,18 @@ public static partial class Scenes
         {
             Set(display, "resourceType", type);
             Set(display, "resourceText", Add<TMPro.TextMeshProUGUI>(type.ToString(), display.transform));
+            if (type < EResourceType.Workers || type > EResourceType.Population)
+            {
+                Set(display, "displayIncome", true);
+                Set(display, "incomeText", Add<TMPro.TextMeshProUGUI>(type + "Income", display.transform));
+            }
         })).ToArray());
-        Set(panel, "happinessText", Add<TMPro.TextMeshProUGUI>("happinessText", Add<RectTransform>("Happiness", panel.transform)));
+        TMPro.TextMeshProUGUI happiness = Add<TMPro.TextMeshProUGUI>("happinessText", Add<RectTransform>("Happiness", panel.transform));
+        TMPro.TextMeshProUGUI time = Add<TMPro.TextMeshProUGUI>("timeText", panel.transform);
+        Set(panel, "happinessText", happiness);
+        Set(panel, "happinessAnimation", happiness.gameObject.AddComponent<SpringScaleAnimation>());
+        Set(panel, "timeText", time);
+        Set(panel, "timeAnimation", time.gameObject.AddComponent<SpringScaleAnimation>());
         Set(panel, "tradeOffersText", Enumerable.Range(0, 3).Select(i => Add<TMPro.TextMeshProUGUI>("TradeOffers", Add<RectTransform>($"TradeOffers{i}", panel.transform))).ToArray());
         return panel;
     }

@@ -97,7 +97,11 @@ public static partial class Scenes
         Set(goals, "dropDownAnimation", goals.gameObject.AddComponent<DropdownAnimation>());
         Set(goals, "tutorialPoints", Enumerable.Range(0, 4).Select(i => Add<TextMeshProUGUI>($"Goal{i}", goals.transform)).ToArray());
         screen.tutorialDisplay = input.goalsChecklistUI = goals;
-        Add<ControlsTutorial>("ControlsTutorial", screen.transform, false, controls => Set(controls, "iconSprites", new[] { new Sprite(), new Sprite(), new Sprite() }));
+        Add<ControlsTutorial>("ControlsTutorial", screen.transform, false, controls =>
+        {
+            Set(controls, "iconSprites", new[] { new Sprite(), new Sprite(), new Sprite() });
+            Set(controls, "appearanceAnimation", controls.gameObject.AddComponent<AppearanceAnimation>());
+        });
         Add<AeLa.EasyFeedback.FeedbackForm>("FeedbackForm");
     }
 
@@ -127,7 +131,11 @@ public static partial class Scenes
     {
         TerraformingHelpUI help = (TerraformingHelpUI)tab.Page;
         Data(help);
-        Set(help, "tilePrefab", Prefab<HandbookTileUI>());
+        Set(help, "tilePrefab", Prefab<HandbookTileUI>(cell =>
+        {
+            Set(cell, "iconImage", Add<DoubleImageUI>("iconImage", cell.transform));
+            Set(cell, "tooltipArea", Add<TooltipArea>("Tooltip", cell.transform, true, tooltip => tooltip.tooltipType = TooltipArea.ETooltipType.None));
+        }));
         Set(help, "categoryHolders", new Transform[] { Add<RectTransform>("Articles", help.transform) });
         Set(help, "articlePrefab", Prefab<ViewPoolToggleUI>(item =>
         {

@@ -26,7 +26,8 @@ public static partial class Scenes
         store.onClick.AddPersistentListener(screen.transitView.Toggle);
         Set(controller, "toggleStore", store);
 
-        // The tabs show one slot at a time, or none. The scene also told TabsManager.OnClick of a click on a tab.
+        // The tabs show one slot at a time, or none. A click that closes a tab (none left open) is told to TabsManager.OnClick
+        // first, as the scene's pointer event on the tab told it: closing the slot's tab confirms its erase.
         Transform content = Add<RectTransform>("Content", controller.transform);
         Set(controller, "terraformingContent", content.gameObject);
         TabsManager tabs = Add<TabsManager>("Tabs", content);
@@ -37,7 +38,15 @@ public static partial class Scenes
         {
             int index = i;
             tabToggles[i].group = tabGroup;
-            tabToggles[i].onValueChanged.AddPersistentListener(on => tabs.OnTabChange(index));
+            tabToggles[i].onValueChanged.AddPersistentListener(on =>
+            {
+                if (!tabToggles.Any(tab => tab.isOn))
+                {
+                    tabs.OnClick(index);
+                }
+
+                tabs.OnTabChange(index);
+            });
         }
 
         TerraformingSlotUI[] slots = Enumerable.Range(0, 3).Select(i => Slot(controller, content, i)).ToArray();
@@ -72,6 +81,12 @@ public static partial class Scenes
         ExtendedToggle eraseSave = Add<ExtendedToggle>("eraseSaveButton", slot.transform);
         eraseSave.onValueChanged.AddPersistentListener(index == 0 ? controller.OnSaveSelect : controller.OnEraseSelect);
         Set(slot, "eraseSaveButton", eraseSave);
+        if (index == 0)
+        {
+            // the receiving slot's skip toggle: its patterns are left for terra tech and the turn can end
+            Add<ExtendedToggle>("SkipToggle", slot.transform).onValueChanged.AddPersistentListener(controller.OnSkipSelect);
+        }
+
         ExtendedToggle recycle = Add<ExtendedToggle>("eraseRecycleButton", slot.transform);
         recycle.onValueChanged.AddPersistentListener(controller.OnEraseSelect);
         Set(slot, "eraseRecycleButton", recycle);
