@@ -57,6 +57,8 @@ public static partial class Scenes
             Set(announce, "fillColors", new Color[5]);
         }).GetComponent<AnnounceUI>()));
         Turn(manager, screen);
+        // The feedback form: its key opens a report, and the scene has the game attach its saves to it.
+        Add<AeLa.EasyFeedback.FeedbackForm>("FeedbackForm").OnFormOpened.AddPersistentListener(manager.AttachSavefileToFeedbackForm);
     }
 
     // The GameManager's prefabs, icons and shader, and the pools its level takes from: the game's board and the menu's preview of it.

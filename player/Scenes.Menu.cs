@@ -89,7 +89,7 @@ public static partial class Scenes
         return settings;
     }
 
-    // The game screen's menus and helps (the "Game" scene): the escape menu, the objectives checklist, the controls tutorial, the feedback form.
+    // The game screen's menus and helps (the "Game" scene): the escape menu, the objectives checklist, the controls tutorial.
     private static void GameScreenMenus(GameScreen screen, GameInputHandler input)
     {
         Set(screen, "escapeMenu", EscapeMenu(screen.transform));
@@ -102,7 +102,6 @@ public static partial class Scenes
             Set(controls, "iconSprites", new[] { new Sprite(), new Sprite(), new Sprite() });
             Set(controls, "appearanceAnimation", controls.gameObject.AddComponent<AppearanceAnimation>());
         });
-        Add<AeLa.EasyFeedback.FeedbackForm>("FeedbackForm");
     }
 
     // The escape menu: its buttons call EscapeMenuUI, its settings page is the main menu's.
