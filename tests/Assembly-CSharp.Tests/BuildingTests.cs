@@ -181,6 +181,42 @@ public class BuildingTests
         Assert.Equal(1, park.EffectRadius);
     }
 
+    // What the selection panel shows: a Water tile's effect, a deposit's amount, a Park's effect, and once the colony has the
+    // happiness (its first level), the happiness and colonists of the House next to the Park; after the turns, the bar's incomes.
+    [Fact]
+    public void TheSelectionPanelShowsEffectsTheDepositAndAHousesHappiness()
+    {
+        FreePlay.Start("RED SANDS");
+        Play.Run("tile 6 2");
+        Assert.Contains("AreaEffect: Moistens the ground around it", Program.Texts());
+        Play.Run("tile 5 7");
+        Assert.Contains("depositText: 20", Program.Texts());
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("AreaEffect"));
+
+        Build(EBuildingType.WaterPump, (3, 6));
+        Build(EBuildingType.Windmill, (5, 6));
+        Build(EBuildingType.TradePlatform, (4, 5), (3, 5));
+        Build(EBuildingType.House, (4, 7), (3, 7));
+        Build(EBuildingType.Park, (4, 8));
+        Play.Run("tile 4 8");
+        Assert.Contains("AreaEffect: Makes neighbours happier <color=yellow>Does not stack</color>", Program.Texts());
+        foreach (bool migrants in new[] { true, false, true })
+        {
+            Play.Run("call TerraformingControllerUI.OnSkipSelect true", "click NextTurnControlsUI.nextTurnButton");
+            Play.Run(migrants ? new[] { "click MigrationPopup.buttonUIs[2]", "frames 600" } : new[] { "frames 600" });
+        }
+        Play.Run("click ColonyLevelUpPopup.itemSpecialist0PlusButton", "click ColonyLevelUpPopup.specialistsButtons[0]", "click ColonyLevelUpPopup.buttonClose", "frames 300");
+
+        Play.Run("tile 4 7");
+        Building house = Surface(4, 7);
+        Assert.Contains($"Happiness: {house.GetHappiness(Data.header.population, Data.scenarioData).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture)}", Program.Texts());
+        Assert.Contains($"Happiness: {house.Population}", Program.Texts());
+        foreach (EResourceType type in new[] { EResourceType.Money, EResourceType.Food, EResourceType.Water, EResourceType.Energy })
+        {
+            Assert.Contains($"{type}Income: <size=80%><color={(Data.GetIncome(type) > 0 ? "green" : Data.GetIncome(type) < 0 ? "red" : "white")}>{Data.GetIncome(type):+0;-0}</color></size>", Program.Texts());
+        }
+    }
+
     // The rules of Tile.IsBuildPossible: the terrain, the layer already taken, the discovery (not for lines) and the depth.
     [Fact]
     public void BuildPossibleNeedsAFittingTerrainAFreeLayerAnOpenTileAndAnAllowedDepth()

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using AeLa.EasyFeedback;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -56,9 +55,15 @@ public class GameScreenTests
         Assert.False(SaveLoad.HasSaveGame(EGameMode.Sandbox, "0"));
     }
 
-    // The terrains a table shows: each column's head tile names its terrain in its tooltip.
-    private static string[] TableShows(string table) => Object.FindObjectsOfType<HandbookTileUI>().Where(tile => tile.transform.parent.name == table)
-        .Select(tile => (string)Scenes.FieldOf(Scenes.FieldOf(tile, "tooltipArea"), "tooltipMessage") ?? "").ToArray();
+    // The terrains a table shows: each column's head tile names its terrain in the tooltip that shows over it.
+    private static string[] TableShows(string table) => Object.FindObjectsOfType<HandbookTileUI>().Where(tile => tile.transform.parent.name == table).Select(tile =>
+    {
+        TooltipArea tooltip = tile.GetComponentInChildren<TooltipArea>();
+        tooltip.ShowTooltip();
+        string shown = Program.Texts().FirstOrDefault(text => text.StartsWith("textField: "))?.Substring("textField: ".Length) ?? "";
+        tooltip.HideTooltip();
+        return shown;
+    }).ToArray();
 
     [Fact]
     public void HandbookListsTheTerrains()
@@ -121,11 +126,10 @@ public class GameScreenTests
         Play.Run("key Minus", "frames 60");
         Assert.Equal(size, lens.orthographicSize);
 
-        GameObject ui = (GameObject)Scenes.FieldOf(GameManager.Instance, "uiHolder");
         Play.Run("key F9");
-        Assert.False(ui.activeSelf);
+        Assert.Empty(Program.Texts());
         Play.Run("key F9", "key F10", "frames 60");
-        Assert.True(ui.activeSelf);
+        Assert.Contains("Money: 2000", Program.Texts());
         Assert.Equal(GameManager.Instance.PlayData.baseBuilding.Location.x * 32f, camera.transform.position.x);
     }
 
@@ -148,16 +152,19 @@ public class GameScreenTests
         Assert.Null(Object.FindObjectOfType<ControlsTutorial>());
     }
 
+    // The report opened with its key holds the saved game and its header as on disk, then as they are now.
     [Fact]
     public void FeedbackReportCarriesTheSaves()
     {
         StartSandbox();
         Play.Run("frames 200");
-        FeedbackForm form = Object.FindObjectOfType<FeedbackForm>();
-        GameManager.Instance.AttachSavefileToFeedbackForm(form);
+        string log = MenuTests.Log(() => Play.Run("key F12"));
 
-        Assert.Equal(4, form.CurrentReport.Attachments.Count);
-        Assert.All(form.CurrentReport.Attachments.Skip(2), file => Assert.NotEmpty(file.data));
-        Assert.Contains(form.CurrentReport.Attachments, file => file.name.StartsWith("old_gameSandbox0"));
+        long Size(bool header) => new System.IO.FileInfo(PlayData.SaveLocation(EGameMode.Sandbox, "0", header)).Length;
+        Assert.Contains($"old_gameSandbox0-header.json ({Size(true)} bytes)", log);
+        Assert.Contains($"old_gameSandbox0.json ({Size(false)} bytes)", log);
+        Assert.Matches("holds gameSandbox0-header.json \\([1-9][0-9]* bytes\\)", log);
+        Assert.Matches("holds gameSandbox0.json \\([1-9][0-9]* bytes\\)", log);
+        Assert.DoesNotContain("campaign0", log);
     }
 }

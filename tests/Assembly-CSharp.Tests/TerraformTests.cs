@@ -113,14 +113,15 @@ public class TerraformTests
         EndTurn();
         EndTurn();
         Assert.Equal(3, Controller.MainSlot.SlotData.Length);
-        Play.Run("call TerraformingControllerUI.OnSkipSelect true");
+        Object.FindObjectsOfType<UnityEngine.UI.Toggle>().Single(toggle => toggle.name == "SkipToggle").Click();
+        Play.Run("frames 2");
         Assert.False(NextTurnBlocked);
         EndTurn();
         Assert.True(Controller.MainSlot.IsEmpty);
         Assert.Equal(2, TerraTech);
 
-        // the saved ones: their tab, their recycle toggle, and a click on their tab to confirm
-        Play.Run("click TabsManager.tabToggles[1]", "click TerraformingSlotUI#1.eraseRecycleButton", "call TabsManager.OnClick 1", "click TabsManager.tabToggles[1]");
+        // the saved ones: their tab, their recycle toggle, and a click that closes their tab to confirm
+        Play.Run("click TabsManager.tabToggles[1]", "click TerraformingSlotUI#1.eraseRecycleButton", "click TabsManager.tabToggles[1]");
         Assert.True(Controller.GetStorageSlots()[0].IsEmpty);
         Assert.Equal(4, TerraTech);
         Assert.Contains("TerraTech: 4", Program.Texts());
