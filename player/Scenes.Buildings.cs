@@ -11,6 +11,7 @@ public static partial class Scenes
     private static void Buildings(GameScreen screen, SelectionPanelUI panel)
     {
         Set(screen, "buildingsPanel", BuildPanel(screen.transform));
+        Set(screen.gameInputHandler, "previewPanel", PreviewPanel(screen.transform));
         BuildingControls(panel);
         BuildingModules(panel);
         AreaOffset(panel);
@@ -39,6 +40,24 @@ public static partial class Scenes
         Set(build, "duplicateButton", Add<BuildingButton>("Duplicate", build.transform, true, BuildingButton));
         Set(build, "buildingButtonPrefab", Prefab<BuildingButton>(BuildingButton));
         return build;
+    }
+
+    // A building's preview (of a build button, and of a technology's item): each list's item template in its block.
+    private static PreviewPanelUI PreviewPanel(Transform parent)
+    {
+        PreviewPanelUI preview = Add<PreviewPanelUI>("PreviewPanel", parent);
+        foreach (string list in new[] { "terrain", "requires", "requiresNeighbor", "production", "storage", "progress", "effect", "consumption" })
+        {
+            Transform block = Add<RectTransform>(list + "GO", preview.transform).transform;
+            if (list != "terrain")
+            {
+                Set(preview, list + "GO", block.gameObject);
+            }
+
+            Set(preview, list + "UI", Item<ViewPoolItemUI>(list, block, 2, 1));
+        }
+
+        return preview;
     }
 
     private static void BuildingButton(BuildingButton button)
