@@ -83,8 +83,10 @@ public static partial class Scenes
         Set(slot, "eraseSaveButton", eraseSave);
         if (index == 0)
         {
-            // the receiving slot's skip toggle: its patterns are left for terra tech and the turn can end
-            Add<ExtendedToggle>("SkipToggle", slot.transform).onValueChanged.AddPersistentListener(controller.OnSkipSelect);
+            // the receiving slot's skip toggle, one choice with its patterns: they are left for terra tech and the turn can end
+            ExtendedToggle skip = Add<ExtendedToggle>("SkipToggle", slot.transform);
+            skip.group = patterns;
+            skip.onValueChanged.AddPersistentListener(controller.OnSkipSelect);
         }
 
         ExtendedToggle recycle = Add<ExtendedToggle>("eraseRecycleButton", slot.transform);

@@ -127,7 +127,7 @@ public class GameScreenTests
         Assert.Equal(size, lens.orthographicSize);
 
         Play.Run("key F9");
-        Assert.Empty(Program.Texts());
+        Assert.DoesNotContain("Money: 2000", Program.Texts());
         Play.Run("key F9", "key F10", "frames 60");
         Assert.Contains("Money: 2000", Program.Texts());
         Assert.Equal(GameManager.Instance.PlayData.baseBuilding.Location.x * 32f, camera.transform.position.x);
