@@ -134,7 +134,8 @@ public static partial class Scenes
     }
 
     // The panel's image, a house's happiness, the item templates of its lists (area effects, discovery marks, level
-    // breakdown, penalties) each in its block, the extra level, and a deposit's amount: one text per level, each in its row.
+    // breakdown, penalties) each in its block, the upgrade block's extra level and titles, and a deposit's amount: one text per
+    // level, each in its row.
     private static void PanelLists(SelectionPanelUI panel)
     {
         Set(panel, "mainImage", Add<DoubleImageUI>("mainImage", panel.transform));
@@ -145,6 +146,11 @@ public static partial class Scenes
             Transform holder = Add<RectTransform>(block, panel.transform).transform;
             Set(panel, block, holder.gameObject);
             Set(panel, item, Item<ViewPoolItemUI>(item, holder, images, texts));
+        }
+
+        foreach (string text in new[] { "upgradeTitleBonus", "upgradeBonus", "upgradeTitleProgress" })
+        {
+            Set(panel, text, Add<TextMeshProUGUI>(text, ((GameObject)FieldOf(panel, "upgradeGO")).transform));
         }
 
         Transform deposit = Add<RectTransform>("Deposit", panel.transform).transform;
