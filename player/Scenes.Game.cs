@@ -16,6 +16,8 @@ public static partial class Scenes
 
         GameManager manager = Add<GameManager>("GameManager");
         Set(manager, "cameraComponent", camera);
+        Set(manager, "renderVolume", Add<UnityEngine.Rendering.Volume>("Global Volume", null, true, volume =>
+            volume.profile.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ColorLookup>())));
         Board(manager);
         Set(manager, "screenRecorder", Add<ScreenRecorder>("ScreenRecorder", manager.transform, true, recorder =>
         {

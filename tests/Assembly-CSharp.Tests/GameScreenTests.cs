@@ -11,8 +11,7 @@ public class GameScreenTests
     {
         Play.Boot();
         Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew");
-        MenuTests.Widget<TMPro.TMP_InputField>("CustomMapControls.seedInputField").text = "RED SANDS";
-        Play.Run("click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
+        Play.Run("type CustomMapControls.seedInputField RED SANDS", "click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 100");
     }
 
     [Fact]

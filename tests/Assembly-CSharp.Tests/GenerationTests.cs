@@ -32,7 +32,7 @@ public static class Sandbox
     {
         Play.Boot();
         Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI#1.toggle", "click SlotsPanelUI.startNew");
-        MenuTests.Widget<TMPro.TMP_InputField>("CustomMapControls.seedInputField").text = seed;
+        Play.Run("type CustomMapControls.seedInputField " + seed);
         Play.Run(controls);
         Play.Run("click SandboxPanelUI.bAction", "frames 30", "key Space", "frames 300");
         return GameManager.Instance.PlayData;
