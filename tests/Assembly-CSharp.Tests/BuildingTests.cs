@@ -200,7 +200,7 @@ public class BuildingTests
         Assert.Equal(Tile.EBuildError.HasBuilding, Error(TileAt(4, 6), line));
         Assert.Equal(Tile.EBuildError.None, Error(TileAt(4, 6), line, true));
         Assert.Equal(Tile.EBuildError.Undiscovered, Error(TileAt(4, 6, 1), house));
-        Assert.Equal(Tile.EBuildError.TooDeep, Error(TileAt(4, 6, 1), line));
+        Assert.Equal(Tile.EBuildError.WrongTerrain, Error(TileAt(4, 6, 1), line)); // lines run on the floor below, not through rock
 
         BuildingInfo undergroundOnly = ScriptableObject.CreateInstance<BuildingInfo>();
         undergroundOnly.maxDepthToBuild = -1;

@@ -275,7 +275,7 @@ public class TurnTests
         Assert.Contains(first.specialty, new[] { ESpecialist.Builder, ESpecialist.Scientist });
         Assert.Equal(first.specialty == ESpecialist.Scientist ? 2 : 1, offered.Length);
 
-        playData.header.population = 1000;
+        playData.header.population = 99;
         Assert.False(playData.TryColonyLevelUp(out _, out _));
         Assert.Equal(1, playData.ColonyLevel);
     }

@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The jobs that the shipped data makes reachable in a free-play game started from the menu ("RED SANDS": the Base at 4,6,
+// an abandoned base at 8,5, a hole at 4,3 with floor under it, silicon one depth down at 2,2 behind a stalactite at 3,2).
+public class ShippedDataTests
+{
+    private static PlayData Data => GameManager.Instance.PlayData;
+
+    private static Tile TileAt(int x, int y, int z = 0) => GameManager.Instance.CurrentLevel.GetTile(new Location(x, y, z));
+
+    private static string Nth<T>(Func<T, bool> match) where T : UnityEngine.Object
+    {
+        return $"{typeof(T).Name}#{Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), item => match(item)) + 1}";
+    }
+
+    // The next-turn button, a new terraform skipped and no migrants taken; then the turn played out.
+    private static void NextTurn()
+    {
+        Play.Run("call TerraformingControllerUI.OnSkipSelect true", "click NextTurnControlsUI.nextTurnButton");
+        if (UnityEngine.Object.FindObjectOfType<MigrationPopup>() != null)
+        {
+            Play.Run("click MigrationPopup.buttonUIs[0]");
+        }
+    }
+
+    private static void EndTurn()
+    {
+        NextTurn();
+        Play.Run("frames 600");
+    }
+
+    // Built from the build menu: its category, the building's button, a click on each tile, the button and category again.
+    private static void Build(EBuildingType type, params (int x, int y)[] tiles)
+    {
+        BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
+        Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        string button = Nth<BuildingButton>(b => b.BuildingInfo == info);
+        Play.Run($"click {button}.buildingToggle");
+        Play.Run(tiles.Select(tile => $"tile {tile.x} {tile.y}").ToArray());
+        Play.Run($"click {button}.buildingToggle", $"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+    }
+
+    // Learned in the book's tech tree, with the science it costs.
+    private static void Research(string id)
+    {
+        TechInfo tech = DataManager.Instance.GetTechInfo(id);
+        Data.sciencePoints += tech.unlockPrice;
+        Play.Run("click GameScreen.loansShortcutButton", "click BookUITab#2.toggle");
+        Play.Run($"click {Nth<UITechnology>(t => t.techInfo == tech)}.toggle", "click TechTreePopup.learnButton", "key Escape");
+        Assert.Contains(id, Data.researchedTech);
+    }
+
+    // Turns are ended till an Explosion pattern comes; laid with an Explosion on the hole, its Canyon opens the hole. Then an
+    // elevator, powered from the Base, goes down and opens the cave below, which is shown.
+    private static void GoDown()
+    {
+        TerraformingControllerUI controller = GameInputHandler.Instance.terraformControllerUi;
+        int index;
+        while ((index = controller.MainSlot.IsEmpty ? -1 : Array.FindIndex(controller.MainSlot.SlotData, p => p.HasTerraform(ETerraformType.Explosion))) < 0)
+        {
+            EndTurn();
+        }
+        Play.Run($"click PatternDisplayUI#{index + 1}.toggle");
+        TerraformPattern pattern = controller.SelectedSlot.SelectedTerraform;
+        int cell = Enumerable.Range(0, pattern.Width * pattern.Height).First(i => pattern.GetTerraform(i / pattern.Width, i % pattern.Width) == ETerraformType.Explosion);
+        Play.Run($"tile {4 - cell % pattern.Width} {3 - (pattern.Height - 1 - cell / pattern.Width)}", "frames 60");
+        Assert.Equal(ETerrainType.Hole, TileAt(4, 3).TerrainType);
+
+        Build(EBuildingType.PowerLine, (4, 5), (4, 4));
+        Build(EBuildingType.ElevatorTop, (4, 3));
+        Play.Run("frames 10", "call DepthController.OnClick true");
+        Assert.True(TileAt(4, 3, 1).HasBuilding(EBuildingType.ElevatorBottom));
+        Assert.Equal(1, GameManager.Instance.CurrentLevel.SelectedDepth);
+        Assert.True(GameManager.Instance.CurrentLevel.GetDiscoveryState(new Location(2, 2, 1)).HasFlag(EDiscovery.Open));
+    }
+
+    [Fact]
+    public void AResearchCampByAnAnomalyGetsItsRewardAfterItsTurns()
+    {
+        Play.StartFreePlay(4);
+        AnomalyData anomaly = Data.levelData.anomalies.Single(a => a.state == EAnomalyState.Open);
+        Assert.Equal((EAnomalyType.AbandonedBase, new Location(8, 5, 0)), (anomaly.type, anomaly.location));
+        Build(EBuildingType.ResearchCamp, (8, 4));
+        Assert.Single(Data.GetBuildings(EBuildingType.ResearchCamp));
+
+        EndTurn();
+        Assert.False(UIManager.Instance.modalDialog.IsShowing);
+        NextTurn();
+        Play.Run("frames 300");
+        Assert.Contains($"<sprite name={anomaly.reward.resourceType.ToString().ToLower()}> {anomaly.reward.amount}", string.Join("\n", Program.Texts()));
+        Play.Run("click ModalDialog.buttons[0]", "frames 600");
+        Assert.Equal(EAnomalyState.Closed, anomaly.state);
+
+    }
+
+    [Fact]
+    public void AnExplosionOpensTheHoleAndAnElevatorAndATunnelLeadToAFarmBelow()
+    {
+        Play.StartFreePlay(4);
+        Research("underground");
+        GoDown();
+        // the passage runs from the Base: tunnels on both ends of the elevator; the power along a line
+        Build(EBuildingType.Tunnel, (3, 3));
+        Build(EBuildingType.PowerLine, (3, 3));
+        Build(EBuildingType.UndergroundFarm, (3, 4));
+        Play.Run("call DepthController.OnClick false");
+        Build(EBuildingType.Tunnel, (4, 5), (4, 4));
+        Play.Run("frames 10");
+        Building farm = Assert.Single(Data.GetBuildings(EBuildingType.UndergroundFarm));
+        Assert.True(TileAt(3, 3, 1).HasBuilding(EBuildingType.Tunnel));
+        Assert.True(farm.IsFullyEnabled, string.Join(",", Enum.GetValues<Building.EPenalty>().Where(p => farm.HasPenalty(p))));
+        Assert.Equal(new Location(3, 4, 1), farm.Location);
+    }
+
+    [Fact]
+    public void AGlassFactoryOnSiliconMakesGlassFromItsDepositAndPower()
+    {
+        Play.StartFreePlay(4);
+        Research("underground");
+        Research("industry");
+        GoDown();
+        Build(EBuildingType.PowerLine, (3, 3), (3, 2));
+        Build(EBuildingType.FactoryGlass, (2, 2));
+        Building factory = Assert.Single(Data.GetBuildings(EBuildingType.FactoryGlass));
+        Assert.True(factory.IsFullyEnabled);
+        int glass = Data.GetResourceValue(EResourceType.Glass);
+        int deposit = TileAt(2, 2, 1).Value;
+
+        EndTurn();
+        Assert.Equal(glass + 6, Data.GetResourceValue(EResourceType.Glass));
+        Assert.Equal(deposit - 2, TileAt(2, 2, 1).Value);
+    }
+
+    [Fact]
+    public void TheColonyLevelThatGrantsScienceToMoneySellsTheScience()
+    {
+        Play.StartFreePlay(4);
+        Build(EBuildingType.House, (4, 7));
+        Data.header.population = 20;
+        NextTurn();
+        Play.Run("frames 300", "click ColonyLevelUpPopup.itemSpecialist0PlusButton", "click ColonyLevelUpPopup.specialistsButtons[0]", "click ColonyLevelUpPopup.buttonClose", "frames 600");
+        Assert.True(Data.IsColonyMechanicsActive(EColonyMechanics.ScienceToMoney));
+
+        int science = Data.sciencePoints;
+        int money = Data.GetResourceValue(EResourceType.Money);
+        Assert.True(science > 0);
+        Play.Run("click GameScreen.loansShortcutButton", "click BookUITab#2.toggle", "call ScienceProductionUI.ToggleConfirmation", "click ScienceProductionUI.confirmationButton");
+        Assert.Equal((0, money + science * Data.SciencePrice), (Data.sciencePoints, Data.GetResourceValue(EResourceType.Money)));
+    }
+}
