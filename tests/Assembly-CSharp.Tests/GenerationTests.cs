@@ -66,6 +66,7 @@ public class GenerationTests
             { ""value1"": 1, ""value2"": 2, ""value3"": 3 }, { ""value1"": 1, ""value2"": 15, ""value3"": 2 }, { ""value1"": 1, ""value2"": 12, ""value3"": 4 }
         ],
         ""randomHolesNumber"": [2],
+        ""anomalyToGenerate"": [],
         ""roomsPer100Tiles"": [3],
         ""roomsFillPercent"": [25],
         ""minDistanceBetweenRooms"": [3],
