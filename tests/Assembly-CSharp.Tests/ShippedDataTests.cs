@@ -77,8 +77,9 @@ public class ShippedDataTests
         Assert.True(GameManager.Instance.CurrentLevel.GetDiscoveryState(new Location(2, 2, 1)).HasFlag(EDiscovery.Open));
     }
 
+    // Two turns of a working camp (2 points each) complete the research: the popup shows the anomaly's reward.
     [Fact]
-    public void AResearchCampByAnAnomalyGetsItsRewardAfterItsTurns()
+    public void AResearchCampByAnAnomalyShowsItsRewardInThePopupAfterItsTurns()
     {
         Play.StartFreePlay(4);
         AnomalyData anomaly = Data.levelData.anomalies.Single(a => a.state == EAnomalyState.Open);
@@ -93,7 +94,6 @@ public class ShippedDataTests
         Assert.Contains($"<sprite name={anomaly.reward.resourceType.ToString().ToLower()}> {anomaly.reward.amount}", string.Join("\n", Program.Texts()));
         Play.Run("click ModalDialog.buttons[0]", "frames 600");
         Assert.Equal(EAnomalyState.Closed, anomaly.state);
-
     }
 
     [Fact]
