@@ -77,9 +77,9 @@ public class ShippedDataTests
         Assert.True(GameManager.Instance.CurrentLevel.GetDiscoveryState(new Location(2, 2, 1)).HasFlag(EDiscovery.Open));
     }
 
-    // Two turns of a working camp (2 points each) complete the research: the popup shows the anomaly's reward.
+    // Two turns of a working camp (2 points each) complete the research: the popup shows the anomaly's reward, then it is paid.
     [Fact]
-    public void AResearchCampByAnAnomalyShowsItsRewardInThePopupAfterItsTurns()
+    public void AResearchCampByAnAnomalyShowsAndPaysItsRewardAfterItsTurns()
     {
         Play.StartFreePlay(4);
         AnomalyData anomaly = Data.levelData.anomalies.Single(a => a.state == EAnomalyState.Open);
@@ -92,8 +92,10 @@ public class ShippedDataTests
         NextTurn();
         Play.Run("frames 300");
         Assert.Contains($"<sprite name={anomaly.reward.resourceType.ToString().ToLower()}> {anomaly.reward.amount}", string.Join("\n", Program.Texts()));
+        int before = Data.GetResourceValue(anomaly.reward.resourceType);
         Play.Run("click ModalDialog.buttons[0]", "frames 600");
         Assert.Equal(EAnomalyState.Closed, anomaly.state);
+        Assert.Equal(before + anomaly.reward.amount, Data.GetResourceValue(anomaly.reward.resourceType));
     }
 
     [Fact]

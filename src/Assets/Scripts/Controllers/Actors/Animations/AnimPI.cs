@@ -91,6 +91,7 @@ public abstract class AnimPI : MonoBehaviour, ILevelPoolItem
     /// <returns></returns>
     IEnumerator PlayCor()
     {
+        yield return null;
         animating = false;
         while (anims.Count > 0)
         {
