@@ -19,12 +19,6 @@ public class BookTests
         Play.Run("frames 700");
     }
 
-    // "Type#n" of the active object of that type that matches, as the player's commands name it.
-    private static string Nth<T>(Func<T, bool> match) where T : UnityEngine.Object
-    {
-        return $"{typeof(T).Name}#{Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), item => match(item)) + 1}";
-    }
-
     // The book's pages: the colony page's loans shortcut opens it; its tabs are the colony, tech tree, trade and handbook.
     private static void OpenBook(int page)
     {
@@ -38,7 +32,7 @@ public class BookTests
     private static void Research(string id)
     {
         OpenBook(1);
-        Play.Run($"click {Nth<UITechnology>(tech => tech.techInfo.id == id)}.toggle", "click TechTreePopup.learnButton", "key Escape");
+        Play.Run($"click {Play.Nth<UITechnology>(tech => tech.techInfo.id == id)}.toggle", "click TechTreePopup.learnButton", "key Escape");
     }
 
     // The tiles beside the Base (then further out) where the building can stand.
@@ -51,16 +45,12 @@ public class BookTests
             .Where(location => level.GetTile(location)?.IsBuildPossible(info, true, false) ?? false).Take(count).ToArray();
     }
 
-    // Built from the build menu: its category, the building's button, a click on each tile, the button again.
+    // Built from the build menu on the free tiles nearest the Base.
     private static Location[] Build(EBuildingType type, int count)
     {
         BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
         Location[] tiles = FreeTilesNearBase(info, count);
-        Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
-        string button = Nth<BuildingButton>(b => b.BuildingInfo == info);
-        Play.Run($"click {button}.buildingToggle");
-        Play.Run(tiles.Select(tile => $"tile {tile.x} {tile.y}").ToArray());
-        Play.Run($"click {button}.buildingToggle", $"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        Play.Build(type, tiles.Select(tile => (tile.x, tile.y)).ToArray());
         return tiles;
     }
 
@@ -98,7 +88,7 @@ public class BookTests
         PlayData playData = StartFreePlay();
         TechInfo trading = DataManager.Instance.GetTechInfo("trading");
         OpenBook(1);
-        string node = Nth<UITechnology>(tech => tech.techInfo == trading);
+        string node = Play.Nth<UITechnology>(tech => tech.techInfo == trading);
 
         playData.sciencePoints = trading.unlockPrice - 1;
         Play.Run($"click {node}.toggle", "click TechTreePopup.learnButton");
@@ -155,7 +145,7 @@ public class BookTests
         }
         Research("trading");
         Play.Run($"tile {platforms[1].x} {platforms[1].y}", "click SelectionPanelUI.moduleToggle");
-        Play.Run($"click {Nth<ViewPoolToggleUI>(item => item.transform.parent.name == "ModulesList")}.toggle", "click SelectionPanelUI.modulesAction");
+        Play.Run($"click {Play.Nth<ViewPoolToggleUI>(item => item.transform.parent.name == "ModulesList")}.toggle", "click SelectionPanelUI.modulesAction");
         Assert.Equal((1, 1), (playData.Transit_DepotsTotal(false), playData.Transit_DepotsTotal(true)));
 
         OpenBook(2);

@@ -11,11 +11,6 @@ public class ShippedDataTests
 
     private static Tile TileAt(int x, int y, int z = 0) => GameManager.Instance.CurrentLevel.GetTile(new Location(x, y, z));
 
-    private static string Nth<T>(Func<T, bool> match) where T : UnityEngine.Object
-    {
-        return $"{typeof(T).Name}#{Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), item => match(item)) + 1}";
-    }
-
     // The next-turn button, a new terraform skipped and no migrants taken; then the turn played out.
     private static void NextTurn()
     {
@@ -32,24 +27,13 @@ public class ShippedDataTests
         Play.Run("frames 600");
     }
 
-    // Built from the build menu: its category, the building's button, a click on each tile, the button and category again.
-    private static void Build(EBuildingType type, params (int x, int y)[] tiles)
-    {
-        BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
-        Play.Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
-        string button = Nth<BuildingButton>(b => b.BuildingInfo == info);
-        Play.Run($"click {button}.buildingToggle");
-        Play.Run(tiles.Select(tile => $"tile {tile.x} {tile.y}").ToArray());
-        Play.Run($"click {button}.buildingToggle", $"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
-    }
-
     // Learned in the book's tech tree, with the science it costs.
     private static void Research(string id)
     {
         TechInfo tech = DataManager.Instance.GetTechInfo(id);
         Data.sciencePoints += tech.unlockPrice;
         Play.Run("click GameScreen.loansShortcutButton", "click BookUITab#2.toggle");
-        Play.Run($"click {Nth<UITechnology>(t => t.techInfo == tech)}.toggle", "click TechTreePopup.learnButton", "key Escape");
+        Play.Run($"click {Play.Nth<UITechnology>(t => t.techInfo == tech)}.toggle", "click TechTreePopup.learnButton", "key Escape");
         Assert.Contains(id, Data.researchedTech);
     }
 
@@ -69,8 +53,8 @@ public class ShippedDataTests
         Play.Run($"tile {4 - cell % pattern.Width} {3 - (pattern.Height - 1 - cell / pattern.Width)}", "frames 60");
         Assert.Equal(ETerrainType.Hole, TileAt(4, 3).TerrainType);
 
-        Build(EBuildingType.PowerLine, (4, 5), (4, 4));
-        Build(EBuildingType.ElevatorTop, (4, 3));
+        Play.Build(EBuildingType.PowerLine, (4, 5), (4, 4));
+        Play.Build(EBuildingType.ElevatorTop, (4, 3));
         Play.Run("frames 10", "call DepthController.OnClick true");
         Assert.True(TileAt(4, 3, 1).HasBuilding(EBuildingType.ElevatorBottom));
         Assert.Equal(1, GameManager.Instance.CurrentLevel.SelectedDepth);
@@ -84,7 +68,7 @@ public class ShippedDataTests
         Play.StartFreePlay(4);
         AnomalyData anomaly = Data.levelData.anomalies.Single(a => a.state == EAnomalyState.Open);
         Assert.Equal((EAnomalyType.AbandonedBase, new Location(8, 5, 0)), (anomaly.type, anomaly.location));
-        Build(EBuildingType.ResearchCamp, (8, 4));
+        Play.Build(EBuildingType.ResearchCamp, (8, 4));
         Assert.Single(Data.GetBuildings(EBuildingType.ResearchCamp));
 
         EndTurn();
@@ -105,11 +89,11 @@ public class ShippedDataTests
         Research("underground");
         GoDown();
         // the passage runs from the Base: tunnels on both ends of the elevator; the power along a line
-        Build(EBuildingType.Tunnel, (3, 3));
-        Build(EBuildingType.PowerLine, (3, 3));
-        Build(EBuildingType.UndergroundFarm, (3, 4));
+        Play.Build(EBuildingType.Tunnel, (3, 3));
+        Play.Build(EBuildingType.PowerLine, (3, 3));
+        Play.Build(EBuildingType.UndergroundFarm, (3, 4));
         Play.Run("call DepthController.OnClick false");
-        Build(EBuildingType.Tunnel, (4, 5), (4, 4));
+        Play.Build(EBuildingType.Tunnel, (4, 5), (4, 4));
         Play.Run("frames 10");
         Building farm = Assert.Single(Data.GetBuildings(EBuildingType.UndergroundFarm));
         Assert.True(TileAt(3, 3, 1).HasBuilding(EBuildingType.Tunnel));
@@ -124,8 +108,8 @@ public class ShippedDataTests
         Research("underground");
         Research("industry");
         GoDown();
-        Build(EBuildingType.PowerLine, (3, 3), (3, 2));
-        Build(EBuildingType.FactoryGlass, (2, 2));
+        Play.Build(EBuildingType.PowerLine, (3, 3), (3, 2));
+        Play.Build(EBuildingType.FactoryGlass, (2, 2));
         Building factory = Assert.Single(Data.GetBuildings(EBuildingType.FactoryGlass));
         Assert.True(factory.IsFullyEnabled);
         int glass = Data.GetResourceValue(EResourceType.Glass);
@@ -140,7 +124,7 @@ public class ShippedDataTests
     public void TheColonyLevelThatGrantsScienceToMoneySellsTheScience()
     {
         Play.StartFreePlay(4);
-        Build(EBuildingType.House, (4, 7));
+        Play.Build(EBuildingType.House, (4, 7));
         Data.header.population = 20;
         NextTurn();
         Play.Run("frames 300", "click ColonyLevelUpPopup.itemSpecialist0PlusButton", "click ColonyLevelUpPopup.specialistsButtons[0]", "click ColonyLevelUpPopup.buttonClose", "frames 600");

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -28,6 +29,23 @@ public static class Play
         {
             Program.Run(command);
         }
+    }
+
+    // "Type#n" of the active object of that type that matches, as the player's commands name it.
+    public static string Nth<T>(Func<T, bool> match) where T : UnityEngine.Object
+    {
+        return $"{typeof(T).Name}#{Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), item => match(item)) + 1}";
+    }
+
+    // Built from the build menu: its category, the building's button, a click on each tile, the button and category again.
+    public static void Build(EBuildingType type, params (int x, int y)[] tiles)
+    {
+        BuildingInfo info = DataManager.Instance.GetBuildingInfo(type);
+        Run($"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
+        string button = Nth<BuildingButton>(b => b.BuildingInfo == info);
+        Run($"click {button}.buildingToggle");
+        Run(tiles.Select(tile => $"tile {tile.x} {tile.y}").ToArray());
+        Run($"click {button}.buildingToggle", $"click BuildControllerUI.categoryToggles[{(int)info.categoryType}]");
     }
 }
 
