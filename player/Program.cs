@@ -172,8 +172,14 @@ public static class Program
 
         for (int i = text.Length == 0 ? 0 : 1; i <= text.Length; i++)
         {
-            if (field is TMP_InputField tmp) tmp.text = text[..i];
-            else ((InputField)field).text = text[..i];
+            if (field is TMP_InputField tmp)
+            {
+                tmp.text = text[..i];
+            }
+            else
+            {
+                ((InputField)field).text = text[..i];
+            }
         }
     }
 
