@@ -80,6 +80,12 @@ public static class Program
                 case "type":
                     TypeInto(words[1], string.Join(' ', words.Skip(2)));
                     break;
+                case "set":
+                    SetValue(words[1], string.Join(' ', words.Skip(2)));
+                    break;
+                case "hover":
+                    Hover(words[1]);
+                    break;
                 case "link":
                     ClickLink(words[1], int.Parse(words[2]));
                     break;
@@ -180,6 +186,49 @@ public static class Program
             {
                 ((InputField)field).text = text[..i];
             }
+        }
+    }
+
+    // Set as a user drags a slider or picks a dropdown's item (by its index from 0 or its text): its onValueChanged fires.
+    private static void SetValue(string path, string value)
+    {
+        Selectable field = Field(path) as Selectable;
+        if (field is not Slider and not TMP_Dropdown)
+        {
+            throw new ArgumentException($"{path} is not a Slider or a Dropdown");
+        }
+
+        if (!field.IsActive() || !field.IsInteractable())
+        {
+            return;
+        }
+
+        if (field is Slider slider)
+        {
+            slider.value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+        else
+        {
+            TMP_Dropdown dropdown = (TMP_Dropdown)field;
+            int index = int.TryParse(value, out int i) ? i : dropdown.options.FindIndex(option => option.text == value);
+            dropdown.value = index >= 0 && index < dropdown.options.Count ? index : throw new ArgumentException($"no item {value} in {path}");
+        }
+    }
+
+    // The pointer enters the object: its pointer-enter handlers get the event, or, where it has none, the tooltip it holds shows (as the prefab's hover calls it).
+    private static void Hover(string path)
+    {
+        (object target, string member) = Find(path);
+        GameObject hovered = ((Component)(member == null ? target : Field(path))).gameObject;
+        IPointerEnterHandler[] handlers = hovered.GetComponents<IPointerEnterHandler>();
+        foreach (IPointerEnterHandler handler in handlers)
+        {
+            handler.OnPointerEnter(new PointerEventData(EventSystem.current));
+        }
+
+        if (handlers.Length == 0)
+        {
+            (hovered.GetComponentInChildren<TooltipArea>() ?? throw new ArgumentException($"{path} has no pointer-enter handler or tooltip")).ShowTooltip();
         }
     }
 
