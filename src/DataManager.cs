@@ -375,7 +375,7 @@ public class DataManager : MonoBehaviour
         foreach (BuildingInfo info in buildingsInfo)
         {
             if (info.categoryType != category) continue;
-            if (isBaseEstablished && info.type == EBuildingType.None || isBaseEstablished == false && info.type != EBuildingType.None) continue;
+            if (isBaseEstablished && info.type == EBuildingType.Base || isBaseEstablished == false && info.type != EBuildingType.Base) continue;
             if (info.type == EBuildingType.Base2 && isBaseUpgraded) continue;
             if (!info.MatchMapAttribute(scenarioData.mapAttributes)) continue;
             if (info.hasRequiredSpecialist && GameManager.Instance.PlayData.IsColonySpecialistActive(info.requiredSpecialist) == false) continue;

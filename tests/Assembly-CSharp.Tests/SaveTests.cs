@@ -9,7 +9,7 @@ public class SaveTests
     private static void StartWithAHouse()
     {
         FreePlay.Start("RED SANDS");
-        Play.Run("frames 300", "click BuildControllerUI.categoryToggles[1]", "click BuildingButton#4.buildingToggle", "tile 4 7", "click BuildingButton#4.buildingToggle");
+        Play.Run("frames 300", "click BuildControllerUI.categoryToggles[1]", "click BuildingButton#3.buildingToggle", "tile 4 7", "click BuildingButton#3.buildingToggle");
     }
 
     private static void EndTurn()
