@@ -59,6 +59,7 @@ public class CustomMapControls : MonoBehaviour
     private void OnGeneratorTypeChange(LevelGeneratorData.EGeneratorType value)
     {
         scenarioData.levelGeneratorData.generatorType = value;
+        scenarioData.autoPlaceBase = value != LevelGeneratorData.EGeneratorType.Random;
     }
 
     private void OnMapSizeChange(LevelGeneratorData.EMapSize value)

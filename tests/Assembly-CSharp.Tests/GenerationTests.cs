@@ -87,6 +87,20 @@ public class GenerationTests
         Assert.Equal(new Location(24, 18, 2), GameManager.Instance.CurrentLevel.Dimension);
     }
 
+    // The Random generator gives no Base location: the sandbox starts without a Base, and the Base is landed from the build menu.
+    [Fact]
+    public void ARandomSandboxStartsAndTheBaseIsLandedByHand()
+    {
+        PlayData playData = Sandbox.Start("RED SANDS", "click SettingController.leftArrow");
+        Assert.Equal(LevelGeneratorData.EGeneratorType.Random, GameManager.Instance.ScenarioData.levelGeneratorData.generatorType);
+        Assert.False(GameLoader.Instance.IsLoading);
+        Assert.False(playData.isBaseEstablished);
+
+        Play.Build(EBuildingType.Base, (8, 6));
+        Assert.True(playData.isBaseEstablished);
+        Assert.Equal(new Location(8, 6, 0), playData.GetBuildings(EBuildingType.Base)[0].Location);
+    }
+
     [Fact]
     public void BuildingsGetPowerAndWaterThroughTheNetworks()
     {
