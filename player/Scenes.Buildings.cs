@@ -134,8 +134,8 @@ public static partial class Scenes
     }
 
     // The panel's image, a house's happiness, the item templates of its lists (area effects, discovery marks, level
-    // breakdown, penalties) each in its block, the upgrade block's extra level and titles, and a deposit's amount: one text per
-    // level, each in its row.
+    // breakdown, penalties) each in its block, the upgrade block's extra level and titles, the anomaly and terraform blocks,
+    // and a deposit's amount: one text per level, each in its row.
     private static void PanelLists(SelectionPanelUI panel)
     {
         Set(panel, "mainImage", Add<DoubleImageUI>("mainImage", panel.transform));
@@ -153,6 +153,16 @@ public static partial class Scenes
             Set(panel, text, Add<TextMeshProUGUI>(text, ((GameObject)FieldOf(panel, "upgradeGO")).transform));
         }
 
+        // An anomaly's research and a building's terraforming: each block's bar and text in it.
+        foreach (string block in new[] { "anomaly", "terraform" })
+        {
+            Transform holder = Add<RectTransform>(block, panel.transform).transform;
+            Set(panel, block + "GO", holder.gameObject);
+            Set(panel, block + "Amount", Add<Image>(block + "Amount", holder));
+            Set(panel, block + "Text", Add<TextMeshProUGUI>(block + "Text", holder));
+        }
+
+        Set(panel, "anomalyTooltip", Add<TooltipArea>("anomalyTooltip", ((GameObject)FieldOf(panel, "anomalyGO")).transform));
         Transform deposit = Add<RectTransform>("Deposit", panel.transform).transform;
         Set(panel, "depositGO", deposit.gameObject);
         Set(panel, "depositTexts", Enumerable.Range(0, 3).Select(i => Add<TextMeshProUGUI>("depositText", Add<RectTransform>($"DepositLevel{i}", deposit).transform)).ToArray());
