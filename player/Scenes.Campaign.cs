@@ -87,11 +87,11 @@ public static partial class Scenes
 
     // The mission's story in the "Game" scene: a display for the lines and one for the cutscenes, which the GameManager and the input
     // handler share, the campaign, and the bridge of the prologue's lines.
-    private static void MissionDialogue(GameManager manager, GameInputHandler input)
+    private static void MissionDialogue(GameManager manager, GameInputHandler input, Transform parent)
     {
         Set(manager, "campaignInfo", Asset<CampaignInfo>("Campaign"));
-        DialogueDisplay cutscene = Display("CutsceneDialogue", input.transform, null, FileType.Mission, 1);
-        DialogueDisplay display = Display("MissionDialogue", input.transform, null, FileType.Mission, 1);
+        DialogueDisplay cutscene = Display("CutsceneDialogue", parent, null, FileType.Mission, 1);
+        DialogueDisplay display = Display("MissionDialogue", parent, null, FileType.Mission, 1);
         display.cutsceneDialogueDisplay = cutscene;
         Leave(cutscene, "mainPanel", "cutsceneDialogueDisplay");
         Leave(display, "mainPanel", "illustrationImage");

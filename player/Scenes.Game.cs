@@ -32,7 +32,8 @@ public static partial class Scenes
         Set(manager, "gameScreen", screen);
         Set(manager, "uiHolder", screen.gameObject);
 
-        GameInputHandler input = Add<GameInputHandler>("GameInputHandler", screen.transform);
+        // The input handler beside the game screen, not in it: F9 switches the screen (the uiHolder) off, and the handler still moves the camera.
+        GameInputHandler input = Add<GameInputHandler>("GameInputHandler", loader.transform);
         screen.gameInputHandler = input;
         Set(input, "cameraBehavior", cameraBehavior);
         input.terraformControllerUi = Terraforming(screen);
@@ -49,7 +50,7 @@ public static partial class Scenes
         Buildings(screen, (SelectionPanelUI)FieldOf(input, "infoPanel"));
         screen.bookView = Book(screen.transform);
         GameScreenMenus(screen, input);
-        MissionDialogue(manager, input);
+        MissionDialogue(manager, input, screen.transform);
         VictoryDialog(manager, screen.transform);
         Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
         Set(screen, "musicData", Music());
