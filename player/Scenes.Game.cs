@@ -163,7 +163,7 @@ public static partial class Scenes
     private static ColonyInfoControllerUI ResourcePanel(Transform parent)
     {
         ColonyInfoControllerUI panel = Add<ColonyInfoControllerUI>("Resources", parent);
-        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Research, EResourceType.TerraTech };
+        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Science, EResourceType.Research, EResourceType.TerraTech, EResourceType.Quarks };
         Set(panel, "resourcesDisplay", shown.Select(type => Add<ResourceDisplayUI>(type + "Display", panel.transform, true, display =>
         {
             Set(display, "resourceType", type);
