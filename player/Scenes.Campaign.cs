@@ -37,6 +37,7 @@ public static partial class Scenes
         Set(ui, "startGameButtons", new[] { Add<ExtendedButton>("ReplayButton", mission.transform), Add<ExtendedButton>("StartButton", mission.transform) });
         Set(ui, "chaptersNavigationButtons", new[] { Add<ExtendedButton>("PrevChapter", chapter.transform), Add<ExtendedButton>("NextChapter", chapter.transform) });
         Set(ui, "goalPanelSkins", new[] { Add<RectTransform>("CompleteGoals", mission.transform).gameObject, Add<RectTransform>("OpenGoals", mission.transform).gameObject });
+        Add<ExtendedButton>("ExitButton", ui.transform, true, button => button.onClick.AddPersistentListener(ui.Exit));
 
         foreach ((string field, int images, string[] texts) in new[] { ("emailDisplay", 0, new[] { "EmailTitle", "EmailText" }), ("articleDisplay", 0, new[] { "ArticleTitle", "ArticleText" }),
             ("photoDisplay", 1, new[] { "PhotoCaption" }), ("postcardDisplay", 1, new[] { "PostcardText" }) })
@@ -122,7 +123,8 @@ public static partial class Scenes
         }
     }
 
-    // A dialogue display: its speakers share the display's typewriter, which types into the subtitle text (a chat has none).
+    // A dialogue display: its speakers share the display's typewriter, which types into the subtitle text (a chat has none);
+    // its proceed and exit buttons.
     private static DialogueDisplay Display(string name, Transform parent, GameObject mainPanel, FileType type, int speakers, bool subtitle = true)
     {
         DialogueDisplay display = Add<DialogueDisplay>(name, parent, false);
@@ -135,6 +137,8 @@ public static partial class Scenes
             Set(display, "typewriterEffect", typewriter);
         }
 
+        Add<ExtendedButton>("ProceedButton", display.transform, true, button => button.onClick.AddPersistentListener(display.OnProceedClick));
+        Add<ExtendedButton>("ExitButton", display.transform, true, button => button.onClick.AddPersistentListener(display.OnExitClick));
         Set(display, "uiSpeakers", Enumerable.Range(0, speakers).Select(i => Add<DialogueSpeakerUI>($"Speaker{i}", display.transform, true, speaker =>
         {
             Set(speaker, "images", Children<Image>(speaker.transform, 5));

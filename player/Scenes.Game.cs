@@ -60,6 +60,8 @@ public static partial class Scenes
             Set(announce, "fillColors", new Color[5]);
         }).GetComponent<AnnounceUI>()));
         Turn(manager, screen);
+        // The undo of the turn: back to the save made as the turn began.
+        Add<ExtendedButton>("UndoTurn", screen.transform, true, button => button.onClick.AddPersistentListener(manager.UndoTurn));
         // The feedback form: its key opens a report, and the scene has the game attach its saves to it.
         Add<AeLa.EasyFeedback.FeedbackForm>("FeedbackForm").OnFormOpened.AddPersistentListener(manager.AttachSavefileToFeedbackForm);
     }

@@ -118,8 +118,11 @@ public static partial class Scenes
             Set(settings, field, slider);
         }
 
-        SkinsUI skins = Add<SkinsUI>("Skins", settings.transform);
+        // The skins panel, hidden until its button opens it; in it, the button that adds the code typed in its field.
+        SkinsUI skins = Add<SkinsUI>("Skins", settings.transform, false);
+        Add<ExtendedButton>("SkinsButton", settings.transform, true, button => button.onClick.AddPersistentListener(skins.Toggle));
         Set(skins, "codePrefab", Prefab<ViewPoolButtonUI>(item => Set(item, "texts", Children<TextMeshProUGUI>(item.transform, 2))));
+        Add<ExtendedButton>("AddCodeButton", skins.transform, true, button => button.onClick.AddPersistentListener(skins.TryAddCode));
         Set(skins, "errorText", Add<TextMeshProUGUI>("errorText", skins.transform, true, text => { text.text = "Wrong code"; text.enabled = false; }));
         return settings;
     }
