@@ -161,7 +161,7 @@ public class MenuTests
         codeInfo.GetField("description").SetValue(code, "Red domes");
         codes.SetValue(code, 0);
         Play.Run("click MainMenuScreen.bSettings");
-        typeof(SkinsUI).GetField("codes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UnityEngine.Object.FindObjectOfType<SkinsUI>(), codes);
+        typeof(SkinsUI).GetField("codes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UnityEngine.Object.FindObjectOfType<SkinsUI>(true), codes);
         BuildingInfo building = ScriptableObject.CreateInstance<BuildingInfo>();
         building.hasSkinOverride = true;
         building.overrideCode = "MARS1";
