@@ -32,7 +32,8 @@ public static partial class Scenes
         Set(manager, "gameScreen", screen);
         Set(manager, "uiHolder", screen.gameObject);
 
-        GameInputHandler input = Add<GameInputHandler>("GameInputHandler", screen.transform);
+        // The input handler beside the game screen, not in it: F9 switches the screen (the uiHolder) off, and the handler still moves the camera.
+        GameInputHandler input = Add<GameInputHandler>("GameInputHandler", loader.transform);
         screen.gameInputHandler = input;
         Set(input, "cameraBehavior", cameraBehavior);
         input.terraformControllerUi = Terraforming(screen);
@@ -49,7 +50,7 @@ public static partial class Scenes
         Buildings(screen, (SelectionPanelUI)FieldOf(input, "infoPanel"));
         screen.bookView = Book(screen.transform);
         GameScreenMenus(screen, input);
-        MissionDialogue(manager, input);
+        MissionDialogue(manager, input, screen.transform);
         VictoryDialog(manager, screen.transform);
         Set(screen, "resourcePanelUI", ResourcePanel(screen.transform));
         Set(screen, "musicData", Music());
@@ -59,6 +60,8 @@ public static partial class Scenes
             Set(announce, "fillColors", new Color[5]);
         }).GetComponent<AnnounceUI>()));
         Turn(manager, screen);
+        // The undo of the turn: back to the save made as the turn began.
+        Add<ExtendedButton>("UndoTurn", screen.transform, true, button => button.onClick.AddPersistentListener(manager.UndoTurn));
         // The feedback form: its key opens a report, and the scene has the game attach its saves to it.
         Add<AeLa.EasyFeedback.FeedbackForm>("FeedbackForm").OnFormOpened.AddPersistentListener(manager.AttachSavefileToFeedbackForm);
     }
@@ -162,7 +165,7 @@ public static partial class Scenes
     private static ColonyInfoControllerUI ResourcePanel(Transform parent)
     {
         ColonyInfoControllerUI panel = Add<ColonyInfoControllerUI>("Resources", parent);
-        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Research, EResourceType.TerraTech };
+        EResourceType[] shown = { EResourceType.Money, EResourceType.Metal, EResourceType.Glass, EResourceType.Electronics, EResourceType.Food, EResourceType.Water, EResourceType.Energy, EResourceType.Population, EResourceType.House, EResourceType.Workers, EResourceType.Science, EResourceType.Research, EResourceType.TerraTech, EResourceType.Quarks };
         Set(panel, "resourcesDisplay", shown.Select(type => Add<ResourceDisplayUI>(type + "Display", panel.transform, true, display =>
         {
             Set(display, "resourceType", type);
