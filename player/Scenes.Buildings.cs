@@ -152,6 +152,14 @@ public static partial class Scenes
         {
             Set(panel, text, Add<TextMeshProUGUI>(text, ((GameObject)FieldOf(panel, "upgradeGO")).transform));
         }
+        // the levels past the first: the panel shows their texts and images by their objects
+        ViewPoolItemUI[] levels = Enumerable.Range(0, 3).Select(i => Item<ViewPoolItemUI>("upgradeLevel", ((GameObject)FieldOf(panel, "upgradeGO")).transform, 3, 3)).ToArray();
+        foreach (ViewPoolItemUI level in levels)
+        {
+            Set(level, "disableGO_Image", true);
+            Set(level, "disableGO_Text", true);
+        }
+        Set(panel, "upgradeLevels", levels);
 
         Transform deposit = Add<RectTransform>("Deposit", panel.transform).transform;
         Set(panel, "depositGO", deposit.gameObject);
