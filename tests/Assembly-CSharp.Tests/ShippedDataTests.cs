@@ -120,6 +120,20 @@ public class ShippedDataTests
         Assert.Equal(deposit - 2, TileAt(2, 2, 1).Value);
     }
 
+    // Comfort lets a House reach level 2: a Park placed beside it raises it, and its residents gain the level's happiness.
+    [Fact]
+    public void AHouseBesideAParkRisesALevelAndGainsItsHappiness()
+    {
+        Play.StartFreePlay(4);
+        Research("comfort");
+        Play.Build(EBuildingType.House, (4, 7));
+        Building house = Assert.Single(Data.GetBuildings(EBuildingType.House));
+        Assert.Equal((1, 0f), (house.Level, house.SelfBonusHappiness));
+
+        Play.Build(EBuildingType.Park, (4, 8));
+        Assert.Equal((2, 1f), (house.Level, house.SelfBonusHappiness));
+    }
+
     [Fact]
     public void TheColonyLevelThatGrantsScienceToMoneySellsTheScience()
     {
