@@ -75,6 +75,8 @@ public static partial class Scenes
             Set(tile, "frameAnimation", tile.gameObject.AddComponent<FrameAnimation>());
             // the light under a hole: one blank sprite, in the form TerrainInfo.json gives sprite sets
             Set(tile, "spriteSetCaveLight", JsonUtility.FromJson<TerrainSpritesSet>("{\"singleVariantSprites\":[{\"sprites\":[\"\"]}]}"));
+            // a scan's marks: hole, anomaly, rare deposit, water, deposit, solid floor
+            Set(tile, "discoveryPointSprites", Enumerable.Range(0, 6).Select(i => new Sprite()).ToArray());
         }));
         Set(manager, "linePrefab", Prefab<WorldLine>());
         Set(manager, "discoveryPrefab", Prefab<SpriteRenderer>());

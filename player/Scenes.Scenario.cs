@@ -49,7 +49,9 @@ public static partial class Scenes
         return Add<MapAttributesController>("MapAttributes", parent, true, controller => Set(controller, "modifierPrefab", Prefab<MapAttributeUI>(item =>
         {
             item.gameObject.AddComponent<LayoutElement>();
-            Set(item, "tooltipArea", item.gameObject.AddComponent<TooltipArea>());
+            TooltipArea tooltip = item.gameObject.AddComponent<TooltipArea>();
+            tooltip.tooltipType = TooltipArea.ETooltipType.None;
+            Set(item, "tooltipArea", tooltip);
             Set(item, "button", Add<ExtendedButton>("button", item.transform, true, button => button.onClick.AddPersistentListener(item.Toggle)));
         })));
     }
