@@ -218,8 +218,7 @@ public static class Program
     // The pointer enters the object: its pointer-enter handlers get the event, or, where it has none, the tooltip it holds shows (as the prefab's hover calls it).
     private static void Hover(string path)
     {
-        (object target, string member) = Find(path);
-        GameObject hovered = ((Component)(member == null ? target : Field(path))).gameObject;
+        GameObject hovered = ((Component)(path.Contains('.') ? Field(path) : Find(path).target)).gameObject;
         IPointerEnterHandler[] handlers = hovered.GetComponents<IPointerEnterHandler>();
         foreach (IPointerEnterHandler handler in handlers)
         {
