@@ -13,6 +13,9 @@ using Object = UnityEngine.Object;
 
 public static class Program
 {
+    // The object the pointer is over, since the last hover.
+    private static GameObject hovered;
+
     public static int Main(string[] args)
     {
         string dataPath = Environment.GetEnvironmentVariable("MARS_DATA_PATH");
@@ -215,10 +218,25 @@ public static class Program
         }
     }
 
-    // The pointer enters the object: its pointer-enter handlers get the event, or, where it has none, the tooltip it holds shows (as the prefab's hover calls it).
+    // The pointer leaves the object hovered before and enters this one: its pointer-enter handlers get the event, or, where it has none, the tooltip it holds shows (as the prefab's hover calls it).
     private static void Hover(string path)
     {
-        GameObject hovered = ((Component)(path.Contains('.') ? Field(path) : Find(path).target)).gameObject;
+        GameObject left = hovered;
+        hovered = ((Component)(path.Contains('.') ? Field(path) : Find(path).target)).gameObject;
+        if (left != null && left != hovered)
+        {
+            IPointerExitHandler[] exits = left.GetComponents<IPointerExitHandler>();
+            foreach (IPointerExitHandler handler in exits)
+            {
+                handler.OnPointerExit(new PointerEventData(EventSystem.current));
+            }
+
+            if (exits.Length == 0)
+            {
+                left.GetComponentInChildren<TooltipArea>()?.HideTooltip();
+            }
+        }
+
         IPointerEnterHandler[] handlers = hovered.GetComponents<IPointerEnterHandler>();
         foreach (IPointerEnterHandler handler in handlers)
         {
