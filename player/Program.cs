@@ -223,30 +223,23 @@ public static class Program
     {
         GameObject left = hovered;
         hovered = ((Component)(path.Contains('.') ? Field(path) : Find(path).target)).gameObject;
-        if (left != null && left != hovered)
+        if (left != null && left != hovered && !Send<IPointerExitHandler>(left, handler => handler.OnPointerExit(new PointerEventData(EventSystem.current))))
         {
-            IPointerExitHandler[] exits = left.GetComponents<IPointerExitHandler>();
-            foreach (IPointerExitHandler handler in exits)
-            {
-                handler.OnPointerExit(new PointerEventData(EventSystem.current));
-            }
-
-            if (exits.Length == 0)
-            {
-                left.GetComponentInChildren<TooltipArea>()?.HideTooltip();
-            }
+            left.GetComponentInChildren<TooltipArea>()?.HideTooltip();
         }
 
-        IPointerEnterHandler[] handlers = hovered.GetComponents<IPointerEnterHandler>();
-        foreach (IPointerEnterHandler handler in handlers)
-        {
-            handler.OnPointerEnter(new PointerEventData(EventSystem.current));
-        }
-
-        if (handlers.Length == 0)
+        if (!Send<IPointerEnterHandler>(hovered, handler => handler.OnPointerEnter(new PointerEventData(EventSystem.current))))
         {
             (hovered.GetComponentInChildren<TooltipArea>() ?? throw new ArgumentException($"{path} has no pointer-enter handler or tooltip")).ShowTooltip();
         }
+    }
+
+    // The event to each of the object's handlers of it; false where it has none.
+    private static bool Send<T>(GameObject target, Action<T> send)
+    {
+        T[] handlers = target.GetComponents<T>();
+        Array.ForEach(handlers, send);
+        return handlers.Length > 0;
     }
 
     // A click on the n-th link (from 0) of a text: the pointer goes along the text to the first point over that link, and the text's handler gets the click.

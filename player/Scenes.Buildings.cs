@@ -148,12 +148,13 @@ public static partial class Scenes
             Set(panel, item, Item<ViewPoolItemUI>(item, holder, images, texts));
         }
 
+        Transform upgrade = ((GameObject)FieldOf(panel, "upgradeGO")).transform;
         foreach (string text in new[] { "upgradeTitleBonus", "upgradeBonus", "upgradeTitleProgress" })
         {
-            Set(panel, text, Add<TextMeshProUGUI>(text, ((GameObject)FieldOf(panel, "upgradeGO")).transform));
+            Set(panel, text, Add<TextMeshProUGUI>(text, upgrade));
         }
         // the levels past the first: the panel shows their texts and images by their objects
-        ViewPoolItemUI[] levels = Enumerable.Range(0, 3).Select(i => Item<ViewPoolItemUI>("upgradeLevel", ((GameObject)FieldOf(panel, "upgradeGO")).transform, 3, 3)).ToArray();
+        ViewPoolItemUI[] levels = Enumerable.Range(0, 3).Select(i => Item<ViewPoolItemUI>("upgradeLevel", upgrade, 3, 3)).ToArray();
         foreach (ViewPoolItemUI level in levels)
         {
             Set(level, "disableGO_Image", true);
