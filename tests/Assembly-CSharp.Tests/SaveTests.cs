@@ -129,6 +129,21 @@ public class SaveTests
         Assert.DoesNotContain("titleText: Can't load the game", texts);
     }
 
+    // The only save unreadable: the menu starts whole, with its backdrop, and names no last save.
+    [Fact]
+    public void AnUnreadableSaveHeaderLeavesTheMainMenuWhole()
+    {
+        string path = FreePlay.Start("RED SANDS");
+        Play.Run("frames 300", "key Escape", "call EscapeMenuUI.Quit", "frames 100");
+        File.WriteAllText(Path.Combine(path, "gameScenario0-header.json"), "x");
+
+        string log = MenuTests.Log(() => Program.Boot(path));
+
+        Assert.DoesNotContain(log.Split('\n'), line => line.StartsWith("Exception:"));
+        Assert.NotNull(GameManager.Instance.PlayData);
+        Assert.DoesNotContain(Program.Texts(), text => text.StartsWith("tLastSave"));
+    }
+
     [Fact]
     public void ANewGameInADeletedSlotHasNoUndoOfTheOldOne()
     {

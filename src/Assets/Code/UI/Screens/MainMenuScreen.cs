@@ -301,7 +301,7 @@ public class MainMenuScreen : UIScreen
                 }
             }
 
-            if (mode == EGameMode.Campaign)
+            if (mode == EGameMode.Campaign && lastDateTime > DateTime.MinValue)
             {
                 Campaign.CampaignData campaignData = SaveLoad.LoadCampaign(slot.ToString());
                 tLastSave.text = $"{HelperTools.Localize("CAMPAIGN")} [{campaignData.dateTime.ToString("dd MMMM yyyy")} {campaignData.dateTime:HH:mm}]";
