@@ -13,6 +13,7 @@ public class AppearanceAnimation : IAnimation
     private bool isAppearing;
     private bool isDisappearing;
     private UnityAction onFinishCallback;
+    private int disableCount;
 
     /** Getter - Setter */
     public override bool IsRunning => isDisappearing || isAppearing;
@@ -28,6 +29,7 @@ public class AppearanceAnimation : IAnimation
     }
 
     private void OnDisable() {
+        disableCount++;
         if (isAppearing || isDisappearing) {
             isAppearing = false;
             isDisappearing = false;
@@ -45,7 +47,11 @@ public class AppearanceAnimation : IAnimation
             return;
         }
 
-        GameManager.Instance.CoroutineStart(RevertAnimationCoroutine(onFinishCallback, preDelay, postDelay));
+        if (GameManager.Instance != null) {
+            GameManager.Instance.CoroutineStart(RevertAnimationCoroutine(onFinishCallback, preDelay, postDelay));
+        } else {
+            StartCoroutine(RevertAnimationCoroutine(onFinishCallback, preDelay, postDelay));
+        }
     }
 
     public void StartAnimation() {
@@ -74,6 +80,7 @@ public class AppearanceAnimation : IAnimation
     private IEnumerator AnimationCoroutine(UnityAction onFinishCallback, float preDelay = 0, float postDelay = 0)
     {
         isAppearing = true;
+        int startCount = disableCount;
 
         /** Delay before starting */
         if (ignoreTimeScale)
@@ -98,7 +105,7 @@ public class AppearanceAnimation : IAnimation
         }
 
         /** Register callback */
-        onFinishCallback?.Invoke();
+        if (startCount == disableCount) onFinishCallback?.Invoke();
 
 
         /** Scale animation - Second phase */
@@ -120,6 +127,7 @@ public class AppearanceAnimation : IAnimation
     private IEnumerator RevertAnimationCoroutine(UnityAction onFinishCallback, float preDelay = 0, float postDelay = 0)
     {
         isDisappearing = true;
+        int startCount = disableCount;
         /** Delay before starting */
         if (ignoreTimeScale)
         {
@@ -143,7 +151,7 @@ public class AppearanceAnimation : IAnimation
 
 
         /** Register callback */
-        onFinishCallback?.Invoke();
+        if (startCount == disableCount) onFinishCallback?.Invoke();
 
 
         /** End animation */
