@@ -14,6 +14,7 @@ public class FadeAnimation : IAnimation
 
     private bool isAnimating;
     private UnityAction onFinishCallback;
+    private Coroutine animationCoroutine;
 
   private void OnEnable() {
     if (startOnEnable) {
@@ -32,7 +33,10 @@ public class FadeAnimation : IAnimation
         this.onFinishCallback = onFinishCallback;
 
         gameObject.SetActive(true);
-        StartCoroutine(AnimationCoroutine(preDelay, postDelay));
+        if (animationCoroutine != null) {
+            StopCoroutine(animationCoroutine);
+        }
+        animationCoroutine = StartCoroutine(AnimationCoroutine(preDelay, postDelay));
     }
 
     public void StopAnimation(UnityAction onFinishCallback = null) {
