@@ -30,6 +30,11 @@ public class JumpingAnimation : IAnimation
         }
     }
 
+    private void OnDisable()
+    {
+        isAnimating = false;
+    }
+
     public void ResetAwakeLocation() {
         if (GetComponent<RectTransform>() == null) {
             awakeLocation = transform.position;
