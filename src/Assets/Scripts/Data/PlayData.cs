@@ -1887,7 +1887,7 @@ public class PlayData : IData
                 fGrass++;
             }
 
-            if (fGrass > 0)
+            if (i == grassOn3.Count - 1 && fGrass > 0)
             {
                 HelperTools.Set(ESteamAchievement.Have12FullyGrownGrass, fGrass, false);
                 break;
@@ -1904,7 +1904,7 @@ public class PlayData : IData
                 fMushroom++;
             }
 
-            if (fMushroom > 0)
+            if (i == mushroomOn3.Count - 1 && fMushroom > 0)
             {
                 HelperTools.Set(ESteamAchievement.Have8FullyGrownFungi, fMushroom, false);
                 break;
@@ -2583,7 +2583,7 @@ public class PlayData : IData
                 break;
             }
             
-            result.Add(availableSpecs.GetRandom());
+            result.Add(availableSpecs.GetRandom(true));
         }
 
         Random.state = preStateRandom;
