@@ -84,14 +84,14 @@ public class ScenarioData : IData
         bool conditionMet;
         for (int i = 0; i < mainVictoryConditions.Length; i++)
         {
-            if (!isVictory && playData.ProgressionCurrentObjectiveIndex < i)
+            if (!isVictory && (playData?.ProgressionCurrentObjectiveIndex ?? 0) < i)
             {
                 break;
             }
 
             mainText = mainVictoryConditions[i].GetDescription();
 
-            conditionMet = playData.ProgressionCurrentObjectiveIndex > i || mainVictoryConditions[i].IsConditionMet(playData);
+            conditionMet = (playData?.ProgressionCurrentObjectiveIndex ?? 0) > i || mainVictoryConditions[i].IsConditionMet(playData);
             
             if (conditionMet)
             {
