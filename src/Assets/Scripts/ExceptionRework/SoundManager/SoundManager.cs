@@ -168,7 +168,7 @@ public static class SoundManager
         {
             case ESoundType.Ambient:
                 if (sound.isLooping)
-                    SoundPlayer.Instance.FreeAmbientSource.PlayLooping(sound, specificClip);
+                    SoundPlayer.Instance.FreeAmbientSource.PlayLooping(sound, specificClip, 0f, false, false, 1f);
                 else
                     PlayOneShot(SoundPlayer.Instance.ambientSource, sound, specificClip);
                 break;
