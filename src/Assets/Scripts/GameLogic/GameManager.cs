@@ -1058,7 +1058,7 @@ public class GameManager : MonoBehaviour
             PlayerPrefs.SetInt("AllObtainedSpecialists", PlayerPrefs.GetInt("AllObtainedSpecialists", 0) | (1 << (int)specialist.specialty));
         }
 
-        int all = (1 << (Enum.GetValues(typeof(ESpecialist)).Length + 1)) - 1;
+        int all = (1 << Enum.GetValues(typeof(ESpecialist)).Length) - 1;
         if ((PlayerPrefs.GetInt("AllObtainedSpecialists", 0) & all) == all)
         {
             HelperTools.Set(ESteamAchievement.HaveEverySpecialist);
