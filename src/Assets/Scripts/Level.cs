@@ -512,7 +512,7 @@ public class Level : ISerializable
     public Location ClampedLocation(Location location)
     {
         if (location.IsInSquareXY(Dimension)) return location;
-        return new Location(Mathf.Clamp(location.x, 0, Dimension.x), Mathf.Clamp(location.y, 0, Dimension.y), 0);
+        return new Location(Mathf.Clamp(location.x, 0, Dimension.x - 1), Mathf.Clamp(location.y, 0, Dimension.y - 1), location.z);
     }
     #endregion
 
@@ -1400,7 +1400,7 @@ public class Level : ISerializable
             dustStorm.Hide();
         }
         data.lastDustStormTurn = GameManager.Instance.PlayData.header.turnNumber - 1;
-        GameManager.Instance.OnDustStorm(dustStorm.IsActive);
+        GameManager.Instance.OnDustStorm(IsDustStorm);
         HelperTools.Set(ESteamAchievement.SurviveDustStorm);
     }
 
