@@ -299,6 +299,9 @@ public class CameraBehavior : MonoBehaviour
                 zoomRange.Add(tempZoom);
         } while (tempZoom >= MAX_ZOOM_DESKTOP);
 
+        if (zoomRange.Count == 0)
+            zoomRange.Add(tempZoom);
+
         cameraSizes.Clear();
 
             if (Config.pixelPerfectCamera || forcePixelPerfect)
