@@ -28,8 +28,8 @@ public class SaveLoad
         try
         {
             if (isHeader)
-                return Encoding.ASCII.GetBytes(JsonUtility.ToJson(data.header));
-            return Encoding.ASCII.GetBytes(JsonUtility.ToJson(data));
+                return Encoding.UTF8.GetBytes(JsonUtility.ToJson(data.header));
+            return Encoding.UTF8.GetBytes(JsonUtility.ToJson(data));
         }
         catch (Exception e)
         {
@@ -41,7 +41,7 @@ public class SaveLoad
     {
         try
         {
-            return Encoding.ASCII.GetBytes(JsonUtility.ToJson(data));
+            return Encoding.UTF8.GetBytes(JsonUtility.ToJson(data));
         }
         catch (Exception e)
         {
