@@ -38,6 +38,8 @@ public class GoogleSheetInfo : ScriptableObject, ICollectionSet<BuildingInfo>, I
                 if (attribute is GoogleSheetParamAttribute)
                 {
                     T buildingInfoFile = infoFiles.Find(x => x.GetId() == importedData.GetId());
+                    if (buildingInfoFile == null)
+                        continue;
                     var importedValue = field.GetValue(importedData);
 
                     field.SetValue(buildingInfoFile, importedValue);
