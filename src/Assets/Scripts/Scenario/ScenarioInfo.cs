@@ -108,9 +108,9 @@ public class ScenarioInfo : ScriptableObject
     public string GetSeed(string ignoredSeed)
     {
         string seed = GetSeed();
-        while (seed == ignoredSeed)
+        while (seed == ignoredSeed && (randomSeed || predefinedSeeds.Length > 1))
         {
-            seed = GetSeed();
+            seed = randomSeed ? HelperTools.RandomString(16) : predefinedSeeds[UnityEngine.Random.Range(0, predefinedSeeds.Length)];
         }
         return seed;
     }
