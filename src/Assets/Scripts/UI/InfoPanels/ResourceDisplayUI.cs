@@ -59,7 +59,7 @@ public class ResourceDisplayUI : MonoBehaviour
             }
 
             //Hide income if zero income    
-            if (!string.IsNullOrEmpty(incom))
+            if (!string.IsNullOrEmpty(incom) || (incomeText != null && incomeText != resourceText))
             {
                 if (incomeText == null || incomeText == resourceText)
                 {
