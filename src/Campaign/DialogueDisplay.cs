@@ -193,7 +193,7 @@ namespace Campaign
                     {
                         uiSpeakers[i].gameObject.SetActive(i < characters.Count && i < file.charactersPositions.Length);
 
-                        if (i < characters.Count)
+                        if (i < characters.Count && i < file.charactersPositions.Length)
                         {
                             characterHolders[i].anchoredPosition = file.charactersPositions[i];
                             characterHolders[i].localScale = new Vector3(file.charactersScale,file.charactersScale,file.charactersScale);
@@ -591,7 +591,8 @@ namespace Campaign
                             speaker.SetPortrait(split[2], file.characterOutfit);
                         }
 
-                        if (TryGetSpeakerIndex(split[1], out var speakerIndex))
+                        if (TryGetSpeakerIndex(split[1], out var speakerIndex) &&
+                            speakerIndex < file.charactersCameraPositions.Length)
                         {
                             zoomHolder.localScale = new Vector3(file.charactersCameraZoom,file.charactersCameraZoom,file.charactersCameraZoom);
                             zoomHolder.anchoredPosition = file.charactersCameraPositions[speakerIndex];
@@ -649,11 +650,11 @@ namespace Campaign
                     break;
                 }
                 case CampaignInfo.File.FileType.Chat:
-                    chatMessages[index].Init(character.Name, HelperTools.Localize(term),
-                        character.avatar,
-                        character.isProtagonist || (file.characters.Length > 0 &&
+                    chatMessages[index].Init(characterName, HelperTools.Localize(term),
+                        character?.avatar,
+                        character != null && (character.isProtagonist || (file.characters.Length > 0 &&
                                                     file.characters[0].Equals(character.id,
-                                                        StringComparison.OrdinalIgnoreCase)));
+                                                        StringComparison.OrdinalIgnoreCase))));
 
                     scrollRect.verticalNormalizedPosition = 0f;
 
@@ -946,10 +947,11 @@ namespace Campaign
                 return;
             
             index = storyData.index;
-            cutsceneDialogueDisplay.index = storyData.index;
+            if (cutsceneDialogueDisplay != null)
+                cutsceneDialogueDisplay.index = storyData.index;
 
             var possibleEvent = dialogueBridge?.GetPossibleEvent(index, postDialogueMessage);
-            if (dialogueType == CampaignInfo.File.FileType.Mission && 
+            if (dialogueType == CampaignInfo.File.FileType.Mission && cutsceneDialogueDisplay != null &&
                 possibleEvent != null && possibleEvent.cutsceneSprite != null)
             {
                 cutsceneDialogueDisplay.Play(index, postDialogueMessage);
