@@ -35,6 +35,7 @@ public class ContentPanelUI : MonoBehaviour
         if (Active)
         {
             Showing = true;
+            RefreshInteractable();
             gameObject.SetActive(true);
 
             _animation?.StartAnimation();
