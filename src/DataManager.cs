@@ -260,6 +260,10 @@ public class DataManager : MonoBehaviour
         if (patterns.Count == 0)
         {
             Debug.LogError($"Can't find: {terraformingOption.terraformingCategory} {terraformingOption.terraformingComplexity} {terraformingOption.terraformingValue}");
+            if (terraformingOption.terraformingComplexity == EComplexity.Any && terraformingOption.terraformingValue == EValue.Any && ignorePatterns == null && mandatoryTerraforms == null)
+            {
+                return null;
+            }
             return GetRandomTerraformingPattern(
                 new TerraformOption(terraformingOption.terraformingCategory, EComplexity.Any, EValue.Any));
         }
