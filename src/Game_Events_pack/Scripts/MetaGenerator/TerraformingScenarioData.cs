@@ -118,6 +118,7 @@ namespace GameEvents
                     patternsToSkip.Add(pattern.pattern);
                     generatedPatterns.Add(pattern.pattern);
                 }
+                alreadyGenerated++;
                 return true;
             }
 
@@ -280,7 +281,7 @@ namespace GameEvents
                                     Debug.Log($"GENERATE because next population is hit:  {generator.mainTypeNum}");
                                     List<TerraformPattern> generatedPatterns;
                                     generator.GeneratePatterns(3, out generatedPatterns);
-                                    
+                                    return generatedPatterns;
                                 }
                                 else
                                 {
@@ -305,6 +306,7 @@ namespace GameEvents
                             //just scaling with time duration continues
                             List<TerraformPattern> generatedPatterns;
                             generator.GeneratePatterns(3, out generatedPatterns);
+                            return generatedPatterns;
                         }
                     }
                 }
