@@ -14,6 +14,7 @@ public class RotateAnimation : IAnimation
     private UnityAction onFinishCallback;
 
     private float startingRotation;
+    private Coroutine animationCoroutine;
     
     private void OnEnable()
     {
@@ -34,7 +35,11 @@ public class RotateAnimation : IAnimation
         isAnimating = true;
         this.onFinishCallback = onFinishCallback;
         gameObject.SetActive(true);
-        StartCoroutine(AnimationCoroutine(preDelay, postDelay));
+        if (animationCoroutine != null)
+        {
+            StopCoroutine(animationCoroutine);
+        }
+        animationCoroutine = StartCoroutine(AnimationCoroutine(preDelay, postDelay));
     }
 
     public void StopAnimation(UnityAction onFinishCallback = null)
@@ -51,7 +56,12 @@ public class RotateAnimation : IAnimation
     {
         yield return new WaitForSecondsRealtime(preDelay);
 
-        startingRotation = transform.rotation.z;
+        startingRotation = axis switch
+        {
+            EAxis.X => transform.localEulerAngles.x,
+            EAxis.Y => transform.localEulerAngles.y,
+            _ => transform.localEulerAngles.z,
+        };
         while (isAnimating)
         {
             Rotate(gameObject, startingRotation + rotateAmount, animationPeriod).setEase(easeType);
