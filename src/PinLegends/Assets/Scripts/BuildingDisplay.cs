@@ -649,7 +649,7 @@ public class BuildingDisplay : MonoBehaviour, ILevelPoolItem
 
         var delay = UnityEngine.Random.Range(preDelay.x, preDelay.y) + GetUpgradeDelay();
         yield return new WaitForSeconds(delay);
-        while (displayLevel != building.Level)
+        while (building != null && displayLevel != building.Level)
         {
             var isUp = building.Level > displayLevel;
             var nextLevel = isUp ? displayLevel + 1 : displayLevel - 1;
