@@ -11,6 +11,7 @@ public class PulsingAnimation : IAnimation
 
     private bool isAnimating;
     private UnityAction onFinishCallback;
+    private Coroutine animationCoroutine;
 
   private void OnEnable() {
     if (startOnEnable) {
@@ -29,7 +30,12 @@ public class PulsingAnimation : IAnimation
         this.onFinishCallback = onFinishCallback;
 
         gameObject.SetActive(true);
-        StartCoroutine(AnimationCoroutine(preDelay, postDelay));
+        if (animationCoroutine != null)
+        {
+            StopCoroutine(animationCoroutine);
+            LeanTween.cancel(gameObject);
+        }
+        animationCoroutine = StartCoroutine(AnimationCoroutine(preDelay, postDelay));
     }
 
     public void StopAnimation(UnityAction onFinishCallback = null) {
