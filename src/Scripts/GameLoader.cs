@@ -121,6 +121,12 @@ public class GameLoader : MonoBehaviour
         SceneManager.LoadScene(MainMenuSceneName, LoadSceneMode.Additive);
     }
 
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneUnloaded -= OnSceneUnloaded;
+    }
+
     public void RestartRun(PlayData playData, Campaign.CampaignData campaignData)
     {
         SoundManager.Stop(ESoundType.UI);
