@@ -23,7 +23,7 @@ public class SkinPuzzleInfo : SerializedScriptableObject
     {
         sprites = new UnityEngine.Sprite[info.PartsCount];
         bool hasAnyParts = false;
-        for (int partIndex = 0; partIndex < 4; partIndex++)
+        for (int partIndex = 0; partIndex < info.PartsCount; partIndex++)
         {
             foreach (var part in info.Parts)
             {
