@@ -94,6 +94,8 @@ namespace Campaign
             }
             else
             {
+                LeanTween.cancel(gameObject);
+                if (isOn) transform.localScale = Vector3.one;
                 gameObject.SetActive(isEnabled);
             }
         }
