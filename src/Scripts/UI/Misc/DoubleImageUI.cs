@@ -99,16 +99,22 @@ public class DoubleImageUI : MonoBehaviour
     public void Hide()
     {
         outerImage.enabled = false;
-        innerImage.enabled = false;
+        if (innerImage)
+        {
+            innerImage.enabled = false;
+        }
     }
 
     public void ToggleTransparency(bool isTransparent)
     {
         float targetAlpha = isTransparent ? 0.5f : 1;
         var outerColor = outerImage.color;
-        var innerColor = innerImage.color;
         outerImage.color = new Color(outerColor.r, outerColor.g, outerColor.b, targetAlpha);
-        innerImage.color = new Color(innerColor.r, innerColor.g, innerColor.b, targetAlpha);
+        if (innerImage)
+        {
+            var innerColor = innerImage.color;
+            innerImage.color = new Color(innerColor.r, innerColor.g, innerColor.b, targetAlpha);
+        }
     }
 
     public void SetMaterial(Material material)
