@@ -81,6 +81,7 @@ public class TradingBlockItem : MonoBehaviour
         tAmountInput.onValueChanged.AddListener(InputAmount);
         bAmountPlus.onClick.AddListener(PlusAmount);
         bAmountMinus.onClick.AddListener(MinusAmount);
+        bTrade.onClick.AddListener(Trade);
     }
 
     public void Set(TradingPrice price, bool[] factorsValue, TradingOrder order)
