@@ -140,7 +140,7 @@ public class TradingView : MonoBehaviour
     {
         for (int i = 0; i < tradingRows.Length; i++)
         {
-            tradingRows[i].SetPrice(pricesBuy[i], pricesSell[i], factorsValue, orders[tradingRows[i].ResourceType]);
+            tradingRows[i].SetPrice(pricesBuy[i], pricesSell[i], factorsValue, orders.TryGetValue(tradingRows[i].ResourceType, out var order) ? order : new TradingOrder(tradingRows[i].ResourceType));
         }
     }
 
