@@ -16,7 +16,7 @@ public class ViewPoolItemUI : MonoBehaviour, UnityEngine.EventSystems.IPointerEn
 
         public Detail(string poolId)
         {
-            this.poolId = string.Empty;
+            this.poolId = poolId;
             this.sprites = new Sprite[0];
             this.texts = new string[0];
         }
