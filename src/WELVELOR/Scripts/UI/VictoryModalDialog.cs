@@ -19,7 +19,7 @@ public class VictoryModalDialog : ModalDialog
     IEnumerator ShowVictoryCor(System.Func<bool> awaiter)
     {
         yield return new WaitForSeconds(1f);
-        yield return new WaitWhile(awaiter);
+        if (awaiter != null) yield return new WaitWhile(awaiter);
         GameInputHandler.Instance.ShowContentPanelsAll(false);
         yield return new WaitForSeconds(1f);
         var headQuarters = GameManager.Instance.PlayData.GetBuildings(EBuildingType.Base)[0];
