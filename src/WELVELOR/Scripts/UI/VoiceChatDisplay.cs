@@ -96,20 +96,24 @@ public class VoiceChatDisplay : MonoBehaviour
         {
             return;
         }
-        GetActorUI(name).PlaySingleEmotion(ECharacterEmotion.Talk, 
+        var speakerUI = GetActorUI(name);
+        if (speakerUI != null)
+        {
+            speakerUI.PlaySingleEmotion(ECharacterEmotion.Talk, 
                 subtitle.formattedText.text.Length/dialogueText.GetTypewriter().GetSpeed());
+        }
 
         SwitchSpeakingActor(name);
     }
 
     public void PlaySingleEmotion(string actorName, ECharacterEmotion emotion, float duration)
     {
-        GetActorUI(actorName).PlaySingleEmotion(emotion, duration);
+        GetActorUI(actorName)?.PlaySingleEmotion(emotion, duration);
     }
     
     public void SetEmotion(string actorName, ECharacterEmotion emotion)
     {
-        GetActorUI(actorName).SetDefaultEmotion(emotion);
+        GetActorUI(actorName)?.SetDefaultEmotion(emotion);
     }
 
 
