@@ -2562,6 +2562,14 @@ public class Tile : MonoBehaviour, ISerializable
                         changedBuilding = tile.GetBuildingDisplay(ELayerType.Surface, false).Building;
                     tile.DisplayTerrain(tile.TerrainType);
                 }
+                if (changedBuilding != null)
+                {
+                    changedBuilding = null;
+                    GameManager.Instance.PlayData.UpdateData();
+                    UIManager.Instance.UpdateData();
+                    if (GameManager.Instance.PlayData.CheckWinCondition())
+                        GameManager.Instance.Victory();
+                }
             });
             
             terraformAnimPI.Item.Anim_Action(delegate
