@@ -1314,11 +1314,11 @@ namespace LevelGeneration
             if (properties.middleTerrainPercentOnRoomEdges > 0)
             {
                 int middleTerrainsLeft = properties.GetTerrainNumber(middleTerrainType, depth);
-                int ammountOfMiddleTerrains = Mathf.Min(middleTerrainsLeft, tilesAvailableForGeneration.Count * properties.middleTerrainPercentOnRoomEdges / 100);
-                int middlePoint = (tilesAvailableForGeneration.Count - ammountOfMiddleTerrains) / 2;
+                int ammountOfMiddleTerrains = Mathf.Min(middleTerrainsLeft, tilesAvailableForGeneration.Count * properties.middleTerrainPercentOnRoomEdges / 100, freeTilesOrderedByPerlin.Count);
+                int middlePoint = (freeTilesOrderedByPerlin.Count - ammountOfMiddleTerrains) / 2;
                 for (int i = 0; i < ammountOfMiddleTerrains; i++)
                 {
-                    Vector2Int tile = freeTilesOrderedByPerlin.ElementAt(i + middlePoint).Key;
+                    Vector2Int tile = freeTilesOrderedByPerlin.ElementAt(middlePoint).Key;
                     terrainsMap[tile.x, tile.y] = middleTerrainType;
                     freeTilesOrderedByPerlin.Remove(tile);
                     freeTiles.Remove(tile);
@@ -1370,6 +1370,10 @@ namespace LevelGeneration
             {
                 for (int i = 0; i < value.Value; i++)
                 {
+                    if (tilesForGeneration.Count == 0)
+                    {
+                        break;
+                    }
                     Vector2Int loc = tilesForGeneration[UnityEngine.Random.Range(0, tilesForGeneration.Count)];
                     tilesForGeneration.Remove(loc);
                     freeTiles.Remove(loc);
@@ -1981,7 +1985,7 @@ namespace LevelGeneration
                 Debug.LogError("Not enough holes to place hidden holes");
             }
             HelperTools.Shuffle(holesLocations);
-            for (int i = 0; i < hiddenHolesNumber; i++)
+            for (int i = 0; i < hiddenHolesNumber && holesLocations.Count > 0; i++)
             {
                 hiddenHolesLocations.Add(holesLocations[0]);
                 holesLocations.RemoveAt(0);
