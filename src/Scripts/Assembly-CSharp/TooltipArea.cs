@@ -129,14 +129,14 @@ public class TooltipArea : MonoBehaviour
 			if (tooltipType == ETooltipType.TerraTech || tooltipType == ETooltipType.Quarks)
 			{
 				info += string.Format(LocalizationManager.GetTranslation("COLONY_HAS"), tooltipType.ToString().ToLower(), LocalizationManager.GetTranslation(tooltipType.ToString().ToUpper()), playData.GetResourceValue(resourceType));
-				int num = playData.Transit_GetResourceIncome(resourceType);
-				if (num > 0)
+				int orderIncome = playData.Transit_GetResourceIncome(resourceType);
+				if (orderIncome > 0)
 				{
 					info += "\n---\n";
-					int num2 = playData.GetIncome(resourceType);
-					info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((num2 >= 0) ? "+" : "") + num2.ToString(), (num2 > 0) ? "green" : ((num2 < 0) ? "red" : "white"));
+					int income = playData.GetIncome(resourceType);
+					info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((income >= 0) ? "+" : "") + income.ToString(), (income > 0) ? "green" : ((income < 0) ? "red" : "white"));
 					info += "\n";
-					info += GetIncomeRow(num, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
+					info += GetIncomeRow(orderIncome, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
 				}
 				return info;
 			}
@@ -151,8 +151,8 @@ public class TooltipArea : MonoBehaviour
 			{
 				info += string.Format(LocalizationManager.GetTranslation("COLONY_HAS_AND_STORAGE"), resourceType.ToString().ToLower(), title.ToLower(), playData.GetResourceValue(resourceType), playData.GetResourceStorage(resourceType));
 				info += "\n---\n";
-				int income2 = playData.GetIncome(resourceType);
-				info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((income2 >= 0) ? "+" : "") + income2.ToString(), (income2 > 0) ? "green" : ((income2 < 0) ? "red" : "white"));
+				int income = playData.GetIncome(resourceType);
+				info += string.Format(LocalizationManager.GetTranslation("COLONY_INCOME"), resourceType.ToString().ToLower(), ((income >= 0) ? "+" : "") + income.ToString(), (income > 0) ? "green" : ((income < 0) ? "red" : "white"));
 			}
 			else
 			{
@@ -164,14 +164,14 @@ public class TooltipArea : MonoBehaviour
 			{
 				info += GetIncomeRow(playData.RealPopulation, resourceType.ToString().ToLower(), HelperTools.Localize("FROM_POPULATION"));
 			}
-			List<Building> list = playData.SortedBuildings(HelperTools.ToETooltipType(resourceType));
-			if (list.Count > MAX_NONCOMBINED_ITEMS)
+			List<Building> buildings = playData.SortedBuildings(HelperTools.ToETooltipType(resourceType));
+			if (buildings.Count > MAX_NONCOMBINED_ITEMS)
 			{
-				Dictionary<Building, int> dictionary = new Dictionary<Building, int>();
-				foreach (Building building in list)
+				Dictionary<Building, int> buildingCounts = new Dictionary<Building, int>();
+				foreach (Building building in buildings)
 				{
-					bool flag = false;
-					foreach (Building key in dictionary.Keys)
+					bool counted = false;
+					foreach (Building key in buildingCounts.Keys)
 					{
 						if (key.BuildingInfo.type != building.BuildingInfo.type || key.Level != building.Level)
 						{
@@ -183,39 +183,39 @@ public class TooltipArea : MonoBehaviour
 							{
 								continue;
 							}
-							flag = true;
+							counted = true;
 						}
 						else if (key.GetConsumption(resourceType) == building.GetConsumption(resourceType))
 						{
-							flag = true;
+							counted = true;
 						}
-						if (flag)
+						if (counted)
 						{
-							dictionary[key]++;
+							buildingCounts[key]++;
 							break;
 						}
 					}
-					if (!flag)
+					if (!counted)
 					{
-						dictionary.Add(building, 1);
+						buildingCounts.Add(building, 1);
 					}
 				}
-				foreach (KeyValuePair<Building, int> item in dictionary)
+				foreach (KeyValuePair<Building, int> item in buildingCounts)
 				{
 					info = info + GetIncomeRow(item.Key.IsProducing(resourceType) ? (item.Key.GetProduction(resourceType) * item.Value) : (-item.Key.GetConsumption(resourceType) * item.Value), resourceType.ToString().ToLower(), $"{item.Key.BuildingInfo.Title} {item.Key.Level}<space=0.5em>(x{item.Value})");
 				}
 			}
 			else
 			{
-				foreach (Building current in list)
+				foreach (Building current in buildings)
 				{
 					info += GetIncomeRow(current.IsProducing(resourceType) ? current.GetProduction(resourceType) : (-current.GetConsumption(resourceType)), resourceType.ToString().ToLower(), $"{current.BuildingInfo.Title} {current.Level}");
 				}
 			}
-			int num3 = playData.Transit_GetResourceIncome(resourceType);
-			if (num3 > 0)
+			int transitIncome = playData.Transit_GetResourceIncome(resourceType);
+			if (transitIncome > 0)
 			{
-				info += GetIncomeRow(num3, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
+				info += GetIncomeRow(transitIncome, resourceType.ToString().ToLower(), HelperTools.Localize("TRADING_ORDER"));
 			}
 			if (resourceType == EResourceType.Water || resourceType == EResourceType.Food)
 			{
@@ -239,13 +239,13 @@ public class TooltipArea : MonoBehaviour
 				{
 					info += GetIncomeRow(playData.GetWorkersMoneyIncome(), resourceType.ToString().ToLower(), string.Format(HelperTools.Localize("FROM_WORKERS"), playData.HiredWorkers));
 				}
-				int num4 = -1;
+				int loanIndex = -1;
 				foreach (PlayData.Loan loan in playData.Loans)
 				{
-					num4++;
+					loanIndex++;
 					if (loan.Active)
 					{
-						string loanTitle = $"{HelperTools.Localize($"LOAN_TITLE_{num4}", ELocalizationCategory.Loans)} (<sprite name=time>{loan.GetTurnsLeft(playData.header.turnNumber)})";
+						string loanTitle = $"{HelperTools.Localize($"LOAN_TITLE_{loanIndex}", ELocalizationCategory.Loans)} (<sprite name=time>{loan.GetTurnsLeft(playData.header.turnNumber)})";
 						info = info + GetIncomeRow(-loan.GetAmountPerTurn(0), resourceType.ToString().ToLower(), loanTitle);
 					}
 				}
@@ -253,11 +253,11 @@ public class TooltipArea : MonoBehaviour
 			return info;
 		}
 		string text = "";
-		EResourceType resourceType2;
-		if (HelperTools.ToEResourceType(tooltipType, out resourceType2))
+		EResourceType tooltipResource;
+		if (HelperTools.ToEResourceType(tooltipType, out tooltipResource))
 		{
-			title = HelperTools.Localize("TITLE_" + resourceType2.ToString().ToUpper(), ELocalizationCategory.Resources);
-			text = HelperTools.Localize("DESCRIPTION_" + resourceType2.ToString().ToUpper(), ELocalizationCategory.Resources);
+			title = HelperTools.Localize("TITLE_" + tooltipResource.ToString().ToUpper(), ELocalizationCategory.Resources);
+			text = HelperTools.Localize("DESCRIPTION_" + tooltipResource.ToString().ToUpper(), ELocalizationCategory.Resources);
 		}
 		else if (tooltipType != ETooltipType.BuildingCategory)
 		{
@@ -267,40 +267,40 @@ public class TooltipArea : MonoBehaviour
 				text = HelperTools.Localize("DESCRIPTION_" + tooltipType.ToString().ToUpper(), ELocalizationCategory.Tooltips);
 			}
 		}
-		string text4 = $"<line-height=140%><size=110%><align=center><b>{title}</b></align></size>\n";
+		string tooltipText = $"<line-height=140%><size=110%><align=center><b>{title}</b></align></size>\n";
 		if (!string.IsNullOrEmpty(text))
 		{
-			text4 = text4 + "<line-height=100%><i><size=90%>" + text + "</size></i>\n\n";
+			tooltipText = tooltipText + "<line-height=100%><i><size=90%>" + text + "</size></i>\n\n";
 		}
-		text4 += "<line-height=115%>";
+		tooltipText += "<line-height=115%>";
 		if (tooltipType == ETooltipType.Happiness)
 		{
-			text4 += string.Format(CultureInfo.InvariantCulture, HelperTools.Localize("FUTURE_MOOD"), HelperTools.HappinessValueToName(playData.FutureHappiness, createSpriteToken: false), string.Format(CultureInfo.InvariantCulture, "<color={0}>{1}</color>", (playData.FutureHappiness >= 2f) ? "green" : ((playData.FutureHappiness < 0f) ? "red" : "yellow"), playData.FutureHappiness), playData.GetHousesNum(hasWires: false, hasPipes: false, hasTunnels: false));
-			text4 = text4 + "\n\n<align=center><b>" + HelperTools.Localize("TITLE_GLOBAL_MODIFIERS") + ":</b></align>";
+			tooltipText += string.Format(CultureInfo.InvariantCulture, HelperTools.Localize("FUTURE_MOOD"), HelperTools.HappinessValueToName(playData.FutureHappiness, createSpriteToken: false), string.Format(CultureInfo.InvariantCulture, "<color={0}>{1}</color>", (playData.FutureHappiness >= 2f) ? "green" : ((playData.FutureHappiness < 0f) ? "red" : "yellow"), playData.FutureHappiness), playData.GetHousesNum(hasWires: false, hasPipes: false, hasTunnels: false));
+			tooltipText = tooltipText + "\n\n<align=center><b>" + HelperTools.Localize("TITLE_GLOBAL_MODIFIERS") + ":</b></align>";
 			float currentHappiness = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
-			text4 = text4 + "\n" + GetIncomeRow(currentHappiness, (currentHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
+			tooltipText = tooltipText + "\n" + GetIncomeRow(currentHappiness, (currentHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
 			if (playData.IsColonySpecialistActive(ESpecialist.Comedian) && playData.GetActiveBuildingsNum(EBuildingType.Restaurant) > 0)
 			{
-				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
+				tooltipText += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
 			}
 			if (playData.IsColonySpecialistActive(ESpecialist.Musician) && playData.GetActiveBuildingsNum(EBuildingType.Park) > 0)
 			{
-				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
+				tooltipText += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
 			}
 			if (playData.IsColonyMechanicsActive(EColonyMechanics.Subsidy))
 			{
-				text4 += $"\n<align=center><b>{HelperTools.Localize("MONEY_PER_MOOD")}:</b></align>";
+				tooltipText += $"\n<align=center><b>{HelperTools.Localize("MONEY_PER_MOOD")}:</b></align>";
 				for (int i = 1; i < Config.HAPPINESS_VALUES_EXTRA.Length; i++)
 				{
-					bool flag2 = HelperTools.HappinessValueToIndex(playData.happiness) != i;
-					if (flag2)
+					bool otherMood = HelperTools.HappinessValueToIndex(playData.happiness) != i;
+					if (otherMood)
 					{
-						text4 += "<color=grey>";
+						tooltipText += "<color=grey>";
 					}
-					text4 += $"\n{string.Format(HelperTools.Localize("SUBSIDY_PER_COLONIST"), Config.MONEY_PER_COLONIST[i], Config.HAPPINESS_VALUES_EXTRA[i], HelperTools.HappinessIndexToName(i), flag2 ? "grey" : "green")}";
-					if (flag2)
+					tooltipText += $"\n{string.Format(HelperTools.Localize("SUBSIDY_PER_COLONIST"), Config.MONEY_PER_COLONIST[i], Config.HAPPINESS_VALUES_EXTRA[i], HelperTools.HappinessIndexToName(i), otherMood ? "grey" : "green")}";
+					if (otherMood)
 					{
-						text4 += "</color>";
+						tooltipText += "</color>";
 					}
 				}
 			}
@@ -309,106 +309,106 @@ public class TooltipArea : MonoBehaviour
 		{
 			for (int j = playData.header.turnNumber + 1; j < playData.header.turnNumber + 11; j++)
 			{
-				string text5 = $"<size=125%><sprite name=time></size><space=0.2em>{j:00}:<space=0.4em>";
-				bool flag3 = false;
+				string turnLine = $"<size=125%><sprite name=time></size><space=0.2em>{j:00}:<space=0.4em>";
+				bool hasEvent = false;
 				Level.DustStormTurn(playData, j, out var dustStormEvent);
 				if (dustStormEvent != null)
 				{
-					text5 += $"{"<size=125%><sprite name=dust-storm></size><space=0.2em>"}{LocalizationManager.GetTranslation("DUSTSTORMS")}";
-					flag3 = true;
+					turnLine += $"{"<size=125%><sprite name=dust-storm></size><space=0.2em>"}{LocalizationManager.GetTranslation("DUSTSTORMS")}";
+					hasEvent = true;
 				}
 				Level.WinterTurn(playData, j, out var isWinter, out var _);
 				if (isWinter)
 				{
-					text5 += $"{"<size=125%><sprite name=snowflake></size><space=0.2em>"}{LocalizationManager.GetTranslation("WINTER")}";
-					flag3 = true;
+					turnLine += $"{"<size=125%><sprite name=snowflake></size><space=0.2em>"}{LocalizationManager.GetTranslation("WINTER")}";
+					hasEvent = true;
 				}
 				if (Transit.TransitHasRefreshRound(j, playData.RealPopulation) && playData.IsColonyMechanicsActive(EColonyMechanics.TradeBuy))
 				{
-					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=trade></size><space=0.2em>"}{HelperTools.Localize("TRADE_REFRESH")}";
-					flag3 = true;
+					turnLine += $"{(hasEvent ? ", " : "")}{"<size=125%><sprite name=trade></size><space=0.2em>"}{HelperTools.Localize("TRADE_REFRESH")}";
+					hasEvent = true;
 				}
 				if (playData.scenarioData.migrationScenario.HasMigration(j, playData.RealPopulation))
 				{
 					Set2<int, int> nextMigration = playData.scenarioData.migrationScenario.GetNextMigration(j - 1, playData.RealPopulation);
-					int num = (playData.IsColonySpecialistActive(ESpecialist.HRManager) ? MigrationPopup.GetMorePeople(playData, nextMigration.value2) : nextMigration.value2);
-					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=population></size><space=0.2em>"}+{num}";
-					flag3 = true;
+					int colonists = (playData.IsColonySpecialistActive(ESpecialist.HRManager) ? MigrationPopup.GetMorePeople(playData, nextMigration.value2) : nextMigration.value2);
+					turnLine += $"{(hasEvent ? ", " : "")}{"<size=125%><sprite name=population></size><space=0.2em>"}+{colonists}";
+					hasEvent = true;
 				}
 				if (playData.scenarioData.terraformingScenario.HasTerraform(j))
 				{
-					text5 += $"{(flag3 ? ", " : "")}{"<size=125%><sprite name=terraforming></size><space=0.2em>"}{LocalizationManager.GetTranslation("TERRAFORM")}";
+					turnLine += $"{(hasEvent ? ", " : "")}{"<size=125%><sprite name=terraforming></size><space=0.2em>"}{LocalizationManager.GetTranslation("TERRAFORM")}";
 				}
-				text5 += "\n";
-				text4 += text5;
+				turnLine += "\n";
+				tooltipText += turnLine;
 			}
 		}
 		else if (tooltipType == ETooltipType.Migration)
 		{
-			Set2<int, int> nextMigration2 = playData.scenarioData.migrationScenario.GetNextMigration(playData.header.turnNumber, playData.RealPopulation);
-			int num2 = (nextMigration2.value2 - 1) / 10 + 1;
-			int num3 = (nextMigration2.value2 / 2 - 1) / 10 + 1;
+			Set2<int, int> nextMigration = playData.scenarioData.migrationScenario.GetNextMigration(playData.header.turnNumber, playData.RealPopulation);
+			int platforms = (nextMigration.value2 - 1) / 10 + 1;
+			int halfPlatforms = (nextMigration.value2 / 2 - 1) / 10 + 1;
 			if (playData.IsColonySpecialistActive(ESpecialist.HRManager))
 			{
-				int morePeople = MigrationPopup.GetMorePeople(playData, nextMigration2.value2);
-				int num4 = (morePeople - 1) / 10 + 1;
-				text4 += $"<size=120%><sprite name=population></size>{morePeople} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", morePeople, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= morePeople, commaSpace: true)}{FormatWithColor("platform", num4, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num4, commaSpace: false)})\n";
+				int morePeople = MigrationPopup.GetMorePeople(playData, nextMigration.value2);
+				int morePlatforms = (morePeople - 1) / 10 + 1;
+				tooltipText += $"<size=120%><sprite name=population></size>{morePeople} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", morePeople, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= morePeople, commaSpace: true)}{FormatWithColor("platform", morePlatforms, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= morePlatforms, commaSpace: false)})\n";
 			}
-			text4 += $"<size=120%><sprite name=population></size>{nextMigration2.value2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", nextMigration2.value2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration2.value2, commaSpace: true)}{FormatWithColor("platform", num2, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num2, commaSpace: false)})";
-			text4 += $"\n<size=120%><sprite name=population></size>{nextMigration2.value2 / 2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(1, createSpriteToken: false), Config.HAPPINESS_VALUES[1], "+", playData.happiness >= Config.HAPPINESS_VALUES[1] || playData.IsColonySpecialistActive(ESpecialist.HRManager), commaSpace: true))}{FormatWithColor("house", nextMigration2.value2 / 2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration2.value2 / 2, commaSpace: true)}{FormatWithColor("platform", num3, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= num3, commaSpace: false)})";
+			tooltipText += $"<size=120%><sprite name=population></size>{nextMigration.value2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", nextMigration.value2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration.value2, commaSpace: true)}{FormatWithColor("platform", platforms, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= platforms, commaSpace: false)})";
+			tooltipText += $"\n<size=120%><sprite name=population></size>{nextMigration.value2 / 2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(1, createSpriteToken: false), Config.HAPPINESS_VALUES[1], "+", playData.happiness >= Config.HAPPINESS_VALUES[1] || playData.IsColonySpecialistActive(ESpecialist.HRManager), commaSpace: true))}{FormatWithColor("house", nextMigration.value2 / 2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration.value2 / 2, commaSpace: true)}{FormatWithColor("platform", halfPlatforms, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= halfPlatforms, commaSpace: false)})";
 		}
 		else if (tooltipType == ETooltipType.LocalHappiness)
 		{
-			text4 = "";
+			tooltipText = "";
 			if (building.SelfBonusHappiness != 0f)
 			{
-				text4 += GetIncomeRow(building.SelfBonusHappiness, (building.SelfBonusHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("SELF_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
+				tooltipText += GetIncomeRow(building.SelfBonusHappiness, (building.SelfBonusHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("SELF_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
 			}
 			List<Building> relevantAreaEffectsBuildings = playData.GetRelevantAreaEffectsBuildings(building.Location);
 			if (relevantAreaEffectsBuildings.Count > 0)
 			{
-				text4 += GetIncomeRow(building.AreaHappiness, (building.AreaHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("AREA_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
+				tooltipText += GetIncomeRow(building.AreaHappiness, (building.AreaHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize("AREA_HAPPINESS_BONUS", ELocalizationCategory.Tooltips));
 				relevantAreaEffectsBuildings.Sort((Building a, Building b) => b.BuildingInfo.areaBonusHappiness.CompareTo(a.BuildingInfo.areaBonusHappiness));
 				foreach (Building item in relevantAreaEffectsBuildings)
 				{
-					text4 += $"      ... {HelperTools.FormatValue(item.BuildingInfo.areaBonusHappiness, 0, 0, showPlusSign: true)} {item.Title}\n";
+					tooltipText += $"      ... {HelperTools.FormatValue(item.BuildingInfo.areaBonusHappiness, 0, 0, showPlusSign: true)} {item.Title}\n";
 				}
 			}
-			float currentHappiness2 = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
-			text4 += GetIncomeRow(currentHappiness2, (currentHappiness2 >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
+			float currentHappiness = GameManager.Instance.PlayData.scenarioData.GetCurrentHappiness(playData.header.population);
+			tooltipText += GetIncomeRow(currentHappiness, (currentHappiness >= 0f) ? "happy" : "unhappy", HelperTools.Localize(Singleton<DataManager>.Instance.GetDefaultScenarioInfo().dataForCloning.GetCurrentHappinessKey(playData.header.population), ELocalizationCategory.Tooltips));
 			if (playData.IsColonySpecialistActive(ESpecialist.Comedian) && playData.GetActiveBuildingsNum(EBuildingType.Restaurant) > 0)
 			{
-				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
+				tooltipText += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Comedian).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Comedian).Specialty);
 			}
 			if (playData.IsColonySpecialistActive(ESpecialist.Musician) && playData.GetActiveBuildingsNum(EBuildingType.Park) > 0)
 			{
-				text4 += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
+				tooltipText += GetIncomeRow(playData.GetSpecialistInfo(ESpecialist.Musician).value1, "happy", playData.GetSpecialistInfo(ESpecialist.Musician).Specialty);
 			}
 			if (building.Location.z > 0 && Config.undergroundHappiness != 0f)
 			{
-				text4 += GetIncomeRow(Config.undergroundHappiness, "unhappy", HelperTools.Localize("UNDERGROUND_HAPPINESS", ELocalizationCategory.Tooltips));
+				tooltipText += GetIncomeRow(Config.undergroundHappiness, "unhappy", HelperTools.Localize("UNDERGROUND_HAPPINESS", ELocalizationCategory.Tooltips));
 			}
 		}
 		else if (tooltipType == ETooltipType.UpgradeProgress)
 		{
-			text4 = string.Empty;
+			tooltipText = string.Empty;
 			if (GameInputHandler.Instance.TryGetSelectedTile(out var location))
 			{
 			}
 		}
 		else if (tooltipType == ETooltipType.Population)
 		{
-			int num5 = playData.GetIncome(EResourceType.Population);
-			if (num5 > 0)
+			int migrationIncome = playData.GetIncome(EResourceType.Population);
+			if (migrationIncome > 0)
 			{
-				text4 += $"---\n<sprite name=population> <color=green>+{num5}</color> {HelperTools.Localize("MIGRATIONINCOME", ELocalizationCategory.Tooltips)}";
+				tooltipText += $"---\n<sprite name=population> <color=green>+{migrationIncome}</color> {HelperTools.Localize("MIGRATIONINCOME", ELocalizationCategory.Tooltips)}";
 			}
 		}
 		else
 		{
-			text4 = ((tooltipType != ETooltipType.BuildingCategory) ? GetResourceInfo(resourceType2) : string.Format(TOOLTIP_FORMAT, HelperTools.Localize("CATEGORY_" + categoryType.ToString().ToUpper(), ELocalizationCategory.Buildings), new KeyCodeUtility().GetStringFromKeyCode(hotkeyKeyCode).ToUpper()));
+			tooltipText = ((tooltipType != ETooltipType.BuildingCategory) ? GetResourceInfo(tooltipResource) : string.Format(TOOLTIP_FORMAT, HelperTools.Localize("CATEGORY_" + categoryType.ToString().ToUpper(), ELocalizationCategory.Buildings), new KeyCodeUtility().GetStringFromKeyCode(hotkeyKeyCode).ToUpper()));
 		}
-		displayText = (string.IsNullOrEmpty(text4) ? HelperTools.Localize("NO_INCOME", ELocalizationCategory.Tooltips) : text4);
+		displayText = (string.IsNullOrEmpty(tooltipText) ? HelperTools.Localize("NO_INCOME", ELocalizationCategory.Tooltips) : tooltipText);
 	}
 
 	public static string GetIncomeRow(float value, string iconName, string title)
