@@ -70,14 +70,14 @@ public class TradingRowItem : MonoBehaviour
         }
         else
         {
-            var num1 = playData.GetResourceValue(resourceType).ToString();
+            var amount = playData.GetResourceValue(resourceType).ToString();
             var storage = " / " + playData.GetResourceStorage(resourceType).ToString();
 
             var income = playData.GetIncome(resourceType);
             var incomeColor = income > 0 ? "green" : income == 0 ? "white" : "red";
             var incomeSign = income >= 0 ? "+" : "";
             var move = string.Format(CultureInfo.InvariantCulture, " <color={0}><size=80%>{1}{2}</size></color>", incomeColor, incomeSign, income);
-            resourceAmount.text = num1 + storage + move;
+            resourceAmount.text = amount + storage + move;
         }
     }
 }
