@@ -80,7 +80,7 @@ public class LevelGeneratorData
     public CellularAutomata.Configuration sandWastelandCellularAutomataConfig;
     public CellularAutomata.Configuration solidFloorCellularAutomataConfig;
 
-    // A scenario gives its board's size, or its map size chooses it: Small is the shipped scenarios' 16x12, each size up half as wide and high again.
+    // A scenario gives its board's size, or its map size chooses it: Small is the shipped scenarios' 16x12, each size up adds half of Small (24x18, 32x24).
     public int Width => width > 0 ? width : 16 + 8 * (int)mapSize;
     public int Height => height > 0 ? height : 12 + 6 * (int)mapSize;
     public int MaxDepth => maxDepth;
