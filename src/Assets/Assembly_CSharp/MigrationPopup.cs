@@ -40,10 +40,10 @@ public class MigrationPopup : MonoBehaviour
 		this.onButtonClick = onAction;
 		int freeSpaces = playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population);
 		int freePlatforms = playData.Transit_DepotsTotal(false) - playData.Transit_DepotsInUse(false);
-		int needPlatforms = (people - 1) / 10 + 1;
-		int needPlatformsHalf = (people / 2 - 1) / 10 + 1;
+		int needPlatforms = (people - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
+		int needPlatformsHalf = (people / 2 - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
 		int morePeople = MigrationPopup.GetMorePeople(playData, people);
-		int moreNeedPlatforms = (morePeople - 1) / 10 + 1;
+		int moreNeedPlatforms = (morePeople - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
 		this.tTitle.text = HelperTools.Localize("MIGRATION", null);
 		this.tDescription.text = string.Format(HelperTools.Localize("COLONISTS_ARRIVAL_DESCRIPTION", null), new object[]
 		{

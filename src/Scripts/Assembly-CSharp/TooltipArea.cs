@@ -346,12 +346,12 @@ public class TooltipArea : MonoBehaviour
 		else if (tooltipType == ETooltipType.Migration)
 		{
 			Set2<int, int> nextMigration = playData.scenarioData.migrationScenario.GetNextMigration(playData.header.turnNumber, playData.RealPopulation);
-			int platforms = (nextMigration.value2 - 1) / 10 + 1;
-			int halfPlatforms = (nextMigration.value2 / 2 - 1) / 10 + 1;
+			int platforms = (nextMigration.value2 - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
+			int halfPlatforms = (nextMigration.value2 / 2 - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
 			if (playData.IsColonySpecialistActive(ESpecialist.HRManager))
 			{
 				int morePeople = MigrationPopup.GetMorePeople(playData, nextMigration.value2);
-				int morePlatforms = (morePeople - 1) / 10 + 1;
+				int morePlatforms = (morePeople - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
 				tooltipText += $"<size=120%><sprite name=population></size>{morePeople} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", morePeople, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= morePeople, commaSpace: true)}{FormatWithColor("platform", morePlatforms, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= morePlatforms, commaSpace: false)})\n";
 			}
 			tooltipText += $"<size=120%><sprite name=population></size>{nextMigration.value2} ({(GameManager.Instance.DisableHappiness ? string.Empty : FormatWithColor(HelperTools.HappinessIndexToName(2, createSpriteToken: false), Config.HAPPINESS_VALUES[2], "+", playData.happiness >= Config.HAPPINESS_VALUES[2], commaSpace: true))}{FormatWithColor("house", nextMigration.value2, string.Empty, playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= nextMigration.value2, commaSpace: true)}{FormatWithColor("platform", platforms, string.Empty, playData.Transit_DepotsTotal() - playData.Transit_DepotsInUse() >= platforms, commaSpace: false)})";

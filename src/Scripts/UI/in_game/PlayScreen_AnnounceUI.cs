@@ -43,7 +43,7 @@ public class AnnounceUI : MonoBehaviour
     {
         if (Type == EAnnounceType.Migration)
         {
-            int total = (OptionalValue - 1) / 10 + 1;
+            int total = (OptionalValue - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
             string count = $"<color={((total > GameManager.Instance.PlayData.Transit_DepotsFree(false)) ? "red" : "white")}>{total}</color>";
             string res = string.Format(HelperTools.Localize("ANNOUNCE_" + Type.ToString().ToUpper(), ELocalizationCategory.Tooltips), Turn - GameManager.Instance.PlayData.header.turnNumber, OptionalValue, count);
 

@@ -119,7 +119,7 @@ public class GameInputHandler : MonoBehaviour
         if (playData.IsColonySpecialistActive(ESpecialist.HRManager))
         {
             given = MigrationPopup.GetMorePeople(playData, migration.value2);
-            depot = (given - 1) / 10 + 1;
+            depot = (given - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
             if (GameManager.Instance.DisableHappiness || playData.happiness >= Config.HAPPINESS_VALUES[2])
             {
                 if (playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= given && playData.Transit_DepotsTotal(false) - playData.Transit_DepotsInUse(false) >= depot)
@@ -131,7 +131,7 @@ public class GameInputHandler : MonoBehaviour
 
         //---------REGULAR 100%
         given = migration.value2;
-        depot = (given - 1) / 10 + 1;
+        depot = (given - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
         if (GameManager.Instance.DisableHappiness || playData.happiness >= Config.HAPPINESS_VALUES[2])
         {
             if (playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= given && playData.Transit_DepotsTotal(false) - playData.Transit_DepotsInUse(false) >= depot)
@@ -142,7 +142,7 @@ public class GameInputHandler : MonoBehaviour
 
         //---------REGULAR 50%
         given = migration.value2 / 2;
-        depot = (given - 1) / 10 + 1;
+        depot = (given - 1) / Config.MIGRATION_UNITSPERDEPOT + 1;
         if (GameManager.Instance.DisableHappiness || playData.happiness >= Config.HAPPINESS_VALUES[1] || playData.IsColonySpecialistActive(ESpecialist.HRManager))
         {
             if (playData.GetResourceValue(EResourceType.House) - playData.GetResourceValue(EResourceType.Population) >= given && playData.Transit_DepotsTotal(false) - playData.Transit_DepotsInUse(false) >= depot)
