@@ -2546,6 +2546,18 @@ public class Tile : MonoBehaviour, ISerializable
 
         Building changedBuilding = null;
 
+        // A neighbour whose bonus comes from the terrain: the data, the UI and the win check are refreshed once it is shown.
+        void RefreshChangedBuilding()
+        {
+            if (changedBuilding == null)
+                return;
+            changedBuilding = null;
+            GameManager.Instance.PlayData.UpdateData();
+            UIManager.Instance.UpdateData();
+            if (GameManager.Instance.PlayData.CheckWinCondition())
+                GameManager.Instance.Victory();
+        }
+
         // terrain transform animation depends on old terrain type display -> display old terrain now
         if (terraformAnim != ETerraformAnim.None)
         {
@@ -2562,14 +2574,7 @@ public class Tile : MonoBehaviour, ISerializable
                         changedBuilding = tile.GetBuildingDisplay(ELayerType.Surface, false).Building;
                     tile.DisplayTerrain(tile.TerrainType);
                 }
-                if (changedBuilding != null)
-                {
-                    changedBuilding = null;
-                    GameManager.Instance.PlayData.UpdateData();
-                    UIManager.Instance.UpdateData();
-                    if (GameManager.Instance.PlayData.CheckWinCondition())
-                        GameManager.Instance.Victory();
-                }
+                RefreshChangedBuilding();
             });
             
             terraformAnimPI.Item.Anim_Action(delegate
@@ -2593,13 +2598,7 @@ public class Tile : MonoBehaviour, ISerializable
         if(affectNeighbors)
             onApplyTerrain(this, TerrainType, oldTerrainType);
 
-        if (changedBuilding != null)
-        {
-            GameManager.Instance.PlayData.UpdateData();
-            UIManager.Instance.UpdateData();
-            if (GameManager.Instance.PlayData.CheckWinCondition())
-                GameManager.Instance.Victory();
-        }
+        RefreshChangedBuilding();
 
         RefreshTopRenderer();
 
