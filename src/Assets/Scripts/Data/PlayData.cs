@@ -1886,12 +1886,11 @@ public class PlayData : IData
             {
                 fGrass++;
             }
+        }
 
-            if (i == grassOn3.Count - 1 && fGrass > 0)
-            {
-                HelperTools.Set(ESteamAchievement.Have12FullyGrownGrass, fGrass, false);
-                break;
-            }
+        if (fGrass > 0)
+        {
+            HelperTools.Set(ESteamAchievement.Have12FullyGrownGrass, fGrass, false);
         }
         
         var mushroomOn3 = GetBuildings(EBuildingType.Mushrooms, 3);
@@ -1903,12 +1902,11 @@ public class PlayData : IData
             {
                 fMushroom++;
             }
+        }
 
-            if (i == mushroomOn3.Count - 1 && fMushroom > 0)
-            {
-                HelperTools.Set(ESteamAchievement.Have8FullyGrownFungi, fMushroom, false);
-                break;
-            }
+        if (fMushroom > 0)
+        {
+            HelperTools.Set(ESteamAchievement.Have8FullyGrownFungi, fMushroom, false);
         }
         
         if (GetModulesNum(EModuleType.NoiseFilter, false) >= 1)
