@@ -96,12 +96,8 @@ public class VoiceChatDisplay : MonoBehaviour
         {
             return;
         }
-        var speakerUI = GetActorUI(name);
-        if (speakerUI != null)
-        {
-            speakerUI.PlaySingleEmotion(ECharacterEmotion.Talk, 
+        GetActorUI(name)?.PlaySingleEmotion(ECharacterEmotion.Talk, 
                 subtitle.formattedText.text.Length/dialogueText.GetTypewriter().GetSpeed());
-        }
 
         SwitchSpeakingActor(name);
     }
