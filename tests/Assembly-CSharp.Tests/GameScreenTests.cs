@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -23,6 +25,16 @@ public class GameScreenTests
         Assert.Equal((EGameMode.Sandbox, "sandbox", true, "RED SANDS"), (playData.header.gameMode, playData.header.scenarioId, playData.scenarioData.isSandbox, playData.header.seed));
         Assert.False(playData.CheckWinCondition() || playData.CheckLoseCondition(out _));
         Assert.Contains("Money: 2000", Program.Texts());
+    }
+
+    // K saves a screenshot; one taken on the loading screen, before any save has captured the map, is named by its size too.
+    [Fact]
+    public void ScreenshotKeyWritesAFileNamedByItsSize()
+    {
+        Application.dataPath = Play.Boot();
+        Play.Run("click MainMenuScreen.bSandbox", "click SlotItemUI.toggle", "click SlotsPanelUI.startNew", "click SandboxPanelUI.bAction", "frames 30", "key k", "frames 1");
+
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(Application.dataPath, "screenshots", "screen_320x180_0.jpg")), 5000));
     }
 
     [Fact]

@@ -78,6 +78,9 @@ public class ScreenRecorder : MonoBehaviour
         // if we need to save a screenshot
         if (captureScreenshot || captureVideo)
         {
+            // capture the screenshot to the texture
+            byte[] fileData = MakeScreenshot();
+
             string filename = uniqueFilename((int)rect.width, (int)rect.height);
 
             // pack screenshot as file header
@@ -88,9 +91,6 @@ public class ScreenRecorder : MonoBehaviour
                 string headerStr = string.Format("P6\n{0} {1}\n255\n", rect.width, rect.height);
                 fileHeader = Encoding.ASCII.GetBytes(headerStr);
             }
-
-            // capture the screenshot to the texture
-            byte[] fileData = MakeScreenshot();
 
             // create a file and write to it from another thread, IO operations are slow
             new Thread(() =>
