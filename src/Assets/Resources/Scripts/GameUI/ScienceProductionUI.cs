@@ -88,11 +88,11 @@ public class ScienceProductionUI : MonoBehaviour
         if (playData != null)
         {
             UpdateDisplay();
-        }
 
-        moneyButtonHolder.SetActive(playData.IsColonyMechanicsActive(EColonyMechanics.ScienceToMoney));
-        confirmationButtonHolder.SetActive(false);
-        tooltipText.gameObject.SetActive(!playData.IsColonyMechanicsActive(EColonyMechanics.ScienceToMoney));
+            moneyButtonHolder.SetActive(playData.IsColonyMechanicsActive(EColonyMechanics.ScienceToMoney));
+            confirmationButtonHolder.SetActive(false);
+            tooltipText.gameObject.SetActive(!playData.IsColonyMechanicsActive(EColonyMechanics.ScienceToMoney));
+        }
     }
 
     public void ToggleConfirmation()
